@@ -1,0 +1,1187 @@
+using Capture;
+using MCLiveCapture.Controls;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Controls;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Threading;
+using System.Windows.Input;
+using IPPCS;
+using System.Windows.Media.Animation;
+using ApplicationInfoLib;
+
+namespace MCLiveCapture
+{
+    /// <summary>
+    /// SettingControl.xaml 的交互逻辑
+    /// </summary>
+    public partial class SettingControl : UserControl, INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged(String propName)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(propName));
+            }
+        }
+
+        private static readonly String SettingItem_Name = "Name";
+        private static readonly String SettingItem_AudioSource = "Audio Source";
+        private static readonly String SettingItem_ScreenShot = "Screen Shot";
+        private static readonly String SettingItem_FrameRate = "Frame Rate";
+        private static readonly String SettingItem_Resolution = "Resolution";              //分辨率
+        private static readonly String SettingItem_CaptureWindow = "Capture Window";
+        private static readonly String SettingItem_Moniter = "Monitor Settings";
+        private static readonly String SettingItem_VideoSource = "Video Source";
+        private static readonly String SettingItem_MouseClickAnimation = "Mouse Click Animation";
+        private static readonly String SettingItem_ShowKeyboardClick = "Show Keystrokes";
+        private static readonly String SettingItem_AntiFlicker = "Anti Flicker";      // 抗频闪
+        private static readonly String SettingItem_VideoLatency = "Video Latency";    //视频延时
+        private static readonly String SettingItem_CodecType = "Codec Type";        //编码选项
+        private static readonly String SettingItem_Filp = "Flip Horizontal";        //翻转图像
+        /// <summary>
+        /// Divisor that turns a detected latency into a latency step; see OnDetectButtonClicked.
+        /// </summary>
+        public static readonly int FRAME_LENGTH = 30;
+        private static readonly double[] FrameRates = { 15, 25, 30 };
+
+        public static readonly String AVC = "AVC";
+        public static readonly String MJPEG = "MJPEG";
+
+        private static ScreenShotSettingItem _screenShotSettingItem = null;
+
+        private FilterSettingItem _selectedFilter = null;
+        private bool _userUnselectedFilter = false;
+
+        private List<SettingItemBase> _colorSettingsList = new List<SettingItemBase>();
+
+        private List<SettingItemBase> _settingsList = new List<SettingItemBase>();
+        private List<SettingItemBase> _controlSettingList = new List<SettingItemBase>();
+        private List<FilterSettingItem> _allFiltersSettingList = new List<FilterSettingItem>();
+        private ObservableCollection<FilterSettingItem> _filtersSettingList = new ObservableCollection<FilterSettingItem>();
+        private ShowKeyboardWindow showKeyboardWindow = new ShowKeyboardWindow();
+        private ARStickersCategories _aRStickers = ARStickersCategories.All;
+        bool _isShowARStickersTextPanel = false;
+        bool _showARStickersContentMenu = true;
+        private ModelCommand _deleteStickerCommand = null;
+        private ModelCommand _deleteAllStickerCommand = null;
+        private ModelCommand _addToMyFavoritesCommand = null;
+        public SettingControl()
+        {
+            InitializeComponent();
+            this.Loaded += OnLoaded;
+        }
+        public object ColorSettingsList { get { return _colorSettingsList; } }
+        public object SettingsList { get { return _settingsList; } }
+        public object ControlSettingList { get { return _controlSettingList; } }
+        public object FiltersSettingList { get { return _filtersSettingList; } }
+        public object SelectedFilter
+        {
+            get { return _selectedFilter; }
+            set
+            {
+                // The comparison is by reference. A value that is not a FilterSettingItem is
+                // stored as null.
+                if (value != _selectedFilter)
+                {
+                    _selectedFilter = value as FilterSettingItem;
+                    OnPropertyChanged("SelectedFilter");
+                }
+            }
+        }
+        public double LeftTextSettingTitleWidth
+        {
+            get { return 150; }
+        }
+        public double RightTextSettingTitleWidth
+        {
+            get { return 150; }
+        }
+        public bool OpenVINOUseable
+        {
+            get
+            {
+                bool bUseable = false;
+                // Queried on every read; nothing is cached.
+                ConfigureUtils.GetOpenVINOUseable(ref bUseable);
+                return bUseable;
+            }
+        }
+        void Instance_StateChanged(object sender, EventArgs e)
+        {
+        }
+
+        private PropertyID GetPropertyId(String name)
+        {
+            PropertyID id = 0;
+            switch (name)
+            {
+                case "Brightness": id = PropertyID.Brightness; break;
+                case "Constrast": id = PropertyID.Contrast; break;
+                case "Sharpness": id = PropertyID.Sharpness; break;
+                case "Hue": id = PropertyID.Hue; break;
+                case "Saturation": id = PropertyID.Saturation; break;
+                case "Gamma": id = PropertyID.Gamma; break;
+                case "WhiteBalance": id = PropertyID.WhiteBalance; break;
+                case "BacklightCompensation": id = PropertyID.BacklightCompensation; break;
+                case "Gain": id = PropertyID.Gain; break;
+                case "Volume": id = PropertyID.Volume; break;
+                case "Zoom": id = PropertyID.Zoom; break;
+                case "Focus": id = PropertyID.Focus; break;
+                case "Exposure": id = PropertyID.Exposure; break;
+                case "Aperture (Iris)": id = PropertyID.Iris; break;
+                case "Pan": id = PropertyID.Pan; break;
+                case "Tilt": id = PropertyID.Tilt; break;
+                // Names are matched exactly, case and spelling included. Any other name yields the
+                // value one above Focus rather than a named member.
+                default: id = PropertyID.Focus + 1; break;
+            }
+            return id;
+        }
+
+        private void OnSettingsItemValueChanged(double value, object sender)
+        {
+        }
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // Loaded can fire again when the control re-enters the visual tree. Each time, these
+            // handlers are attached once more and the sticker list is rebuilt.
+            MainModel.Instance.PropertyChanged += new PropertyChangedEventHandler(OnPropertyChanged);
+            Capture.CaptureManager.ErrorOccuredEvent += OnErrorOccured;
+            Instance_StateChanged(null, null);
+            // The screen-shot item is static, so it is shared by every instance and replaced on
+            // each load.
+            _screenShotSettingItem = new ScreenShotSettingItem(SettingItem_ScreenShot);
+            // All XAML bindings read from this control, so DataContext has to point here.
+            this.DataContext = this;
+            LoadStickers();
+        }
+
+        private void OnErrorOccured(int msg)
+        {
+        }
+
+        List<String> InitVideoLatency(ref int nIndex)
+        {
+            List<String> latencyItems = new List<string>();
+            return latencyItems;
+        }
+        void OnVideoLatencySelectChanged(int index)
+        {
+        }
+        void RefreshAudioSource()
+        {
+        }
+        private void AddSettingItem(ref List<SettingItemBase> list, SettingItemBase item)
+        {
+            // Every added item forwards its changes to OnPropertyChanged; text items also get the
+            // confirm callback.
+            item.PropertyChanged += new PropertyChangedEventHandler(OnPropertyChanged);
+            if (item is TextSettingItem)
+            {
+                (item as TextSettingItem).ConfirmTextValueChangeCallBack += OnConfirmTextValueChange;
+            }
+            list.Add(item);
+        }
+        private string OnConfirmTextValueChange(object sender, string oldValue, string newValue)
+        {
+            return string.Empty;
+        }
+        private void AddLableSliderSettingInfo(String name, String title, PropertyID id, ref List<SettingItemBase> list, Visibility autoVis = Visibility.Visible)
+        {
+            Label lbl = new Label();
+            // FindResource throws when the key is not found, so the skin style must be available
+            // before this runs.
+            lbl.Style = FindResource("Skin02_InformationLabel_Style") as Style;
+            lbl.VerticalAlignment = VerticalAlignment.Center;
+            lbl.Content = title;
+            lbl.ToolTip = title;
+            lbl.HorizontalContentAlignment = HorizontalAlignment.Right;
+            InitCameraSettingInfo(name, string.Empty, lbl, id, ref list, LeftTextSettingTitleWidth, autoVis);
+        }
+        private void InitCameraSettingInfo(String name, String describe, UIElement title, PropertyID id, ref List<SettingItemBase> list, double headWidth = 20, Visibility autoVis = Visibility.Visible)
+        {
+        }
+        List<String> FillAudioSource()
+        {
+            List<String> items = new List<String>();
+            return items;
+        }
+        int AntiFlickerSelectIndex(ref bool enabled)
+        {
+            int result = 0;
+            return result;
+        }
+        private bool SupportMultiEncodeOption()
+        {
+            bool result = false;
+
+            return result;
+        }
+        List<String> FillCodecType(ref int selectIndex, ref bool supportMulti)
+        {
+            supportMulti = SupportMultiEncodeOption();
+            List<String> items = new List<string>{ AVC, MJPEG };
+            return items;
+        }
+
+        List<String> FillFrameRateForScreenCapture(ref int selectIndex)
+        {
+            List<String> items = new List<string>();
+            return items;
+        }
+        string GetCurResString()
+        {
+            foreach (SettingItemBase item in _settingsList)
+            {
+                if (item.Name == SettingItem_Resolution)
+                {
+                    ComboSettingItem settingItem = item as ComboSettingItem;
+                    List<string> list = settingItem.Items as List<string>;
+                    // An index past the end yields null rather than an exception, as does a
+                    // missing resolution item.
+                    if (settingItem.SelectIndex >= list.Count)
+                        return null;
+                    return list[settingItem.SelectIndex];
+                }
+            }
+            return null;
+        }
+        bool GetCurrResolution(ref int width, ref int height)
+        {
+            string resItem = GetCurResString();
+            if (resItem != null)
+            {
+                // Expects width and height joined by a lowercase 'x', e.g. "1280x720" gives 1280
+                // and 720. A string without 'x' makes Substring throw.
+                int nPos = resItem.IndexOf('x');
+                width = Convert.ToInt32(resItem.Substring(0, nPos));
+                height = Convert.ToInt32(resItem.Substring(nPos + 1));
+                return true;
+            }
+            else
+            {
+                width = 0;
+                height = 0;
+                return false;
+            }
+        }
+        /// <summary>分辨率
+        ///  
+        /// </summary>
+        List<String> FillResolutionComboBox(ref int index)
+        {
+            List<String> items = new List<string>();
+            return items;
+        }
+
+        void RefreshSettingList()
+        {
+        }
+        void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+        }
+        /// <summary>
+        /// Each Deal* helper returns true when the item's name matches, whether or not the action
+        /// ran. Callers can therefore stop at the first match.
+        /// </summary>
+        bool DealCheckBoxItemCheckedChanged(NormalCheckBoxItem chkBox, string Name, System.Action<bool> action)
+        {
+            if (chkBox.Name == Name)
+            {
+                if (action != null)
+                {
+                    action(chkBox.IsChecked);
+                }
+                return true;
+            }
+            return false;
+        }
+        bool DealLatencyItemSelectChanged(LatencyItem item, string Name, System.Action<int> action)
+        {
+            if (item.Name == Name)
+            {
+                List<string> list = item.Items as List<string>;
+                if (list != null && item.SelectIndex >= 0 && item.SelectIndex < list.Count)
+                {
+                    if (action != null)
+                    {
+                        action(item.SelectIndex);
+                    }
+                }
+                return true;
+            }
+            return false;
+        }
+        bool DealComboSettingItemSelectChanged(ComboSettingItem combo, string Name, System.Action<int> action)
+        {
+            if (combo.Name == Name)
+            {
+                List<string> list = combo.Items as List<string>;
+                if (list != null && combo.SelectIndex >= 0 && combo.SelectIndex < list.Count)
+                {
+                    if (action != null)
+                    {
+                        action(combo.SelectIndex);
+                    }
+                }
+                return true;
+            }
+            return false;
+        }
+        bool DealComboSettingItemSelectChanged(ComboSettingItem combo, string Name, System.Action<int, bool> action)
+        {
+            if (combo.Name == Name)
+            {
+                List<string> list = combo.Items as List<string>;
+                if (list != null && combo.SelectIndex >= 0 && combo.SelectIndex < list.Count)
+                {
+                    if (action != null)
+                    {
+                        // This overload always passes true as the second argument.
+                        action(combo.SelectIndex, true);
+                    }
+                }
+                return true;
+            }
+            return false;
+        }
+
+        bool DealComboMonitorSelectChanged(ComboSettingItem combo, string Name, System.Action<string> action)
+        {
+            if (combo.Name == Name)
+            {
+                List<string> list = combo.Items as List<string>;
+                if (list == null || combo.SelectIndex < 0 || combo.SelectIndex >= list.Count) return true;
+                if (action != null)
+                {
+                    // Passes the index and the text joined by '_'; index 1 with item "B" gives
+                    // "1_B".
+                    action(combo.SelectIndex + "_" + list[combo.SelectIndex]);
+                }
+                return true;
+            }
+            return false;
+        }
+
+        bool DealComboSettingItemSelectChanged(ComboSettingItem combo, string Name, System.Action<string> action)
+        {
+            if (combo.Name == Name)
+            {
+                List<string> list = combo.Items as List<string>;
+                if (list != null && combo.SelectIndex >= 0 && combo.SelectIndex < list.Count)
+                {
+                    if (action != null)
+                    {
+                        action(list[combo.SelectIndex]);
+                    }
+                }
+                return true;
+            }
+            return false;
+        }
+        private bool IsSelectedVirtualCamera() //模拟摄像头
+        {
+            return true;
+        }
+        void OnCodecTypeSelectChanged(int index, bool bManul)
+        {
+        }
+        void OnFrameRateSelectChanged(int itemIndex)
+        {
+        }
+        void OnMouseClickEnabledChkBoxChecked(bool isChecked)
+        {
+        }
+        void OnShowKeyboardClickEnabledChkBoxChecked(bool isChecked)
+        {
+        }
+        void OnFlipHorizontalChkBoxChecked(bool isChecked)
+        {
+        }
+
+        private void SetShowKeyboardClickWindow(bool isShow)
+        {
+            if (isShow)
+            {
+                showKeyboardWindow.HookStart();
+                // Owner stays null so the window is not tied to another window's minimize and
+                // close.
+                showKeyboardWindow.Owner = null;
+                if (!showKeyboardWindow.IsVisible)
+                    showKeyboardWindow.Show();
+            }
+            else
+            {
+                // Turning the option off only stops the hook; the window's visibility is left
+                // unchanged here.
+                showKeyboardWindow.HookStop();
+                showKeyboardWindow.Owner = null;
+            }
+        }
+        private void SetSetupInfo(CameraSetupInfo setupInfo)
+        {
+            if (setupInfo.Handle == MainModel.FULLSCREEN_HANDLE)
+            {
+                // If no monitor matches the identifier, the rect keeps its default-constructed
+                // values.
+                CaptureRect rect = new CaptureRect();
+                foreach (MonitorInfo info in CaptureManager.EnumerateMoniter())
+                {
+                    if (info.mIdentifer.Equals(setupInfo.MonitorIdentifer))
+                    {
+                        rect.top = info.mRect.top;
+                        rect.bottom = info.mRect.bottom;
+                        rect.left = info.mRect.left;
+                        rect.right = info.mRect.right;
+                        break;
+                    }
+                }
+                setupInfo.CapRect = new CaptureRect(rect.top, rect.bottom, rect.left, rect.right);
+            }
+            else if (setupInfo.Handle == MainModel.COSTUM_HANDLE)
+            {
+                // Converts the screen-shot rect from WPF units to pixels: each edge times scale
+                // times DPI/96. Example: Left 100, ScaleX 1 and DpiX 144 give 150. Top and bottom
+                // use the Y factors, left and right the X factors. Convert.ToInt32 rounds to the
+                // nearest integer.
+                setupInfo.CapRect = new CaptureRect(Convert.ToInt32(_screenShotSettingItem.Rect.Top * Settings.Instance.ScaleY * (Settings.Instance.DpiY / 96f)),
+                    Convert.ToInt32(_screenShotSettingItem.Rect.Bottom * Settings.Instance.ScaleY * (Settings.Instance.DpiY / 96f)),
+                    Convert.ToInt32(_screenShotSettingItem.Rect.Left * Settings.Instance.ScaleX * (Settings.Instance.DpiX / 96f)),
+                    Convert.ToInt32(_screenShotSettingItem.Rect.Right * Settings.Instance.ScaleX * (Settings.Instance.DpiX / 96f)));
+            }
+        }
+        void OnAntiFlickerSelectChanged(int itemIndex)
+        {
+        }
+        void OnCaptureWindowDestroyed()
+        {
+        }
+        void OnMoniterChanged(string monitor)
+        {
+        }
+        void OnCaptureWindowChanged(int itemIndex)
+        {
+        }
+        void RefreshAudioVolumeSlider(String audioId)
+        {
+        }
+        void OnAudioSourceChanged(String AudioSourceName)
+        {
+        }
+        void OnResolutionChanged(String resolution)
+        {
+        }
+
+        private void OnDetectButtonClicked()
+        {
+            // No latency detection while recording.
+            if (MainModel.Instance.IsRecord) return;
+            AdjustWindow adjust = new AdjustWindow();
+            adjust.ShowDialog();
+            // A negative result means no usable measurement, and the setting stays as it was.
+            if (adjust.OcrLatency < 0)
+            {
+                return;
+            }
+            // Turns the measured latency into a step index by dividing by FRAME_LENGTH, capped at
+            // 10. Example: 95 gives 3; 400 gives 13, then 10.
+            int latency = Convert.ToInt32(adjust.OcrLatency / FRAME_LENGTH);
+            latency = Math.Min(latency, 10);
+            OnVideoLatencySelectChanged(latency);
+            foreach (SettingItemBase item in _settingsList)
+            {
+                if (item.Name == SettingItem_VideoLatency)
+                {
+                    (item as LatencyItem).SelectIndex = latency;
+                    break;
+                }
+            }
+        }
+
+        private void resetButton_Click(object sender, RoutedEventArgs e)
+        {
+            Button button = sender as Button;
+            if (button == null) return;
+            // One handler serves all three reset buttons and tells them apart by x:Name. A button
+            // renamed in XAML falls through every branch and resets nothing.
+            if (button.Name == "resetButton")
+            {
+                foreach (SettingItemBase attr in _colorSettingsList)
+                {
+                    // Only slider items have a default to return to; other item types are left as
+                    // they are.
+                    if (attr is TitleSliderSettingItem)
+                    {
+                        (attr as TitleSliderSettingItem).CurValue = (attr as TitleSliderSettingItem).DefaultValue;
+                    }
+                }
+            }
+            else if(button.Name == "controlResetButton")
+            {
+                foreach (SettingItemBase attr in _controlSettingList)
+                {
+                    if (attr is TitleSliderSettingItem)
+                    {
+                        (attr as TitleSliderSettingItem).CurValue = (attr as TitleSliderSettingItem).DefaultValue;
+                    }
+                }
+            }
+            else if(button.Name == "stickersResetButton")
+            {
+                // The flag is set before SelectedFilter changes, so it already holds when the
+                // change notification fires.
+                _userUnselectedFilter = true;
+                SelectedFilter = null;
+            }
+        }
+
+        private SettingItemBase FindSettingItemByName(List<SettingItemBase> list, string name)
+        {
+            return list.Find(i => i.Name == name); 
+        }
+
+        /// <summary>
+        /// 设置显示按键提示框的位置
+        /// </summary>
+        private void SetShowKeyBoardWindowLocation()
+        {
+            System.Windows.Rect rect = _screenShotSettingItem.Rect;
+            showKeyboardWindow.SetLocation(rect.Left, rect.Bottom, rect.Width, rect.Height);
+        }
+
+        /// <summary>
+        /// Builds the full sticker list in this order: import button, then stickers from the config
+        /// (or the sample set on first start), then new stickers from pack folders. It ends by
+        /// refreshing the current view.
+        /// </summary>
+        private void LoadStickers()
+        {
+            // The list is cleared and rebuilt, so this can run again, as it does after Delete All.
+            // The import button is always entry 0, which RefreshARStickers and
+            // CanExecuteDeleteAllStickerCommand rely on.
+            _allFiltersSettingList.Clear();
+            String exedir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            _allFiltersSettingList.Add(new AddFilterSettingItem());
+
+            if (FilterConfigureUtils.Instance.FilterItems != null && FilterConfigureUtils.Instance.FilterItems.Count != 0)
+            {
+                foreach (var item in FilterConfigureUtils.Instance.FilterItems)
+                {
+                    // Config entries whose file is gone are skipped but stay in the config.
+                    if (!System.IO.File.Exists(item.FilePath)) continue;
+                    FilterSettingItem sitem = new FilterSettingItem(item.FilePath, System.IO.Path.GetFileName(item.FilePath));
+                    sitem.FacePosition = item.Position;
+                    sitem.RecordPositionX = item.RecordPositionX;
+                    sitem.RecordPositionY = item.RecordPositionY;
+                    sitem.RecordWidth = item.RecordWidth;
+                    sitem.RecordHeight = item.RecordHeight;
+                    sitem.Categories = item.Categories;
+                    sitem.IsSampleFilter = item.IsSampleFilter;
+                    sitem.PropertyChanged += PropertyChanged;
+                    _allFiltersSettingList.Add(sitem);
+                }
+                
+            }//第一次启动  添加示例滤镜
+            else
+            {
+                // An empty or missing config counts as first start. The sample set is then written
+                // into the config, so later starts take the branch above.
+                LoadStickersAsFirstTime();
+            }
+            //加载解码包  每次都加载 可能有些包过期
+            String allFiltersDir = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Cyrofen AR Stickers");
+            if (System.IO.Directory.Exists(allFiltersDir))
+            {
+                DirectoryInfo di2 = new DirectoryInfo(allFiltersDir);
+                foreach (DirectoryInfo di in di2.GetDirectories())
+                {
+                    // Each pack is described per UI culture, with en-US as the fallback when the
+                    // culture has no file. A pack with neither file is skipped.
+                    string configPath = System.IO.Path.Combine(di.FullName, Thread.CurrentThread.CurrentUICulture.Name, "ARStickers.xml");
+                    if (!System.IO.File.Exists(configPath))
+                    {
+                        configPath = System.IO.Path.Combine(di.FullName, "en-US", "ARStickers.xml");
+                    }
+                    if (System.IO.File.Exists(configPath))
+                    {
+                        List<FilterItem> filterItems2 = FilterConfigureUtils.LoadFilters(configPath, di.FullName);
+                        if (filterItems2 == null) continue;
+                        for (int i = 0; i < filterItems2.Count; i++)
+                        {
+                            FilterItem filter = filterItems2[i];
+                            // A sticker whose path is already loaded is skipped, so each pack
+                            // sticker enters the config only once.
+                            int findindex = _allFiltersSettingList.FindIndex(o => o.FilePath == filter.FilePath);
+                            if (findindex != -1) continue;
+                            // Everything from a pack is treated as a sample sticker, whatever its
+                            // own entry says.
+                            filter.IsSampleFilter = true;
+                            FilterSettingItem sitem = new FilterSettingItem(filter.FilePath, System.IO.Path.GetFileName(filter.FilePath));
+                            sitem.FacePosition = filter.Position;
+                            sitem.RecordPositionX = filter.RecordPositionX;
+                            sitem.RecordPositionY = filter.RecordPositionY;
+                            sitem.RecordWidth = filter.RecordWidth;
+                            sitem.RecordHeight = filter.RecordHeight;
+                            sitem.Categories = filter.Categories;
+                            sitem.IsSampleFilter = filter.IsSampleFilter;
+                            sitem.DisplayName = filter.DisplayName;
+                            sitem.PropertyChanged += PropertyChanged;
+                            _allFiltersSettingList.Add(sitem);
+                            FilterConfigureUtils.Instance.AddFilter(filter);
+                        }
+                        // Saved once per pack, after all its new stickers are added.
+                        FilterConfigureUtils.Instance.SaveXML();
+                    }
+                }
+            }
+
+            RefreshARStickers(ARStickers);
+        }
+
+        /// <summary>
+        /// Loads the sample stickers from the SampleFilters folder next to the executable. Without
+        /// that folder nothing is loaded.
+        /// </summary>
+        private void LoadStickersAsFirstTime()
+        {
+            String exedir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            String resourcePath = System.IO.Path.Combine(exedir, "SampleFilters");
+            String configPath = System.IO.Path.Combine(exedir, Thread.CurrentThread.CurrentUICulture.Name, "ARStickers.xml");
+            //判断是否存在配置文件，若没有则去en-US文件夹下寻找
+            if (System.IO.Directory.Exists(resourcePath))
+            {
+                // The en-US fallback is not checked for existence. A missing file is left to
+                // LoadFilters, and a null result loads nothing.
+                if (!System.IO.File.Exists(configPath))
+                {
+                    configPath = System.IO.Path.Combine(exedir, "en-US", "ARStickers.xml");
+                }
+                List<FilterItem> filterItems2 = FilterConfigureUtils.LoadFilters(configPath, resourcePath);
+                if (filterItems2 != null)
+                {
+                    foreach (FilterItem item in filterItems2)
+                    {
+                        FilterSettingItem sitem = new FilterSettingItem(item.FilePath, System.IO.Path.GetFileName(item.FilePath));
+                        sitem.FacePosition = item.Position;
+                        sitem.RecordPositionX = item.RecordPositionX;
+                        sitem.RecordPositionY = item.RecordPositionY;
+                        sitem.RecordWidth = item.RecordWidth;
+                        sitem.RecordHeight = item.RecordHeight;
+                        sitem.Categories = item.Categories;
+                        sitem.IsSampleFilter = item.IsSampleFilter;
+                        sitem.DisplayName = item.DisplayName;
+                        sitem.PropertyChanged += PropertyChanged;
+                        _allFiltersSettingList.Add(sitem);
+                        FilterConfigureUtils.Instance.AddFilter(item);
+                    }
+                    FilterConfigureUtils.Instance.SaveXML();
+                }
+            }
+        }
+
+        public void RefreshAudioList()
+        {
+            SettingItemBase temp = FindSettingItemByName(_settingsList, SettingItem_AudioSource);
+            var audioSetting = temp as ComboSettingItem;
+            if (audioSetting == null)
+                return;
+            List<String> items = FillAudioSource();
+            audioSetting.Items = items;
+        }
+
+        public ARStickersCategories ARStickers
+        {
+            get { return _aRStickers; }
+            set
+            {
+                // Setting the category already shown does not rebuild the list.
+                if (_aRStickers != value)
+                {
+                    _aRStickers = value;
+                    OnPropertyChanged("ARStickers");
+                    RefreshARStickers(value);
+                }
+            }
+        }
+
+        public Boolean IsShowARStickersTextPanel
+        {
+            get { return _isShowARStickersTextPanel; }
+            set
+            {
+                if(_isShowARStickersTextPanel != value)
+                {
+                    _isShowARStickersTextPanel = value;
+                    OnPropertyChanged("IsShowARStickersTextPanel");
+                    if(value)
+                    {
+                        // FindResource throws for a missing key; the null check only catches a
+                        // resource that is not a Storyboard. The storyboard sets Visibility with a
+                        // zero-time key frame, and the held animation value overrides the
+                        // Visibility set in XAML.
+                        Storyboard showARStickersTextPanel = FindResource("OnShowARStickersTextPanel") as Storyboard;
+                        if (showARStickersTextPanel != null) showARStickersTextPanel.Begin();
+                    }
+                    else
+                    {
+                        Storyboard hideARStickersTextPanel = FindResource("OnHideARStickersTextPanel") as Storyboard;
+                        if (hideARStickersTextPanel != null) hideARStickersTextPanel.Begin();
+                    }
+                }
+            }
+        }
+
+        private void RefreshARStickers(ARStickersCategories categories)
+        {
+            
+            if(categories == ARStickersCategories.All)
+            {
+                _filtersSettingList = new ObservableCollection<FilterSettingItem>(_allFiltersSettingList);
+            }
+            else
+            {
+                // A sticker shows under a category only if it carries every bit of it, so
+                // Hats|MyFavorites appears under both Hats and My Favorites. Each call builds a
+                // new collection, and the list picks it up only through the notification below.
+                _filtersSettingList = new ObservableCollection<FilterSettingItem>(_allFiltersSettingList.FindAll(x=>(x.Categories & categories) == categories));
+                // Category views get a fresh import button at the front. The All view reuses the
+                // one LoadStickers put at index 0.
+                _filtersSettingList.Insert(0, new AddFilterSettingItem());
+            }
+            OnPropertyChanged("FiltersSettingList");
+        }
+
+        private void FiltersButton_Click(object sender, RoutedEventArgs e)
+        {
+            // A click on any sticker counts as a fresh user action; only an explicit clear sets
+            // the flag again.
+            _userUnselectedFilter = false;
+            object data = (sender as Button).DataContext;
+            if(data is AddFilterSettingItem)
+            {
+                using (System.Windows.Forms.OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog())
+                {
+                    dlg.Filter = @"Png files (*.png)|*.png";
+                    dlg.ValidateNames = false;
+                    if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    {
+                        ImportFilterDialog wnd = new ImportFilterDialog();
+                        wnd.FilePath = dlg.FileName;
+                        if (wnd.ShowDialog() == true)
+                        {
+                            var now = DateTime.Now;
+                            // The copy is named "filter_" plus the date, hour and minute, and six
+                            // fractional-second digits. File.Copy overwrites a file that already
+                            // has that name.
+                            String copypath = System.IO.Path.Combine(FilterConfigureUtils.Instance.FilterFolder, "filter_" +
+                                now.ToString("yyyyMMdd_HHmm_ffffff") + ".png");
+                            System.IO.File.Copy(wnd.FilePath, copypath, true);
+                            // The new sticker takes the category currently shown, so it appears in
+                            // that view after the refresh.
+                            FilterItem item = new FilterItem()
+                            {
+                                SavedTime = now,
+                                FilePath = copypath,
+                                Position = wnd.FacePosition,
+                                RecordPositionX = wnd.RecordPositionX,
+                                RecordPositionY = wnd.RecordPositionY,
+                                RecordWidth = wnd.RecordWidth,
+                                RecordHeight = wnd.RecordHeight,
+                                Categories = this.ARStickers,
+                                IsSampleFilter = false,
+                                DisplayName =System.IO.Path.GetFileNameWithoutExtension(wnd.FilePath),
+                                FilterVersion = FilterConfigureUtils.CurrentARFilterVersion
+                            };
+                            FilterConfigureUtils.Instance.InsertItem(0, item);
+                            FilterSettingItem sitem = new FilterSettingItem(item.FilePath, System.IO.Path.GetFileName(item.FilePath));
+                            sitem.FacePosition = item.Position;
+                            sitem.RecordHeight = item.RecordHeight;
+                            sitem.RecordWidth = item.RecordWidth;
+                            sitem.RecordPositionX = item.RecordPositionX;
+                            sitem.RecordPositionY = item.RecordPositionY;
+                            sitem.RecordPositionY = item.RecordPositionY;
+                            sitem.Categories = item.Categories;
+                            sitem.IsSampleFilter = item.IsSampleFilter;
+                            sitem.DisplayName = item.DisplayName;
+                            // Index 0 holds the import button, so a new sticker goes right behind
+                            // it. The config gets it at its front instead.
+                            _allFiltersSettingList.Insert(1, sitem);
+                            RefreshARStickers(ARStickers);
+
+                            if (Settings.Instance.StartType == StartType.SuperMode)
+                            {
+                                // The super-mode copy keeps the original file name, and its record
+                                // stores only that name, relative to the super-mode folder.
+                                // Importing another file with the same name overwrites this copy.
+                                // There it is flagged as a sample.
+                                copypath = System.IO.Path.Combine(FilterConfigureUtils.SuperModeInstance.FilterFolder, System.IO.Path.GetFileName(wnd.FilePath));
+                                System.IO.File.Copy(wnd.FilePath, copypath, true);
+                                item = new FilterItem()
+                                {
+                                    SavedTime = DateTime.Now,
+                                    FilePath = System.IO.Path.GetFileName(copypath),
+                                    Position = wnd.FacePosition,
+                                    RecordPositionX = wnd.RecordPositionX,
+                                    RecordPositionY = wnd.RecordPositionY,
+                                    RecordWidth = wnd.RecordWidth,
+                                    RecordHeight = wnd.RecordHeight,
+                                    Categories = this.ARStickers,
+                                    IsSampleFilter = true,
+                                    DisplayName = System.IO.Path.GetFileNameWithoutExtension(wnd.FilePath),
+                                    FilterVersion = FilterConfigureUtils.CurrentARFilterVersion
+                                };
+                                FilterConfigureUtils.SuperModeInstance.AddItem(item);
+                            }
+                            SelectedFilter = sitem;
+                            FiltersListBox.ScrollIntoView(SelectedFilter);      //保证所选二级滤镜始终保持在可视区域内
+                        }
+                    }
+                }
+            }
+            else
+            {
+                // Clicking the already selected sticker again clears the selection.
+                if(data!= _selectedFilter)
+                {
+                    SelectedFilter = (sender as Button).DataContext;
+                }
+                else //取消选中
+                {
+                    _userUnselectedFilter = true;
+                    SelectedFilter = null;
+                }
+            }
+        }
+
+        private void FilterButton_MouseEnter(object sender, MouseEventArgs e)
+        {
+            object data = (sender as Button).DataContext;
+            AddFilterSettingItem sitem = data as AddFilterSettingItem;
+            if (sitem != null)
+            {
+                sitem.SetButtonHover();
+            }
+        }
+
+        private void FilterButton_MouseLeave(object sender, MouseEventArgs e)
+        {
+            object data = (sender as Button).DataContext;
+            AddFilterSettingItem sitem = data as AddFilterSettingItem;
+            if (sitem != null)
+            {
+                sitem.SetButtonDefault();
+            }
+        }
+        private void FilterButton_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            Button btn = sender as Button;
+            if (btn == null) return;
+            object data = btn.DataContext;
+            if (data is AddFilterSettingItem)
+            {
+                // Handling the event keeps the right-click from going further. The flag makes
+                // FiltersListBox_ContextMenuOpening cancel the menu, so the import button gets no
+                // Delete or Favorites menu.
+                _showARStickersContentMenu = false;
+                e.Handled = true;
+            }
+            else
+            {
+                _showARStickersContentMenu = true;
+            }
+        }
+        private void FiltersListBox_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            // The flag keeps its value from the last right-click on a button, so a menu opened
+            // elsewhere in the list follows that earlier decision.
+            if (!_showARStickersContentMenu) e.Handled = true;
+        }
+        private void ARStickersCategories_Click(object sender, RoutedEventArgs e)
+        {
+            StateButton btn = sender as StateButton;
+            if (btn == null) return;
+            switch(btn.Name)
+            {
+                case "ARStickersMyFavorites":
+                case "ARStickersMyFavoritesIcon":
+                    ARStickers = ARStickersCategories.MyFavorites;
+                    break;
+                case "ARStickersAll":
+                case "ARStickersAllIcon":
+                    ARStickers = ARStickersCategories.All;
+                    break;
+                case "ARStickersAccessories":
+                case "ARStickersAccessoriesIcon":
+                    ARStickers = ARStickersCategories.Accessories;
+                    break;
+                case "ARStickersAnimals":
+                case "ARStickersAnimalsIcon":
+                    ARStickers = ARStickersCategories.Animals;
+                    break;
+                case "ARStickersGlasses":
+                case "ARStickersGlassesIcon":
+                    ARStickers = ARStickersCategories.Glasses;
+                    break;
+                case "ARStickersHats":
+                case "ARStickersHatsIcon":
+                    ARStickers = ARStickersCategories.Hats;
+                    break;
+                case "ARStickersMouth":
+                case "ARStickersMouthIcon":
+                    ARStickers = ARStickersCategories.Mouth;
+                    break;
+            }
+        }
+
+        private void ShowARStickersTextButton_Click(object sender, RoutedEventArgs e)
+        {
+            IsShowARStickersTextPanel = !IsShowARStickersTextPanel;
+        }
+
+        public ModelCommand DeleteStickerCommand
+        {
+            get
+            {
+                // The command is created on first read and reused after that.
+                if (_deleteStickerCommand == null)
+                {
+                    _deleteStickerCommand = new ModelCommand(ExecuteSDeleteStickerCommandAction, CanExecuteDeleteStickerCommand);
+                }
+                return _deleteStickerCommand as ModelCommand;
+            }
+        }
+
+        private Boolean CanExecuteDeleteStickerCommand(object arg)
+        {
+            // && binds tighter than ||, so this reads: a selection exists and it is either a user
+            // sticker, or a favorite while the My Favorites view is shown. A sample sticker can
+            // therefore only lose its favorite mark, and only from that view.
+            return (SelectedFilter != null &&
+                (!_selectedFilter.IsSampleFilter
+                || (_selectedFilter.Categories & ARStickersCategories.MyFavorites) == ARStickersCategories.MyFavorites
+                && this.ARStickers == ARStickersCategories.MyFavorites));
+        }
+        private void ExecuteSDeleteStickerCommandAction(object obj)
+        {
+            if (SelectedFilter != null)
+            {
+                FilterSettingItem sitem = (SelectedFilter) as FilterSettingItem;
+                if (sitem != null)
+                {
+                    // Deletion acts only while the AR Stickers tab is selected.
+                    if (settingTab.SelectedItem == filtersSettingItem)
+                    {
+                        // An exact category match, or the All view, removes the sticker outright.
+                        // Otherwise XOR clears the current view's bits; the sticker was shown in
+                        // this view, so it holds all of them. Example: Hats|MyFavorites deleted
+                        // from My Favorites becomes Hats.
+                        if ((_selectedFilter.Categories ^ ARStickers) == 0 || ARStickers == ARStickersCategories.All)
+                        {
+                            
+                            // A pack sticker removed from the config comes back at the next
+                            // LoadStickers while its pack folder still holds it, because the
+                            // duplicate check there only looks at paths already loaded.
+                            FilterConfigureUtils.Instance.RemoveFilter(sitem.FilePath);
+                            _allFiltersSettingList.Remove(_selectedFilter);
+                        }
+                        else
+                        {
+                            // The config record is replaced by a copy carrying the reduced
+                            // categories. The saved time is kept from the old record.
+                            int itemIndex = FilterConfigureUtils.Instance.FilterItems.FindIndex(o => o.FilePath == this._selectedFilter.FilePath);
+                            if (itemIndex != -1)
+                            {
+                                FilterItem item = new FilterItem()
+                                {
+                                    SavedTime = FilterConfigureUtils.Instance.FilterItems[itemIndex].SavedTime,
+                                    FilePath = _selectedFilter.FilePath,
+                                    Position = this._selectedFilter.FacePosition,
+                                    RecordPositionX = _selectedFilter.RecordPositionX,
+                                    RecordPositionY = _selectedFilter.RecordPositionY,
+                                    RecordWidth = _selectedFilter.RecordWidth,
+                                    RecordHeight = _selectedFilter.RecordHeight,
+                                    Categories = _selectedFilter.Categories ^ ARStickers,
+                                    IsSampleFilter = _selectedFilter.IsSampleFilter,
+                                    FilterVersion = FilterConfigureUtils.CurrentARFilterVersion
+                                };
+                                FilterConfigureUtils.Instance.RefreshFiler(itemIndex, item);
+                            }
+                            itemIndex = _allFiltersSettingList.FindIndex(o => o.FilePath == _selectedFilter.FilePath);
+                            if(itemIndex != -1)
+                            {
+                                _allFiltersSettingList[itemIndex].Categories = _selectedFilter.Categories ^ ARStickers;
+                            }
+                        }
+                        // Same order as in resetButton_Click: set the flag, then clear the
+                        // selection, then rebuild the shown list.
+                        _userUnselectedFilter = true;
+                        SelectedFilter = null;
+                        RefreshARStickers(ARStickers);
+                    }
+                }
+            }
+        }
+        public ModelCommand DeleteAllStickerCommand
+        {
+            get
+            {
+                if (_deleteAllStickerCommand == null)
+                {
+                    _deleteAllStickerCommand = new ModelCommand(ExecuteSDeleteAllStickerCommandAction, CanExecuteDeleteAllStickerCommand);
+                }
+                return _deleteAllStickerCommand as ModelCommand;
+            }
+        }
+        private Boolean CanExecuteDeleteAllStickerCommand(object arg)
+        {
+            bool bRet = false;
+            // Entry 0 of a category view is always the import button inserted by
+            // RefreshARStickers, so a count above one means at least one sticker.
+            if(ARStickers == ARStickersCategories.MyFavorites)  bRet = _filtersSettingList.Count > 1;     
+            else 
+            {
+                for (int i = 0; i < _filtersSettingList.Count; i++)
+                {
+                    // Outside My Favorites only user-imported stickers count. A view holding just
+                    // sample stickers and the import button leaves the command disabled.
+                    if (_filtersSettingList[i].IsSampleFilter == false && _filtersSettingList[i].IsImportButton == false)
+                    {
+                        bRet = true;
+                        break;
+                    }
+                }
+            }
+            return bRet;
+        }
+        /// <summary>
+        /// Delete All works on the current view only. All removes every user sticker; other views
+        /// remove or untag what they show.
+        /// </summary>
+        private void ExecuteSDeleteAllStickerCommandAction(object obj)
+        {
+            // In the All view every user sticker leaves the config. LoadStickers then rebuilds the
+            // list from scratch, keeping the import button and all sample stickers.
+            if (ARStickers == ARStickersCategories.All)
+            {
+                FilterConfigureUtils.Instance.FilterItems.RemoveAll(x=>!x.IsSampleFilter);
+                LoadStickers();
+            }
+            else
+            {
+                // The index advances only when an item stays; after RemoveAt the next item has
+                // moved into slot i.
+                for (int i = 0; i < _allFiltersSettingList.Count;)
+                {
+                    // Only items in the list now shown are touched. Sample stickers are touched
+                    // only in the My Favorites view, where they lose the favorite bit, or are
+                    // dropped if that was their only category.
+                    if(!_filtersSettingList.Contains(_allFiltersSettingList[i]) || _allFiltersSettingList[i].IsSampleFilter == true  && !(ARStickers == ARStickersCategories.MyFavorites)) 
+                    {
+                        i++;
+                        continue;
+                    }
+                    // The config index is looked up before RemoveAt, while
+                    // _allFiltersSettingList[i] still names this item.
+                    int itemIndex = FilterConfigureUtils.Instance.FilterItems.FindIndex(o => o.FilePath == _allFiltersSettingList[i].FilePath);
+                    if ((_allFiltersSettingList[i].Categories ^ ARStickers) == 0)
+                    {
+                        _allFiltersSettingList.RemoveAt(i);
+                        if (itemIndex != -1)
+                        {
+                            FilterConfigureUtils.Instance.FilterItems.RemoveAt(itemIndex);
+                        }
+                    }
+                    else
+                    {
+                        _allFiltersSettingList[i].Categories = _allFiltersSettingList[i].Categories ^ ARStickers;
+                        if (itemIndex != -1)
+                        {
+                            FilterItem item = new FilterItem()
+                            {
+                                SavedTime = FilterConfigureUtils.Instance.FilterItems[itemIndex].SavedTime,
+                                FilePath = _allFiltersSettingList[i].FilePath,
+                                Position = _allFiltersSettingList[i].FacePosition,
+                                RecordPositionX = _allFiltersSettingList[i].RecordPositionX,
+                                RecordPositionY = _allFiltersSettingList[i].RecordPositionY,
+                                RecordWidth = _allFiltersSettingList[i].RecordWidth,
+                                RecordHeight = _allFiltersSettingList[i].RecordHeight,
+                                Categories = _allFiltersSettingList[i].Categories,
+                                IsSampleFilter = _allFiltersSettingList[i].IsSampleFilter,
+                                FilterVersion = FilterConfigureUtils.CurrentARFilterVersion
+                            };
+                            FilterConfigureUtils.Instance.RefreshFiler(itemIndex, item);
+                        }
+                        i++;
+                    }
+                }
+                FilterConfigureUtils.Instance.SaveXML();
+                RefreshARStickers(ARStickers);
+            }
+            _userUnselectedFilter = true;
+            SelectedFilter = null;
+        }
+
+        public ModelCommand AddToMyFavoritesCommand
+        {
+            get
+            {
+                if (_addToMyFavoritesCommand == null)
+                {
+                    _addToMyFavoritesCommand = new ModelCommand(ExecuteAddToMyFavoritesCommandCommandAction, CanExecuteAddToMyFavoritesCommandCommand);
+                }
+                return _addToMyFavoritesCommand;
+            }
+        }
+
+        private Boolean CanExecuteAddToMyFavoritesCommandCommand(object arg)
+        {
+            bool bRet = false;
+            if (_selectedFilter != null)
+            {
+                // Offered only outside My Favorites, and only for stickers not yet marked
+                // favorite.
+                bRet = ARStickers != ARStickersCategories.MyFavorites
+                    && (_selectedFilter.Categories & ARStickersCategories.MyFavorites) != ARStickersCategories.MyFavorites;
+            }
+            return bRet;
+        }
+        private void ExecuteAddToMyFavoritesCommandCommandAction(object obj)
+        {
+            // The mark is written to the config record, the full-list entry and the selection.
+            // OR-ing the bit again changes nothing, so the last two may be the same object. The
+            // shown list is not rebuilt here.
+            int itemIndex = FilterConfigureUtils.Instance.FilterItems.FindIndex(o => o.FilePath == _selectedFilter.FilePath);
+            if (itemIndex != -1)
+            {
+                FilterItem item = new FilterItem()
+                {
+                    SavedTime = FilterConfigureUtils.Instance.FilterItems[itemIndex].SavedTime,
+                    FilePath = _selectedFilter.FilePath,
+                    Position = _selectedFilter.FacePosition,
+                    RecordPositionX = _selectedFilter.RecordPositionX,
+                    RecordPositionY = _selectedFilter.RecordPositionY,
+                    RecordWidth = _selectedFilter.RecordWidth,
+                    RecordHeight = _selectedFilter.RecordHeight,
+                    Categories = _selectedFilter.Categories | ARStickersCategories.MyFavorites,
+                    IsSampleFilter = _selectedFilter.IsSampleFilter,
+                    FilterVersion = FilterConfigureUtils.CurrentARFilterVersion
+                };
+                FilterConfigureUtils.Instance.RefreshFiler(itemIndex, item);
+            }
+            itemIndex = _allFiltersSettingList.FindIndex(o => o.FilePath == _selectedFilter.FilePath);
+            if (itemIndex != -1)
+            {
+                _allFiltersSettingList[itemIndex].Categories = _allFiltersSettingList[itemIndex].Categories | ARStickersCategories.MyFavorites;
+            }
+            _selectedFilter.Categories = _selectedFilter.Categories | ARStickersCategories.MyFavorites;
+        }
+    }
+}
