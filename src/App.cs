@@ -90,7 +90,7 @@ namespace MCLiveCapture
 
         private Window GetMainWindow()
         {
-            return MainWindow2_0.Instance;
+            return MCLiveCapture.MainWindow.Instance;
         }
 
         private bool _isInit = false;

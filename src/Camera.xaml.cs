@@ -1133,7 +1133,7 @@ namespace MCLiveCapture
         public void StartRecord(object obj)
         {
             // Unboxes the start time passed through ParameterizedThreadStart.
-            StartRecord(Convert.ToUInt64(obj), SmallWindow.IntelEncoder);
+            StartRecord(Convert.ToUInt64(obj), MainModel.IntelEncoder);
         }
 
         public void StartRecordAsync(ulong uTime)
@@ -1179,6 +1179,24 @@ namespace MCLiveCapture
                 SetupInfo.AudioInfo.Copy(info);
                 Audio_load(info.ID);
             }
+        }
+
+        /// <summary>
+        /// The kept video latency in ms, 0 when none is kept.
+        /// </summary>
+        public int GetLatency()
+        {
+            int latency = 0;
+            return ConfigureUtils.GetSourceLatency(ID, ref latency) ? latency : 0;
+        }
+
+        /// <summary>
+        /// Applies the video latency in ms to the source and keeps it.
+        /// </summary>
+        public void SetLatency(int latency)
+        {
+            CaptureManager.SetProperty(ID, PropertyID.Latency, latency, false);
+            ConfigureUtils.SetSourceLatency(ID, latency);
         }
 
         public void Notify(string property)

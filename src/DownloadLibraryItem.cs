@@ -2,7 +2,6 @@ using IPPCS;
 using System.Windows;
 using System.Windows.Interop;
 using Microsoft.Win32;
-using Common;
 
 namespace MCLiveCapture
 {

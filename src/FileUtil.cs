@@ -79,7 +79,7 @@ namespace MCLiveCapture
         /// </summary>
         public static void ShowWebcamOccupiedMessage()
         {
-            WarnWindow.ShowMessage(StringTranslator.GetString("WebcamOccupiedWarnMsg"), MainWindow2_0.Instance);
+            WarnWindow.ShowMessage(StringTranslator.GetString("WebcamOccupiedWarnMsg"), MainWindow.Instance);
         }
         /// <summary>
         /// 弹窗提示超过接入数量限制
@@ -99,7 +99,7 @@ namespace MCLiveCapture
 
         public static void ShowWarningMessage(string folder)
         {
-            WarnWindow.ShowMessage(StringTranslator.GetString("donthavepermission1") + "\r\n" + folder + "\r\n" + StringTranslator.GetString("donthavepermission2"), MainWindow2_0.Instance);
+            WarnWindow.ShowMessage(StringTranslator.GetString("donthavepermission1") + "\r\n" + folder + "\r\n" + StringTranslator.GetString("donthavepermission2"), MainWindow.Instance);
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace MCLiveCapture
             }
 
             string maxLengthDeviceName = name;
-            foreach (MCLiveCaptureDeviceInfo device in MainModel.Instance.Devices)
+            foreach (Camera device in Camera.Enum())
             {
                 if (device.DisplayName.Length > maxLengthDeviceName.Length)
                 {

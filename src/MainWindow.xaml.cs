@@ -1,7 +1,5 @@
 using Capture;
-using ConfigurationSpace;
 using MCLiveCapture.Controls;
-using PerformanceTest;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

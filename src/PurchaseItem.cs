@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Interop;
 using Microsoft.Win32;
-using Common;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;

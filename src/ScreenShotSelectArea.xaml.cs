@@ -256,7 +256,7 @@ namespace MCLiveCapture
             // The pressed button decides which edge moves. The start point is the origin for every
             // delta in the drag.
             _dragButton = mouseDown;
-            _startPoint = ScreenShotWindow.GetCursorPoint();
+            _startPoint = MonitorManager.GetCursorPoint();
             _isDrag = true;
         }
 
@@ -291,7 +291,7 @@ namespace MCLiveCapture
             }
 
             //获取当前的鼠标位置
-            Point cursorPoint = ScreenShotWindow.GetCursorPoint();
+            Point cursorPoint = MonitorManager.GetCursorPoint();
 
             //计算得到新的区域
             Rect newRect = new Rect();

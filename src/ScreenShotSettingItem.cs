@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Threading;
-using System.Windows.Operation.Model;
-using System.Windows.Operation.Common;
 using System.Windows.Forms;
 using MCLiveCapture.Controls;
 
@@ -73,7 +71,7 @@ namespace MCLiveCapture
                 SettingRectChagned(FULLSCREEN_HANDLE, _rect);
         }
 
-        public void CaptureInfoChanged(MCLiveCaptureDevice device)
+        public void CaptureInfoChanged(Camera device)
         {
             if (device.SetupInfo.Handle == FULLSCREEN_HANDLE)
                 ProcessFullScreen(device.SetupInfo.Handle);

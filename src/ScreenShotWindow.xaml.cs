@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using MCLiveCapture.Common;
 using Capture;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
@@ -510,7 +509,7 @@ namespace MCLiveCapture
         {
             _isSelectMode = true;
             // The main window is minimised so it does not cover the screen being selected.
-            MainWindow2_0.Instance.WindowState = WindowState.Minimized;
+            MainWindow.Instance.WindowState = WindowState.Minimized;
             SelectGrid.Visibility = Visibility.Hidden;
             var bursh = new SolidColorBrush();
             // An alpha of 100 out of 255 dims the screen while leaving it visible.
@@ -535,7 +534,7 @@ namespace MCLiveCapture
             MaskCanvas.Clip = null;
             lineGrid.Visibility = Visibility.Hidden;
             MaskCanvas.Visibility = Visibility.Hidden;
-            MainWindow2_0.Instance.WindowState = WindowState.Normal;
+            MainWindow.Instance.WindowState = WindowState.Normal;
         }
         #endregion
         public void OnDataContextPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -357,4 +357,142 @@ namespace MCLiveCapture
         }
     }
 
+    /// <summary>
+    /// Image control (brightness, zoom, ...) shown as a slider with an Auto button. AutoButtonState
+    /// is 1 for manual and 2 for auto; the slider can be dragged only in manual mode and when the
+    /// control can be set by hand (CanDrag).
+    /// </summary>
+    class TitleSliderSettingItem : SettingItemBase
+    {
+        int _curValue = 0;
+        int _autoButtonState = 1;
+        bool _canAuto = false;
+        bool _canDrag = true;
+        bool _dragEnable = true;
+
+        public TitleSliderSettingItem(string name, int curValue, int defaultValue, bool canAuto, bool canDrag, bool isAuto)
+            : base(name)
+        {
+            _curValue = curValue;
+            base.DefaultValue = defaultValue;
+            _canAuto = canAuto;
+            _canDrag = canDrag;
+            _autoButtonState = isAuto ? 2 : 1;
+            _dragEnable = canDrag && !isAuto;
+        }
+
+        /// <summary>
+        /// The value Reset returns to, as an int (the base keeps it as an object).
+        /// </summary>
+        public new int DefaultValue
+        {
+            get { return (int)base.DefaultValue; }
+        }
+
+        /// <summary>
+        /// The control's current value.
+        /// </summary>
+        public int CurValue
+        {
+            get { return _curValue; }
+            set
+            {
+                if (_curValue != value)
+                {
+                    _curValue = value;
+                    OnPropertyChanged("CurValue");
+                }
+            }
+        }
+
+        /// <summary>
+        /// 1: manual, 2: auto.
+        /// </summary>
+        public int AutoButtonState
+        {
+            get { return _autoButtonState; }
+            set
+            {
+                if (_autoButtonState != value)
+                {
+                    _autoButtonState = value;
+                    OnPropertyChanged("AutoButtonState");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the device can set this control automatically.
+        /// </summary>
+        public bool CanAuto
+        {
+            get { return _canAuto; }
+        }
+
+        /// <summary>
+        /// Whether the control can be set by hand.
+        /// </summary>
+        public bool CanDrag
+        {
+            get { return _canDrag; }
+        }
+
+        /// <summary>
+        /// Whether the slider can be dragged now.
+        /// </summary>
+        public bool DragEnable
+        {
+            get { return _dragEnable; }
+            set
+            {
+                if (_dragEnable != value)
+                {
+                    _dragEnable = value;
+                    OnPropertyChanged("DragEnable");
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Video latency choice; its Detect button reports "DetectButtonClicked" through Notify.
+    /// </summary>
+    class LatencyItem : ComboSettingItem
+    {
+        public LatencyItem(string name, string title, List<string> items, int selectIndex, double headWidth)
+            : base(name, title, items, selectIndex, headWidth)
+        {
+        }
+    }
+
+    /// <summary>
+    /// On/off setting shown as a check box, such as mouse click animation.
+    /// </summary>
+    class NormalCheckBoxItem : SettingItemBase
+    {
+        bool _isChecked = false;
+
+        public NormalCheckBoxItem(string name, bool isChecked)
+            : base(name)
+        {
+            _isChecked = isChecked;
+        }
+
+        /// <summary>
+        /// Whether the setting is on.
+        /// </summary>
+        public bool IsChecked
+        {
+            get { return _isChecked; }
+            set
+            {
+                if (_isChecked != value)
+                {
+                    _isChecked = value;
+                    OnPropertyChanged("IsChecked");
+                }
+            }
+        }
+    }
+
 }

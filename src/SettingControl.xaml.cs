@@ -13,7 +13,6 @@ using System.Threading;
 using System.Windows.Input;
 using IPPCS;
 using System.Windows.Media.Animation;
-using ApplicationInfoLib;
 
 namespace MCLiveCapture
 {
@@ -428,7 +427,7 @@ namespace MCLiveCapture
         }
         private void SetSetupInfo(CameraSetupInfo setupInfo)
         {
-            if (setupInfo.Handle == MainModel.FULLSCREEN_HANDLE)
+            if (setupInfo.Handle == MainWindow.FULLSCREEN_HANDLE)
             {
                 // If no monitor matches the identifier, the rect keeps its default-constructed
                 // values.
@@ -446,7 +445,7 @@ namespace MCLiveCapture
                 }
                 setupInfo.CapRect = new CaptureRect(rect.top, rect.bottom, rect.left, rect.right);
             }
-            else if (setupInfo.Handle == MainModel.COSTUM_HANDLE)
+            else if (setupInfo.Handle == MainWindow.COSTUM_HANDLE)
             {
                 // Converts the screen-shot rect from WPF units to pixels: each edge times scale
                 // times DPI/96. Example: Left 100, ScaleX 1 and DpiX 144 give 150. Top and bottom
@@ -483,7 +482,7 @@ namespace MCLiveCapture
         private void OnDetectButtonClicked()
         {
             // No latency detection while recording.
-            if (MainModel.Instance.IsRecord) return;
+            if (SmallWindow.Instance.IsRecord) return;
             AdjustWindow adjust = new AdjustWindow();
             adjust.ShowDialog();
             // A negative result means no usable measurement, and the setting stays as it was.

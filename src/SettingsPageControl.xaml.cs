@@ -68,14 +68,14 @@ namespace MCLiveCapture
             // branch runs and the model keeps its previous name.
             if (!FileUtil.IslegalFilePath(ProjectNameTextBox.Text.TrimStart(' ')))  //项目名包含非法字符
             {
-                mainModel.RefreshProjectName();
-                WarnWindow.ShowMessage(StringTranslator.GetString("SettingsPage_ProjectNameInvalid"), MainWindow2_0.Instance);
+                Settings.Instance.RefreshProjectName();
+                WarnWindow.ShowMessage(StringTranslator.GetString("SettingsPage_ProjectNameInvalid"), MainWindow.Instance);
             }
             else if (FileUtil.IsProjectNameLenthLegal(ProjectNameTextBox.Text, null))
             {
                 
                 // Only leading spaces are stripped; trailing spaces are kept in the stored name.
-                mainModel.ProjectName = ProjectNameTextBox.Text.TrimStart(' ');
+                Settings.Instance.ProjectName = ProjectNameTextBox.Text.TrimStart(' ');
             }
         }
 
@@ -120,7 +120,7 @@ namespace MCLiveCapture
             // Rooting at My Computer lets any drive be chosen, and the current store path is
             // preselected.
             fbd.RootFolder = Environment.SpecialFolder.MyComputer;
-            fbd.SelectedPath = mainModel.VideoStorePath;
+            fbd.SelectedPath = Settings.Instance.VideoStorePath;
 
             if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
@@ -144,7 +144,7 @@ namespace MCLiveCapture
                 // Only the SaveToForder button updates the store path, and only if the path length
                 // is accepted.
                 if (button.Name == "SaveToForder" && FileUtil.IsVideoStorePathLenthLegal(path))
-                    mainModel.VideoStorePath = path;
+                    Settings.Instance.VideoStorePath = path;
             }
             mainModel.IsSettingsPageStayOpen = false;
         }
@@ -157,7 +157,7 @@ namespace MCLiveCapture
             // Unchecking forces the save type to Video; checking changes nothing here.
             if (checkBox != null && checkBox.IsChecked == false)
             {
-                mainModel.ProjectSaveType = ProjectSaveType.Video;
+                Settings.Instance.ProjectSaveType = ProjectSaveType.Video;
             }
         }
 

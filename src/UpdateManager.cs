@@ -27,7 +27,7 @@ namespace MCLiveCapture
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
                             UpdateCheckWindow uw = new UpdateCheckWindow();
-                            uw.Owner = (Window)MainWindow2_0.Instance;
+                            uw.Owner = (Window)MainWindow.Instance;
                             uw.titleLabel.Content = StringTranslator.GetString("MultiCamLiveCapture.Notifications");
                             if (uw.CheckUpdate())
                             {

@@ -216,7 +216,7 @@ namespace MCLiveCapture
 
         private void Button_Update_Click(object sender, RoutedEventArgs e)
         {
-            PurchaseMCC.TryToPurchase(MainWindow2_0.Instance, "Lite Upgrade");
+            PurchaseMCC.TryToPurchase(MainWindow.Instance, "Lite Upgrade");
             this.Close();
         }
     }

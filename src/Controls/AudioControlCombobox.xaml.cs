@@ -1,4 +1,3 @@
-using MCLiveCapture.ViewModels.DialogViewModels;
 using System;
 using System.Linq;
 using System.Windows;

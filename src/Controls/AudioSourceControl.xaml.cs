@@ -63,7 +63,7 @@ namespace MCLiveCapture.Controls
 
         private void levelTimer_Tick(object sender, EventArgs e)
         {
-            var dev = DataContext as MCLiveCaptureDevice;
+            var dev = DataContext as Camera;
             if (dev == null)
                 return;
 
@@ -188,27 +188,27 @@ namespace MCLiveCapture.Controls
         {
             var items = new List<AudioItem>();
 
-            var dev = DataContext as MCLiveCaptureDevice;
+            var dev = DataContext as Camera;
             if (dev == null)
                 return items;
 
             if (!dev.IsDVCamcorder)
             {
-                IList<DeviceInfo> devs = CaptureManager.EnumerateDeviced(DeviceType.kAudioDevice);
+                IList<DeviceInfo> devs = CaptureManager.EnumerateDeviced(DeviceType.Audio);
                 foreach (var d in devs)
                 {
                     items.Add(CreateAudioItem(d.Name));
                 }
 
                 // The default entry is always last and shown without the audio icon.
-                items.Add(CreateAudioItem(MainModel.DEFAULTINFO.Name, false));
+                items.Add(CreateAudioItem(MainWindow.DEFAULTINFO.Name, false));
             }
             else // DV相机内置音频
             {
                 // A DV camcorder only offers its built-in audio, so its audio info is overwritten
                 // to match the single entry.
-                dev.AudioInfo.Copy(MainModel.BUILD_IN_AUDIOINFO);
-                items.Add(CreateAudioItem(MainModel.BUILD_IN_AUDIO));
+                dev.AudioInfo.Copy(MainWindow.BUILD_IN_AUDIOINFO);
+                items.Add(CreateAudioItem(MainWindow.BUILD_IN_AUDIO));
             }
 
             index = items.FindIndex(s => s.AudioItemName == dev.AudioInfo.Name);
@@ -218,18 +218,18 @@ namespace MCLiveCapture.Controls
 
         private void ChangeAudioSource(string AudioSourceName)
         {
-            MCLiveCaptureDevice dev = (DataContext as MCLiveCaptureDevice);
+            Camera dev = (DataContext as Camera);
             // Choosing the input already in use does nothing and raises no event.
             if (AudioSourceName == null || dev == null || AudioSourceName.Equals(dev.AudioInfo.Name))
                 return;
 
-            if (!AudioSourceName.Equals(MainModel.DEFAULTINFO.Name))
+            if (!AudioSourceName.Equals(MainWindow.DEFAULTINFO.Name))
             {
                 var cameraInfo = new CameraSetupInfo();
                 // Edits go to a fresh CameraSetupInfo that Reload then applies.
                 cameraInfo.Copy(dev.SetupInfo);
 
-                IList<DeviceInfo> devs = CaptureManager.EnumerateDeviced(DeviceType.kAudioDevice);
+                IList<DeviceInfo> devs = CaptureManager.EnumerateDeviced(DeviceType.Audio);
                 foreach (var d in devs)
                 {
                     if (AudioSourceName.Equals(d.Name))
@@ -244,7 +244,7 @@ namespace MCLiveCapture.Controls
             }
             else
             {
-                dev.LinkToAudio(MainModel.DEFAULTINFO);
+                dev.LinkToAudio(MainWindow.DEFAULTINFO);
             }
 
             if (AudioSourceChanged != null)

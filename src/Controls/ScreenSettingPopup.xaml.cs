@@ -44,7 +44,7 @@ namespace MCLiveCapture.Controls
 
         private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            MCLiveCaptureDevice device = DataContext as MCLiveCaptureDevice;
+            Camera device = DataContext as Camera;
             if (device == null)
                 return;
 
@@ -61,7 +61,7 @@ namespace MCLiveCapture.Controls
 
         private void Popup_Opened(object sender, EventArgs e)
         {
-            InitPopup(DataContext as MCLiveCaptureDevice);
+            InitPopup(DataContext as Camera);
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace MCLiveCapture.Controls
 
             LatencyItems = items;
         }
-        private void InitComboboxSelectIndex(MCLiveCaptureDevice device)
+        private void InitComboboxSelectIndex(Camera device)
         {
             if (device == null)
                 return;
@@ -98,7 +98,7 @@ namespace MCLiveCapture.Controls
             }
         }
 
-        private void InitPopup(MCLiveCaptureDevice device)
+        private void InitPopup(Camera device)
         {
             if(device== null)
                 return;

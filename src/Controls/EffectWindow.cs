@@ -1,0 +1,17 @@
+namespace MCLiveCapture.Controls
+{
+    /// <summary>
+    /// The AR-sticker effects: the sticker library the settings panel's "AR Stickers" tab shows.
+    /// </summary>
+    public static class EffectWindow
+    {
+        /// <summary>
+        /// Loads the sticker library and merges into it the sample stickers shipped beside the
+        /// program, before the main window shows.
+        /// </summary>
+        public static void InitStichers()
+        {
+            FilterConfigureUtils.LoadStickers();
+        }
+    }
+}

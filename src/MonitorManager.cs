@@ -1,0 +1,116 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Windows.Forms;
+using Capture;
+
+namespace MCLiveCapture
+{
+    /// <summary>
+    /// Screen geometry for the capture-region overlay of one monitor. Logical units are pixels
+    /// divided by the scale the capture rect is converted back with (Settings ScaleX/Y times
+    /// DpiX/Y / 96), so a custom region in logical units maps to the engine's pixels.
+    /// </summary>
+    public class MonitorManager
+    {
+        [DllImport("user32.dll")]
+        private static extern bool GetCursorPos(out System.Drawing.Point point);
+
+        private Rect _monitorRect;
+        private double _dpiScaleX;
+        private double _dpiScaleY;
+
+        /// <summary>
+        /// The monitor of that name (as the engine lists it), at the program's DPI.
+        /// </summary>
+        public MonitorManager(string monitorName)
+            : this(GetMonitorLogicRec(monitorName), Settings.Instance.DpiX / 96.0, Settings.Instance.DpiY / 96.0)
+        {
+        }
+
+        /// <summary>
+        /// A monitor with the given logical rect, shown at the given DPI scale (pixels per WPF unit).
+        /// </summary>
+        public MonitorManager(Rect monitorLogicRect, double dpiScaleX, double dpiScaleY)
+        {
+            _monitorRect = monitorLogicRect;
+            _dpiScaleX = dpiScaleX;
+            _dpiScaleY = dpiScaleY;
+        }
+
+        /// <summary>
+        /// The monitor's rect in logical units, in desktop coordinates; empty (0,0,0,0) when no
+        /// monitor has that name.
+        /// </summary>
+        public static Rect GetMonitorLogicRec(string monitorName)
+        {
+            foreach (MonitorInfo info in CaptureManager.EnumerateMoniter())
+            {
+                if (info.mMonitorName == monitorName)
+                {
+                    Rect pixelRect = new Rect(info.mRect.left, info.mRect.top, info.mRect.right - info.mRect.left, info.mRect.bottom - info.mRect.top);
+                    return PixelToLogicRect(pixelRect, Settings.Instance.ScaleX * Settings.Instance.DpiX / 96.0, Settings.Instance.ScaleY * Settings.Instance.DpiY / 96.0);
+                }
+            }
+            return new Rect();
+        }
+
+        /// <summary>
+        /// A rect in pixels to logical units: every edge divided by the scale (pixels per unit).
+        /// </summary>
+        public static Rect PixelToLogicRect(Rect pixelRect, double scaleX, double scaleY)
+        {
+            return new Rect(pixelRect.Left / scaleX, pixelRect.Top / scaleY, pixelRect.Width / scaleX, pixelRect.Height / scaleY);
+        }
+
+        /// <summary>
+        /// Index in Screen.AllScreens of the screen whose device name is monitorSymbolName, or -1.
+        /// </summary>
+        public static int GetMonitorIndex(string monitorSymbolName)
+        {
+            return Array.FindIndex(Screen.AllScreens, s => s.DeviceName == monitorSymbolName);
+        }
+
+        /// <summary>
+        /// Pixels per logical unit across the monitor; 1 when the monitor is not found.
+        /// </summary>
+        public static double GetMonitorSizeX(string monitorName, string monitorSymbolName)
+        {
+            int index = GetMonitorIndex(monitorSymbolName);
+            Rect logicRect = GetMonitorLogicRec(monitorName);
+            if (index < 0 || logicRect.Width == 0)
+            {
+                return 1;
+            }
+            return Screen.AllScreens[index].Bounds.Width / logicRect.Width;
+        }
+
+        /// <summary>
+        /// The mouse cursor's screen position in pixels.
+        /// </summary>
+        public static Point GetCursorPoint()
+        {
+            System.Drawing.Point point;
+            GetCursorPos(out point);
+            return new Point(point.X, point.Y);
+        }
+
+        /// <summary>
+        /// A logical desktop rect made relative to this monitor's top-left corner.
+        /// </summary>
+        public Rect LogicRectToRelativeRect(Rect rect)
+        {
+            rect.Offset(-_monitorRect.Left, -_monitorRect.Top);
+            return rect;
+        }
+
+        /// <summary>
+        /// A point in WPF units inside the overlay (which covers the monitor) to pixels from the
+        /// monitor's top-left corner.
+        /// </summary>
+        public Point VisualToLogicalPoint(Point point)
+        {
+            return new Point(point.X * _dpiScaleX, point.Y * _dpiScaleY);
+        }
+    }
+}

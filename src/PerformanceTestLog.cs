@@ -1,0 +1,44 @@
+using System.Diagnostics;
+
+namespace MCLiveCapture
+{
+    /// <summary>
+    /// Timing log for start-up steps, written to the debug output as "name: message".
+    /// </summary>
+    public class PerformanceTestLog
+    {
+        private readonly string _name;
+        private readonly Stopwatch _total = Stopwatch.StartNew();
+        private readonly Stopwatch _watch = Stopwatch.StartNew();
+
+        /// <summary>Starts the total time.</summary>
+        public PerformanceTestLog(string name)
+        {
+            _name = name;
+        }
+
+        /// <summary>Milliseconds since the last StartWatch (or since creation).</summary>
+        public long ElapsedTime
+        {
+            get { return _watch.ElapsedMilliseconds; }
+        }
+
+        /// <summary>Milliseconds since creation.</summary>
+        public long TotalElapsedTime
+        {
+            get { return _total.ElapsedMilliseconds; }
+        }
+
+        /// <summary>Starts timing a new step.</summary>
+        public void StartWatch()
+        {
+            _watch.Restart();
+        }
+
+        /// <summary>Writes the formatted message.</summary>
+        public void OutputLog(string format, params object[] args)
+        {
+            Debug.WriteLine(_name + ": " + string.Format(format, args));
+        }
+    }
+}

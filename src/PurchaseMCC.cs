@@ -1,0 +1,42 @@
+using System;
+using System.Windows;
+using IPPCS;
+
+namespace MCLiveCapture
+{
+    /// <summary>
+    /// Buys an in-app item, such as "Lite Upgrade", from the store.
+    /// </summary>
+    public class PurchaseMCC : PurchaseItem
+    {
+        /// <summary>
+        /// Looks the item up in the store by its internal name and buys it; true when bought.
+        /// owner is the Window that owns the store's dialog; with null the dialog has no owner.
+        /// </summary>
+        public static bool TryToPurchase(object owner, string internalName)
+        {
+            IPP_CategoryNode root;
+            if (GetItems(null, out root) != IPP_Result.IPP_R_OK)
+            {
+                return false;
+            }
+            PurchaseMCC purchase = new PurchaseMCC();
+            IPP_Item item = purchase.GetItemByInternelName(root, internalName);
+            if (item == null)
+            {
+                return false;
+            }
+            // Do finds the owner's handle through WPF, which a null owner does not need.
+            if (owner == null)
+            {
+                return IPPAdapter.Buy(IntPtr.Zero, item.id, null) == IPP_Result.IPP_R_OK;
+            }
+            return purchase.Buy(owner, item.id);
+        }
+
+        private bool Buy(object owner, string itemId)
+        {
+            return Do(owner as Window, itemId, null);
+        }
+    }
+}
