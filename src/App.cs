@@ -60,6 +60,10 @@ namespace MCLiveCapture
             GetMainWindow().IsVisibleChanged += OnWindowIsVisibleChanged;
             GetMainWindow().DataContext = MainModel.Instance;
 
+            // The first-run profile comes after the main window exists, so that the main window,
+            // not the dialog, is the application's main window.
+            Profile();
+
             /// == Load Stickers ==
             logger.StartWatch();
             // Stickers are loaded before the window is shown, so the effect window has them ready
@@ -86,6 +90,8 @@ namespace MCLiveCapture
             }
 
             logger.OutputLog("All Window Shown, use total time:{0}ms", logger.TotalElapsedTime);
+
+            AutoCheckProductUpdate();
         }
 
         private Window GetMainWindow()
@@ -159,11 +165,11 @@ namespace MCLiveCapture
                 languageCode = (int)languageIDValue;
             }
 
-            // TryParse writes 0 into languageCode when the string is not a number. That makes
-            // CultureInfo(0) the invariant culture rather than English.
-            if (languageIDValue != null && languageIDValue is string && languageIDValue as string != string.Empty)
+            // A string LanguageID counts only when it is a number; any other text keeps English.
+            int parsedCode;
+            if (languageIDValue is string && int.TryParse(languageIDValue as string, out parsedCode))
             {
-                int.TryParse(languageIDValue as string, out languageCode);
+                languageCode = parsedCode;
             }
 
         	string lanStr;
@@ -272,11 +278,14 @@ namespace MCLiveCapture
         private int GetProcessCount(string ProcessName)
         {
             Process[] processes = Process.GetProcessesByName(ProcessName);
-            if (processes.Length > 0)
+            // The running copy is brought forward, never this process (it has no window yet).
+            int currentId = Process.GetCurrentProcess().Id;
+            Process other = processes.FirstOrDefault(p => p.Id != currentId);
+            if (other != null)
             {
                 // MainWindowHandle is zero for a process with no visible main window, and the
                 // ShowWindow calls then do nothing.
-                IntPtr handle = processes[0].MainWindowHandle;
+                IntPtr handle = other.MainWindowHandle;
                 
                 if (IsWin10TP())
                 {

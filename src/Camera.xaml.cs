@@ -477,10 +477,11 @@ namespace MCLiveCapture
                 string tempDisplayName = newValue;
                 // The comparison ignores case. A clash with the selected camera is allowed because
                 // focusing the name box selects this camera, so its own current name does not
-                // count.
+                // count. Another source's name shows the same warning as an illegal one.
                 Camera camera = CameraList.Find(delegate (Camera cam) { return cam.DisplayName.ToLower() == tempDisplayName.ToLower(); });
                 if (camera != null && camera != SelectedCamera)
                 {
+                    WarnWindow.ShowMessage(StringTranslator.GetString("SettingControl.RenameSourceErrorString"), null);
                     return false;
                 }
             }
@@ -996,6 +997,7 @@ namespace MCLiveCapture
                 SetupInfo.FrameRate = ConfigureUtils.GetScreenCaptureFrameRate();
                 SetupInfo.EnableMouseClickAnimation = ConfigureUtils.GetMouseClickAnimation();
                 SetupInfo.EnableShowKeyboardClick = ConfigureUtils.GetShowKeyboardClick();
+                ConfigureUtils.GetScreenCaptureArea(SetupInfo);
             }
 
 

@@ -26,6 +26,7 @@ namespace MCLiveCapture
                 return;
             List<string> list = new List<string>();
             int selectIndex = 0;
+            MainWindow.FillCapWindowBoxForScreenCapture(ref list, ref selectIndex);
             // Replace only on change; a null or non-List<string> Items always counts as changed.
             if (!CompareList(item.Items as List<string>, list))
             {

@@ -251,6 +251,33 @@ namespace MCLiveCapture
             SetInt("ScreenCapture\\SelectAreaAysn", state);
         }
 
+        /// <summary>
+        /// Puts the screen capture's kept monitor, captured window (full screen, custom region or a
+        /// window's handle) and region into the setup; leaves it alone when nothing is kept.
+        /// </summary>
+        public static void GetScreenCaptureArea(CameraSetupInfo setupInfo)
+        {
+            // The three are kept together, so the window's entry tells whether any is.
+            string window = GetValue("ScreenCapture\\Window");
+            if (window == null)
+            {
+                return;
+            }
+            int[] edges = Array.ConvertAll(GetValue("ScreenCapture\\CapRect").Split(','), edge => int.Parse(edge, CultureInfo.InvariantCulture));
+            setupInfo.MonitorIdentifer = GetValue("ScreenCapture\\Monitor");
+            setupInfo.Handle = new IntPtr(long.Parse(window, CultureInfo.InvariantCulture));
+            setupInfo.CapRect = new CaptureRect(edges[0], edges[1], edges[2], edges[3]);
+        }
+
+        /// <summary>Keeps the screen capture's monitor, captured window and region.</summary>
+        public static void SetScreenCaptureArea(CameraSetupInfo setupInfo)
+        {
+            CaptureRect rect = setupInfo.CapRect;
+            SetValue("ScreenCapture\\Monitor", setupInfo.MonitorIdentifer);
+            SetValue("ScreenCapture\\CapRect", string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", rect.top, rect.bottom, rect.left, rect.right));
+            SetValue("ScreenCapture\\Window", setupInfo.Handle.ToInt64().ToString(CultureInfo.InvariantCulture));
+        }
+
         private static bool GetSize(string key, ref int width, ref int height)
         {
             string w = GetValue(key + "\\Width");

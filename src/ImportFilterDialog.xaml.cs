@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml;
@@ -254,8 +255,8 @@ namespace MCLiveCapture
 
         private void CalculateLandmark()
         {
-            // The overlay's centre, not its top-left corner, is matched to a landmark. At least
-            // one point must have been loaded, or indexing the first one throws.
+            // The overlay's centre, not its top-left corner, is matched to a landmark. The points
+            // come from the ARFacePoint.xml shipped beside the program.
             Point imageCenterPoint = new Point(CanvasLeft + DragImage.Width / 2, CanvasTop + DragImage.Height / 2);
             double widthRange = RightBottomCornerPoint.X - LeftUpCornerPoint.X;
             double heightRange = RightBottomCornerPoint.Y - LeftUpCornerPoint.Y;
@@ -361,6 +362,46 @@ namespace MCLiveCapture
         private void Grid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             this.DragMove();
+        }
+
+        /// <summary>
+        /// A handle over DragImage moves it or sizes it from its corner, keeping it inside the
+        /// canvas and no smaller than the minimum size.
+        /// </summary>
+        private void DragThumb_DragDelta(object sender, DragDeltaEventArgs e)
+        {
+            Controls.DragDirection direction = ((Controls.DragControl.CustomThumb)sender).DragDirection;
+            if (direction == Controls.DragDirection.Move)
+            {
+                CanvasLeft = Math.Max(0, Math.Min(CanvasLeft + e.HorizontalChange, OriginalImage.Width - DragImage.Width));
+                CanvasTop = Math.Max(0, Math.Min(CanvasTop + e.VerticalChange, OriginalImage.Height - DragImage.Height));
+                return;
+            }
+
+            double left = CanvasLeft;
+            double top = CanvasTop;
+            double right = left + DragImage.Width;
+            double bottom = top + DragImage.Height;
+            if (direction == Controls.DragDirection.Left || direction == Controls.DragDirection.TopLeft || direction == Controls.DragDirection.BottomLeft)
+            {
+                left = Math.Max(0, Math.Min(left + e.HorizontalChange, right - DragImageMinWidth));
+            }
+            if (direction == Controls.DragDirection.Right || direction == Controls.DragDirection.TopRight || direction == Controls.DragDirection.BottomRight)
+            {
+                right = Math.Min(OriginalImage.Width, Math.Max(right + e.HorizontalChange, left + DragImageMinWidth));
+            }
+            if (direction == Controls.DragDirection.Top || direction == Controls.DragDirection.TopLeft || direction == Controls.DragDirection.TopRight)
+            {
+                top = Math.Max(0, Math.Min(top + e.VerticalChange, bottom - DragImageMinHeight));
+            }
+            if (direction == Controls.DragDirection.Bottom || direction == Controls.DragDirection.BottomLeft || direction == Controls.DragDirection.BottomRight)
+            {
+                bottom = Math.Min(OriginalImage.Height, Math.Max(bottom + e.VerticalChange, top + DragImageMinHeight));
+            }
+            CanvasLeft = left;
+            CanvasTop = top;
+            DragImage.Width = right - left;
+            DragImage.Height = bottom - top;
         }
 
         public delegate void ImageSourceChangedEventHandler(ImageSourceChangedEventArgs wpfDeletedEventArgs);

@@ -20,6 +20,7 @@ namespace MCLiveCapture
     public partial class MainWindow : CustomWindowBase, INotifyPropertyChanged
     {
         private static readonly int WM_DEVICECHANGE = 0x0219;
+        private static readonly int WM_HOTKEY = 0x0312;
         private static readonly int DBT_DEVTYP_DEVICEINTERFACE = 0x05;
 
         public static readonly IntPtr FULLSCREEN_HANDLE = IntPtr.Zero;
@@ -137,7 +138,6 @@ namespace MCLiveCapture
             // Detached first, since WPF minimizes owned windows together with their owner.
             SmallWindow.Instance.Owner = null;
             WindowState = WindowState.Minimized;
-            Hide();
         }
 
         private void OnWindowPropertyChanged(object sender, EventArgs e)
@@ -182,6 +182,8 @@ namespace MCLiveCapture
             // register the handler that is called back for arrival and departure of a device
             _hook.InitializeHwndSource(this);
             _hook.AddHandler(WM_DEVICECHANGE, OnDeviceChanging);
+            // wParam is the id Settings.RegisterHotKey gave the key: its KeyType.
+            _hook.AddHandler(WM_HOTKEY, (msg, wParam, lParam) => { OnHotKey((KeyType)(int)wParam); return true; });
             this.OnSizeChanged(null, null);
 
             performanceTest.StartWatch();
@@ -288,10 +290,9 @@ namespace MCLiveCapture
 
         void OnCameraImageRefresh(Object sender, RoutedEventArgs e)
         {
-            Camera camera = e.Source as Camera;
-            // Only the selected camera's frames are mirrored. The preview shares the thumbnail's
-            // ImageSource rather than holding its own.
-            if (camera == null || camera != SelectedCamera) { return; }
+            // The event comes from a tile's InlayGrid; only the selected camera's frames are
+            // mirrored. The preview shares the thumbnail's ImageSource rather than holding its own.
+            if (SelectedCamera == null || e.Source != SelectedCamera.inlayGrid) { return; }
             _mainCamera.inlayGrid.mWPFImage.Source = this.SelectedCamera.inlayGrid.mWPFImage.Source;
             if (SelectCameraImageChange != null)
             {
@@ -309,7 +310,16 @@ namespace MCLiveCapture
             {
                 return;
             }
-            var hotKey = Settings.Instance.HotKeyList.Find(i => HotKeyItem.GetNumByKey(i.HotKey) == HotKeyItem.GetNumByKey(keyEventArgs.Key));
+            OnHotKey(HotKeyItem.GetNumByKey(keyEventArgs.Key));
+        }
+
+        /// <summary>
+        /// Runs the hot key of this key type, from a key release in the window or a system-wide
+        /// WM_HOTKEY: "Preview source N" selects camera N.
+        /// </summary>
+        private void OnHotKey(KeyType keyType)
+        {
+            var hotKey = Settings.Instance.HotKeyList.Find(i => HotKeyItem.GetNumByKey(i.HotKey) == keyType);
 
             if (hotKey == null || !hotKey.Describe.Contains(Camera.PREVIEWSOURCE))
             {
@@ -482,7 +492,8 @@ namespace MCLiveCapture
 
         /// <summary>
         /// Needs a prior UpdateCamera or UpdateAudioDevice call, since a null list throws here.
-        /// Devices already bound to a camera are left out.
+        /// Devices already bound to a camera are left out: a camera by its ID, a microphone by the
+        /// cameras' audio IDs.
         /// </summary>
         public List<DeviceInfo> EnumDevice(DeviceType type)
         {
@@ -490,7 +501,10 @@ namespace MCLiveCapture
             List<DeviceInfo> list = new List<DeviceInfo>();
             foreach (var info in devices)
             {
-                if (!Camera.Contains(info.ID))
+                bool bound = type == DeviceType.Video
+                    ? Camera.Contains(info.ID)
+                    : Camera.Enum().Any(c => c.AudioInfo.ID == info.ID);
+                if (!bound)
                 {
                     list.Add(info);
                 }

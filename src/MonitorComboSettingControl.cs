@@ -34,7 +34,7 @@ namespace MCLiveCapture
             if (item == null)
                 return;
             List<string> list = new List<string>();
-            int selectIndex = 0;
+            int selectIndex = MainWindow.FillMonitorSettings(ref list);
             // Same rules as the window list: a null or non-List<string> Items is always replaced.
             if (!CaptureWindowComboSettingControl.CompareList(item.Items as List<string>,list))
             {

@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 using IPPCS;
 
@@ -11,9 +10,9 @@ namespace MCLiveCapture
     {
         /// <summary>
         /// Looks the item up in the store by its internal name and buys it; true when bought.
-        /// owner is the Window that owns the store's dialog; with null the dialog has no owner.
+        /// owner is the Window that owns the store's dialog.
         /// </summary>
-        public static bool TryToPurchase(object owner, string internalName)
+        public static bool TryToPurchase(Window owner, string internalName)
         {
             IPP_CategoryNode root;
             if (GetItems(null, out root) != IPP_Result.IPP_R_OK)
@@ -26,17 +25,7 @@ namespace MCLiveCapture
             {
                 return false;
             }
-            // Do finds the owner's handle through WPF, which a null owner does not need.
-            if (owner == null)
-            {
-                return IPPAdapter.Buy(IntPtr.Zero, item.id, null) == IPP_Result.IPP_R_OK;
-            }
-            return purchase.Buy(owner, item.id);
-        }
-
-        private bool Buy(object owner, string itemId)
-        {
-            return Do(owner as Window, itemId, null);
+            return purchase.Do(owner, item.id, null);
         }
     }
 }

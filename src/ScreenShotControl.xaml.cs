@@ -157,6 +157,7 @@ namespace MCLiveCapture
                 else
                 {
                     item.Rect = rect;
+                    item.UpdateCustomToDevice();
                 }
             }
             catch

@@ -129,7 +129,7 @@ namespace MCLiveCapture
                 System.Windows.Application.Current.MainWindow.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                 {
                     var screens = System.Windows.Forms.Screen.AllScreens.ToList();
-                    int index = MonitorManager.GetMonitorIndex(MonitorName);
+                    int index = MonitorManager.GetMonitorIndex(MonitorSymbolName);
                     // An unknown monitor name leaves Rect unchanged.
                     if (index >= 0 && screens != null && index < screens.Count)
                     {

@@ -199,6 +199,7 @@ namespace MCLiveCapture
             _instance = new ScreenShotWindow();
             _instance.DataContext= obj;
             _instance.Show();
+            MainModel.Instance.IsShowScreenShootRect = true;
         }
         public static void ShutDown()
         {
@@ -235,7 +236,7 @@ namespace MCLiveCapture
             double right = item.Rect.Right;
             double bottom = item.Rect.Bottom;
 
-            Rect rect = new Rect(left, top, right - left, bottom - top);
+            Rect rect = CreateRect(left, top, right, bottom);
 
             // A rect that fails the check is dropped, so the border stays at the last valid rect
             // while the cursor keeps moving.
@@ -498,7 +499,7 @@ namespace MCLiveCapture
                 return false;
             if (rc.Width < minWidth || rc.Height < minHeight)
                 return false;
-            if (rc.Left < 0 || rc.Top < 0 || rc.Right - rc.Width > _monitorRec.Width || rc.Bottom - rc.Top > _monitorRec.Height)
+            if (rc.Left < 0 || rc.Top < 0 || rc.Right > _monitorRec.Width || rc.Bottom > _monitorRec.Height)
                 return false;
             return true;
         }
@@ -622,8 +623,9 @@ namespace MCLiveCapture
         {
             DataContextChanged -= OnDataContextChanged;
             // Clearing the instance here lets ShowWindow open a new overlay after the window
-            // closes by any path.
+            // closes by any path; a followed window is traced only while the overlay is shown.
             _instance = null;
+            MainModel.Instance.IsShowScreenShootRect = false;
         }
 
         #region 自定义
@@ -811,6 +813,8 @@ namespace MCLiveCapture
             if (item == null)
                 return false;
             _isDraging = true;
+            // The drag starts from the committed region, so a click without a move keeps it.
+            _dragRect = item.Rect;
             // This is the screen cursor position, the same source this_MouseMove uses, so the
             // handlers get consistent deltas.
             _startPoint = MonitorManager.GetCursorPoint();

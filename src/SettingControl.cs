@@ -452,6 +452,36 @@ namespace MCLiveCapture
                 }
             }
         }
+
+        /// <summary>
+        /// The title shown before the slider (a label).
+        /// </summary>
+        public object Title { get; set; }
+
+        /// <summary>
+        /// Width of the title.
+        /// </summary>
+        public double HeaderWidth { get; set; }
+
+        /// <summary>
+        /// Lowest value the device takes.
+        /// </summary>
+        public int Min { get; set; }
+
+        /// <summary>
+        /// Highest value the device takes.
+        /// </summary>
+        public int Max { get; set; }
+
+        /// <summary>
+        /// Step between the values the device takes.
+        /// </summary>
+        public int Step { get; set; }
+
+        /// <summary>
+        /// Whether the Auto button is shown.
+        /// </summary>
+        public Visibility AutoVis { get; set; }
     }
 
     /// <summary>

@@ -76,6 +76,18 @@ namespace MCLiveCapture
         {
             InitializeComponent();
             this.Loaded += OnLoaded;
+            Camera.SelectedCameraChanged += OnSelectedCameraChanged;
+        }
+
+        /// <summary>
+        /// Shows the lists of the newly selected camera; a cleared selection (null) is skipped.
+        /// </summary>
+        private void OnSelectedCameraChanged(Camera newSelectedCamera)
+        {
+            if (newSelectedCamera != null)
+            {
+                RefreshSettingList();
+            }
         }
         public object ColorSettingsList { get { return _colorSettingsList; } }
         public object SettingsList { get { return _settingsList; } }
@@ -92,6 +104,17 @@ namespace MCLiveCapture
                 {
                     _selectedFilter = value as FilterSettingItem;
                     OnPropertyChanged("SelectedFilter");
+                    // The selected source takes the choice; its Reload hands the sticker to the
+                    // engine. Only an explicit clear takes it off: a selection the list drops by
+                    // itself (a category view without the sticker) leaves it on.
+                    Camera camera = Camera.SelectedCamera;
+                    if (camera != null && (_selectedFilter != null || _userUnselectedFilter))
+                    {
+                        camera.SelectedFilter = _selectedFilter;
+                        CameraSetupInfo info = new CameraSetupInfo();
+                        info.Copy(camera.SetupInfo);
+                        camera.Reload(info);
+                    }
                 }
             }
         }
@@ -145,8 +168,25 @@ namespace MCLiveCapture
             return id;
         }
 
+        /// <summary>
+        /// Applies an image control's value (and its Auto state) to the selected source. Volume
+        /// goes to the source's microphone and is kept per source and microphone.
+        /// </summary>
         private void OnSettingsItemValueChanged(double value, object sender)
         {
+            TitleSliderSettingItem item = sender as TitleSliderSettingItem;
+            Camera camera = Camera.SelectedCamera;
+            PropertyID id = GetPropertyId(item.Name);
+            bool isAuto = item.AutoButtonState == 2;
+            if (id == PropertyID.Volume)
+            {
+                CaptureManager.SetProperty(camera.AudioID, id, (int)value, isAuto);
+                ConfigureUtils.SetSourceVolume(camera.ID, camera.AudioID, (int)value);
+            }
+            else
+            {
+                CaptureManager.SetProperty(camera.ID, id, (int)value, isAuto);
+            }
         }
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
@@ -158,6 +198,9 @@ namespace MCLiveCapture
             // The screen-shot item is static, so it is shared by every instance and replaced on
             // each load.
             _screenShotSettingItem = new ScreenShotSettingItem(SettingItem_ScreenShot);
+            // A region drawn or typed (custom), full screen after Esc, or the last rect of a closed
+            // window reaches the selected source here.
+            _screenShotSettingItem.SettingRectChagned = (handle, rect) => ReloadScreenCaptureArea(setupInfo => setupInfo.Handle = handle);
             // All XAML bindings read from this control, so DataContext has to point here.
             this.DataContext = this;
             LoadStickers();
@@ -167,16 +210,27 @@ namespace MCLiveCapture
         {
         }
 
+        /// <summary>
+        /// Latency steps of FRAME_LENGTH ms, 0 to 10 steps; nIndex is the step of the kept latency.
+        /// </summary>
         List<String> InitVideoLatency(ref int nIndex)
         {
             List<String> latencyItems = new List<string>();
+            for (int i = 0; i <= 10; i++)
+            {
+                latencyItems.Add(string.Format("{0} ms", i * FRAME_LENGTH));
+            }
+            nIndex = Camera.SelectedCamera.GetLatency() / FRAME_LENGTH;
             return latencyItems;
         }
         void OnVideoLatencySelectChanged(int index)
         {
+            // Applied to the source and kept in ms.
+            Camera.SelectedCamera.SetLatency(index * FRAME_LENGTH);
         }
         void RefreshAudioSource()
         {
+            RefreshAudioList();
         }
         private void AddSettingItem(ref List<SettingItemBase> list, SettingItemBase item)
         {
@@ -189,9 +243,15 @@ namespace MCLiveCapture
             }
             list.Add(item);
         }
+        /// <summary>
+        /// Renames the selected source: Camera.DisplayName validates (warning on a bad name), keeps
+        /// and applies it; the name it then holds is the one the text keeps.
+        /// </summary>
         private string OnConfirmTextValueChange(object sender, string oldValue, string newValue)
         {
-            return string.Empty;
+            Camera camera = Camera.SelectedCamera;
+            camera.DisplayName = newValue;
+            return camera.DisplayName;
         }
         private void AddLableSliderSettingInfo(String name, String title, PropertyID id, ref List<SettingItemBase> list, Visibility autoVis = Visibility.Visible)
         {
@@ -205,22 +265,64 @@ namespace MCLiveCapture
             lbl.HorizontalContentAlignment = HorizontalAlignment.Right;
             InitCameraSettingInfo(name, string.Empty, lbl, id, ref list, LeftTextSettingTitleWidth, autoVis);
         }
+        /// <summary>
+        /// Adds a slider item for a control the engine reports for the selected source, with the
+        /// control's range, step and default (the value it starts at); a control the source does
+        /// not offer gets no item.
+        /// </summary>
         private void InitCameraSettingInfo(String name, String describe, UIElement title, PropertyID id, ref List<SettingItemBase> list, double headWidth = 20, Visibility autoVis = Visibility.Visible)
         {
+            ControlInfo info;
+            if (!Camera.SelectedCamera.CameraControlInfo.TryGetValue(id, out info))
+            {
+                return;
+            }
+            TitleSliderSettingItem item = new TitleSliderSettingItem(name, info.Default, info.Default, info.AutoSupported, info.Max > info.Min, false);
+            item.Title = title;
+            item.HeaderWidth = headWidth;
+            item.Min = info.Min;
+            item.Max = info.Max;
+            item.Step = info.Step;
+            item.AutoVis = autoVis;
+            AddSettingItem(ref list, item);
         }
-        List<String> FillAudioSource()
+        /// <summary>
+        /// The microphones the selected source can take: its own first (EnumDevice leaves out the
+        /// ones bound to a source), then the free ones, "Disabled" last.
+        /// </summary>
+        internal static List<String> FillAudioSource()
         {
             List<String> items = new List<String>();
+            Camera camera = Camera.SelectedCamera;
+            if (!camera.IsAudioDisabled)
+            {
+                items.Add(camera.AudioInfo.Name);
+            }
+            foreach (DeviceInfo info in MainWindow.Instance.EnumDevice(DeviceType.Audio))
+            {
+                items.Add(info.Name);
+            }
             return items;
         }
+        /// <summary>
+        /// The engine has no named property for anti-flicker (power-line frequency): it is the one
+        /// past Focus, which GetPropertyId gives for this name. enabled tells whether the source
+        /// reports it; the index (0 off, 1 50 Hz, 2 60 Hz) is its default.
+        /// </summary>
         int AntiFlickerSelectIndex(ref bool enabled)
         {
-            int result = 0;
+            ControlInfo info;
+            enabled = Camera.SelectedCamera.CameraControlInfo.TryGetValue(GetPropertyId(SettingItem_AntiFlicker), out info);
+            int result = enabled ? info.Default : 0;
             return result;
         }
+        /// <summary>
+        /// A source that streams compressed video can stream AVC or MJPEG; an uncompressed one
+        /// offers no choice.
+        /// </summary>
         private bool SupportMultiEncodeOption()
         {
-            bool result = false;
+            bool result = Camera.SelectedCamera.IsUseCompressedStream;
 
             return result;
         }
@@ -228,12 +330,19 @@ namespace MCLiveCapture
         {
             supportMulti = SupportMultiEncodeOption();
             List<String> items = new List<string>{ AVC, MJPEG };
+            // Codec types: 1 AVC, 2 MJPEG (0, uncompressed, selects nothing).
+            selectIndex = Camera.SelectedCamera.SetupInfo.CodecType - 1;
             return items;
         }
 
         List<String> FillFrameRateForScreenCapture(ref int selectIndex)
         {
             List<String> items = new List<string>();
+            foreach (double frameRate in FrameRates)
+            {
+                items.Add(frameRate.ToString());
+            }
+            selectIndex = Array.IndexOf(FrameRates, (double)Camera.SelectedCamera.SetupInfo.FrameRate);
             return items;
         }
         string GetCurResString()
@@ -244,9 +353,9 @@ namespace MCLiveCapture
                 {
                     ComboSettingItem settingItem = item as ComboSettingItem;
                     List<string> list = settingItem.Items as List<string>;
-                    // An index past the end yields null rather than an exception, as does a
-                    // missing resolution item.
-                    if (settingItem.SelectIndex >= list.Count)
+                    // No selection (-1) or an index past the end yields null rather than an
+                    // exception, as does a missing resolution item.
+                    if (settingItem.SelectIndex < 0 || settingItem.SelectIndex >= list.Count)
                         return null;
                     return list[settingItem.SelectIndex];
                 }
@@ -398,9 +507,16 @@ namespace MCLiveCapture
         }
         void OnMouseClickEnabledChkBoxChecked(bool isChecked)
         {
+            // Kept first: the source's Initialize reads it back when it reloads.
+            ConfigureUtils.SetMouseClickAnimation(isChecked);
+            ReloadSelectedCamera(setupInfo => setupInfo.EnableMouseClickAnimation = isChecked);
         }
         void OnShowKeyboardClickEnabledChkBoxChecked(bool isChecked)
         {
+            ConfigureUtils.SetShowKeyboardClick(isChecked);
+            ReloadSelectedCamera(setupInfo => setupInfo.EnableShowKeyboardClick = isChecked);
+            SetShowKeyboardClickWindow(isChecked);
+            SetShowKeyBoardWindowLocation();
         }
         void OnFlipHorizontalChkBoxChecked(bool isChecked)
         {
@@ -419,8 +535,7 @@ namespace MCLiveCapture
             }
             else
             {
-                // Turning the option off only stops the hook; the window's visibility is left
-                // unchanged here.
+                // Stopping the hook also hides the window.
                 showKeyboardWindow.HookStop();
                 showKeyboardWindow.Owner = null;
             }
@@ -460,14 +575,58 @@ namespace MCLiveCapture
         void OnAntiFlickerSelectChanged(int itemIndex)
         {
         }
+        /// <summary>
+        /// Reloads the selected source with a copy of its setup changed by change.
+        /// </summary>
+        private void ReloadSelectedCamera(Action<CameraSetupInfo> change)
+        {
+            CameraSetupInfo setupInfo = new CameraSetupInfo();
+            setupInfo.Copy(Camera.SelectedCamera.SetupInfo);
+            change(setupInfo);
+            Camera.SelectedCamera.Reload(setupInfo);
+        }
+        /// <summary>
+        /// Reloads the screen source with its monitor or captured window changed by change: the
+        /// monitor or custom region becomes its capture rect and is kept (before the reload, which
+        /// reads it back); then the screen-shot item follows the captured window and the keystroke
+        /// window the region.
+        /// </summary>
+        private void ReloadScreenCaptureArea(Action<CameraSetupInfo> change)
+        {
+            ReloadSelectedCamera(setupInfo =>
+            {
+                change(setupInfo);
+                SetSetupInfo(setupInfo);
+                ConfigureUtils.SetScreenCaptureArea(setupInfo);
+            });
+            _screenShotSettingItem.CaptureInfoChanged(Camera.SelectedCamera);
+            SetShowKeyBoardWindowLocation();
+        }
         void OnCaptureWindowDestroyed()
         {
+            // The captured window is gone: back to full screen.
+            ReloadScreenCaptureArea(setupInfo => setupInfo.Handle = MainWindow.FULLSCREEN_HANDLE);
         }
         void OnMoniterChanged(string monitor)
         {
+            // monitor is "<index>_<name>", the index being the monitor's place in the engine's
+            // list. The symbol name is set first: the overlay moves when the name changes.
+            MonitorInfo info = CaptureManager.EnumerateMoniter().ElementAt(Convert.ToInt32(monitor.Substring(0, monitor.IndexOf('_'))));
+            _screenShotSettingItem.MonitorSymbolName = info.mIdentifer;
+            _screenShotSettingItem.MonitorName = info.mMonitorName;
+            ReloadScreenCaptureArea(setupInfo => setupInfo.MonitorIdentifer = info.mIdentifer);
         }
         void OnCaptureWindowChanged(int itemIndex)
         {
+            IntPtr handle = MainWindow.GetHandleByIndex(itemIndex);
+            ReloadScreenCaptureArea(setupInfo => setupInfo.Handle = handle);
+            if (handle == MainWindow.COSTUM_HANDLE)
+            {
+                // Show returns once the overlay is loaded and listens to the item, so the overlay
+                // takes the custom selection that follows.
+                ScreenShotWindow.ShowWindow(_screenShotSettingItem);
+                _screenShotSettingItem.CustomSelectMode();
+            }
         }
         void RefreshAudioVolumeSlider(String audioId)
         {
@@ -584,6 +743,7 @@ namespace MCLiveCapture
                     sitem.RecordHeight = item.RecordHeight;
                     sitem.Categories = item.Categories;
                     sitem.IsSampleFilter = item.IsSampleFilter;
+                    sitem.DisplayName = item.DisplayName ?? sitem.DisplayName;
                     sitem.PropertyChanged += PropertyChanged;
                     _allFiltersSettingList.Add(sitem);
                 }
@@ -994,13 +1154,15 @@ namespace MCLiveCapture
                         else
                         {
                             // The config record is replaced by a copy carrying the reduced
-                            // categories. The saved time is kept from the old record.
+                            // categories. The saved time and display name are kept from the old
+                            // record.
                             int itemIndex = FilterConfigureUtils.Instance.FilterItems.FindIndex(o => o.FilePath == this._selectedFilter.FilePath);
                             if (itemIndex != -1)
                             {
                                 FilterItem item = new FilterItem()
                                 {
                                     SavedTime = FilterConfigureUtils.Instance.FilterItems[itemIndex].SavedTime,
+                                    DisplayName = FilterConfigureUtils.Instance.FilterItems[itemIndex].DisplayName,
                                     FilePath = _selectedFilter.FilePath,
                                     Position = this._selectedFilter.FacePosition,
                                     RecordPositionX = _selectedFilter.RecordPositionX,
@@ -1066,11 +1228,17 @@ namespace MCLiveCapture
         /// </summary>
         private void ExecuteSDeleteAllStickerCommandAction(object obj)
         {
-            // In the All view every user sticker leaves the config. LoadStickers then rebuilds the
-            // list from scratch, keeping the import button and all sample stickers.
+            // Same order as in resetButton_Click: set the flag and clear the selection (which
+            // takes the sticker off the source) before the shown list is rebuilt.
+            _userUnselectedFilter = true;
+            SelectedFilter = null;
+            // In the All view every user sticker leaves the config, which is then saved.
+            // LoadStickers rebuilds the list from scratch, keeping the import button and all sample
+            // stickers.
             if (ARStickers == ARStickersCategories.All)
             {
                 FilterConfigureUtils.Instance.FilterItems.RemoveAll(x=>!x.IsSampleFilter);
+                FilterConfigureUtils.Instance.SaveXML();
                 LoadStickers();
             }
             else
@@ -1106,6 +1274,7 @@ namespace MCLiveCapture
                             FilterItem item = new FilterItem()
                             {
                                 SavedTime = FilterConfigureUtils.Instance.FilterItems[itemIndex].SavedTime,
+                                DisplayName = FilterConfigureUtils.Instance.FilterItems[itemIndex].DisplayName,
                                 FilePath = _allFiltersSettingList[i].FilePath,
                                 Position = _allFiltersSettingList[i].FacePosition,
                                 RecordPositionX = _allFiltersSettingList[i].RecordPositionX,
@@ -1124,8 +1293,6 @@ namespace MCLiveCapture
                 FilterConfigureUtils.Instance.SaveXML();
                 RefreshARStickers(ARStickers);
             }
-            _userUnselectedFilter = true;
-            SelectedFilter = null;
         }
 
         public ModelCommand AddToMyFavoritesCommand
@@ -1163,6 +1330,7 @@ namespace MCLiveCapture
                 FilterItem item = new FilterItem()
                 {
                     SavedTime = FilterConfigureUtils.Instance.FilterItems[itemIndex].SavedTime,
+                    DisplayName = FilterConfigureUtils.Instance.FilterItems[itemIndex].DisplayName,
                     FilePath = _selectedFilter.FilePath,
                     Position = _selectedFilter.FacePosition,
                     RecordPositionX = _selectedFilter.RecordPositionX,

@@ -75,6 +75,7 @@ namespace MCLiveCapture
             dlg.ContentString = contentStr;
             dlg.TitleType = TitleType.CloseButton;
             dlg.ButtonType = ButtonType.OKButton;
+            dlg.Button_Update.Content = StringTranslator.GetString("Update_Content");
             dlg.Button_Update.Visibility = Visibility.Visible;
             dlg.Show();
             return dlg.DialogResult.HasValue ? dlg.DialogResult.Value : false;

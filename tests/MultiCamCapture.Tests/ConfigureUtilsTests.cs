@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 namespace MCLiveCapture.Tests
@@ -18,6 +19,30 @@ namespace MCLiveCapture.Tests
             int latency = 7;
             Assert.False(ConfigureUtils.GetSourceLatency("cam-1", ref latency));
             Assert.Equal(7, latency);
+        }
+
+        [Fact]
+        public void ProfileAndLastCheckTimeAreKeptAndMissingOnesAnswerFalse()
+        {
+            string store = StoreFixture.NewStore();
+            int width = 0;
+            int height = 0;
+            DateTime lastCheck = DateTime.MinValue;
+            Assert.False(ConfigureUtils.GetProfile(ref width, ref height));
+            Assert.False(ConfigureUtils.GetLastCheckTime(ref lastCheck));
+
+            DateTime now = DateTime.Now;
+            ConfigureUtils.SetProfile(1280, 720);
+            ConfigureUtils.SetLastCheckTime(now);
+            // Another store and back: the values are read again from the file.
+            StoreFixture.NewStore();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", store);
+
+            Assert.True(ConfigureUtils.GetProfile(ref width, ref height));
+            Assert.Equal(1280, width);
+            Assert.Equal(720, height);
+            Assert.True(ConfigureUtils.GetLastCheckTime(ref lastCheck));
+            Assert.Equal(now, lastCheck);
         }
     }
 }

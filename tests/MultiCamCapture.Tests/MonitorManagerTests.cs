@@ -1,0 +1,19 @@
+using System.Windows;
+using Xunit;
+
+namespace MCLiveCapture.Tests
+{
+    public class MonitorManagerTests
+    {
+        [Fact]
+        public void ARegionOnAMonitorAtAnOffsetIsMadeRelativeToThatMonitor()
+        {
+            // A 2880 x 1620 px monitor right of a 1920 px one, shown at scale 1.5.
+            Rect monitor = MonitorManager.PixelToLogicRect(new Rect(1920, 0, 2880, 1620), 1.5, 1.5);
+            MonitorManager manager = new MonitorManager(monitor, 1.5, 1.5);
+
+            Assert.Equal(new Rect(1280, 0, 1920, 1080), monitor);
+            Assert.Equal(new Rect(100, 60, 640, 360), manager.LogicRectToRelativeRect(new Rect(1380, 60, 640, 360)));
+        }
+    }
+}
