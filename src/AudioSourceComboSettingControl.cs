@@ -11,6 +11,10 @@ namespace MCLiveCapture
         /// <summary>枚举音频捕捉设备</summary>
         private void EnumerateAudioSource(ref List<string> list , ref int selectIndex)
         {
+            // The same list as the settings panel builds; the selected source's microphone is
+            // selected.
+            list = SettingControl.FillAudioSource();
+            selectIndex = list.IndexOf(Camera.SelectedCamera.AudioInfo.Name);
         }  
         /// <summary>显示项下拉</summary>
         public override void ComboxDroppedDown(object sender, EventArgs e)

@@ -50,6 +50,10 @@ namespace MCLiveCapture
         /// </summary>
         public static readonly int FRAME_LENGTH = 30;
         private static readonly double[] FrameRates = { 15, 25, 30 };
+        /// <summary>
+        /// The resolutions the profile test rates (ProfileDialog).
+        /// </summary>
+        private static readonly String[] Resolutions = { "1920x1080", "1280x720", "800x448" };
 
         public static readonly String AVC = "AVC";
         public static readonly String MJPEG = "MJPEG";
@@ -386,15 +390,135 @@ namespace MCLiveCapture
         /// </summary>
         List<String> FillResolutionComboBox(ref int index)
         {
-            List<String> items = new List<string>();
+            // The sizes the profile test rates, and the source's own size when it is none of them.
+            List<String> items = new List<string>(Resolutions);
+            string current = Camera.SelectedCamera.SetupInfo.Width + "x" + Camera.SelectedCamera.SetupInfo.Height;
+            if (!items.Contains(current))
+            {
+                items.Add(current);
+            }
+            index = items.IndexOf(current);
             return items;
         }
 
+        /// <summary>
+        /// Builds the selected source's settings, image controls and advanced controls as new lists
+        /// (the bound views take them up on the notifications at the end).
+        /// </summary>
         void RefreshSettingList()
         {
+            Camera camera = Camera.SelectedCamera;
+            // Removed first, so each source is subscribed once however often it is selected.
+            camera.OnRefreshAudioSource -= RefreshAudioSource;
+            camera.OnRefreshAudioSource += RefreshAudioSource;
+
+            double width = LeftTextSettingTitleWidth;
+            int index = 0;
+            bool enabled = false;
+            _settingsList = new List<SettingItemBase>();
+            AddSettingItem(ref _settingsList, new TextSettingItem(SettingItem_Name, SettingItem_Name, camera.DisplayName, width, camera.IsNameReadOnly));
+            AddSettingItem(ref _settingsList, new TextSettingItem(SettingItem_VideoSource, SettingItem_VideoSource, camera.DeviceName, width));
+            List<String> items = FillAudioSource();
+            ComboSettingItem combo = new ComboSettingItem(SettingItem_AudioSource, SettingItem_AudioSource, items, items.IndexOf(camera.AudioInfo.Name), width);
+            combo.CustomizedControlType = "AudioSourceComboSettingControl";
+            AddSettingItem(ref _settingsList, combo);
+            items = FillCodecType(ref index, ref enabled);
+            AddSettingItem(ref _settingsList, new ComboSettingItem(SettingItem_CodecType, SettingItem_CodecType, items, index, width, enabled));
+            if (IsSelectedVirtualCamera())
+            {
+                items = new List<String>();
+                index = MainWindow.FillMonitorSettings(ref items);
+                combo = new ComboSettingItem(SettingItem_Moniter, SettingItem_Moniter, items, index, width);
+                combo.CustomizedControlType = "MonitorComboSettingControl";
+                AddSettingItem(ref _settingsList, combo);
+                items = new List<String>();
+                MainWindow.FillCapWindowBoxForScreenCapture(ref items, ref index);
+                combo = new ComboSettingItem(SettingItem_CaptureWindow, SettingItem_CaptureWindow, items, index, width);
+                combo.CustomizedControlType = "CaptureWindowComboSettingControl";
+                AddSettingItem(ref _settingsList, combo);
+                // The screen-shot item lives as long as the control: listed, not subscribed again.
+                _settingsList.Add(_screenShotSettingItem);
+                items = FillFrameRateForScreenCapture(ref index);
+                AddSettingItem(ref _settingsList, new ComboSettingItem(SettingItem_FrameRate, SettingItem_FrameRate, items, index, width));
+                AddSettingItem(ref _settingsList, new NormalCheckBoxItem(SettingItem_MouseClickAnimation, camera.SetupInfo.EnableMouseClickAnimation));
+                AddSettingItem(ref _settingsList, new NormalCheckBoxItem(SettingItem_ShowKeyboardClick, camera.SetupInfo.EnableShowKeyboardClick));
+            }
+            else
+            {
+                items = FillResolutionComboBox(ref index);
+                AddSettingItem(ref _settingsList, new ComboSettingItem(SettingItem_Resolution, SettingItem_Resolution, items, index, width));
+                index = AntiFlickerSelectIndex(ref enabled);
+                items = new List<String> { StringTranslator.GetString("DisabledString"), "50 Hz", "60 Hz" };
+                AddSettingItem(ref _settingsList, new ComboSettingItem(SettingItem_AntiFlicker, SettingItem_AntiFlicker, items, index, width, enabled));
+                // The engine does not tell whether a source is mirrored; a source starts unmirrored.
+                AddSettingItem(ref _settingsList, new NormalCheckBoxItem(SettingItem_Filp, false));
+            }
+            items = InitVideoLatency(ref index);
+            AddSettingItem(ref _settingsList, new LatencyItem(SettingItem_VideoLatency, SettingItem_VideoLatency, items, index, width));
+
+            // The names are the ones GetPropertyId matches.
+            _colorSettingsList = new List<SettingItemBase>();
+            AddLableSliderSettingInfo("Brightness", "Brightness", PropertyID.Brightness, ref _colorSettingsList);
+            AddLableSliderSettingInfo("Constrast", "Contrast", PropertyID.Contrast, ref _colorSettingsList);
+            AddLableSliderSettingInfo("Sharpness", "Sharpness", PropertyID.Sharpness, ref _colorSettingsList);
+            AddLableSliderSettingInfo("Hue", "Hue", PropertyID.Hue, ref _colorSettingsList);
+            AddLableSliderSettingInfo("Saturation", "Saturation", PropertyID.Saturation, ref _colorSettingsList);
+            AddLableSliderSettingInfo("Gamma", "Gamma", PropertyID.Gamma, ref _colorSettingsList);
+            AddLableSliderSettingInfo("WhiteBalance", "White Balance", PropertyID.WhiteBalance, ref _colorSettingsList);
+            AddLableSliderSettingInfo("BacklightCompensation", "Backlight Compensation", PropertyID.BacklightCompensation, ref _colorSettingsList);
+            AddLableSliderSettingInfo("Gain", "Gain", PropertyID.Gain, ref _colorSettingsList);
+            AddLableSliderSettingInfo("Volume", "Volume", PropertyID.Volume, ref _colorSettingsList);
+            _controlSettingList = new List<SettingItemBase>();
+            AddLableSliderSettingInfo("Zoom", "Zoom", PropertyID.Zoom, ref _controlSettingList);
+            AddLableSliderSettingInfo("Focus", "Focus", PropertyID.Focus, ref _controlSettingList);
+            AddLableSliderSettingInfo("Exposure", "Exposure", PropertyID.Exposure, ref _controlSettingList);
+            AddLableSliderSettingInfo("Aperture (Iris)", "Aperture (Iris)", PropertyID.Iris, ref _controlSettingList);
+            AddLableSliderSettingInfo("Pan", "Pan", PropertyID.Pan, ref _controlSettingList);
+            AddLableSliderSettingInfo("Tilt", "Tilt", PropertyID.Tilt, ref _controlSettingList);
+            RefreshAudioVolumeSlider(camera.AudioID);
+
+            OnPropertyChanged("SettingsList");
+            OnPropertyChanged("ColorSettingsList");
+            OnPropertyChanged("ControlSettingList");
         }
+        /// <summary>
+        /// Every setting item reports here: the change goes by item name through the Deal* helpers
+        /// to its On*Changed handler, a slider's value or Auto state to OnSettingsItemValueChanged,
+        /// the latency item's Detect button to OnDetectButtonClicked. Other changes (items,
+        /// titles, the main model) apply nothing.
+        /// </summary>
         void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            if (e.PropertyName == "DetectButtonClicked")
+            {
+                OnDetectButtonClicked();
+            }
+            else if (sender is TitleSliderSettingItem && (e.PropertyName == "CurValue" || e.PropertyName == "AutoButtonState"))
+            {
+                OnSettingsItemValueChanged((sender as TitleSliderSettingItem).CurValue, sender);
+            }
+            else if (sender is NormalCheckBoxItem && e.PropertyName == "IsChecked")
+            {
+                NormalCheckBoxItem chkBox = sender as NormalCheckBoxItem;
+                if (DealCheckBoxItemCheckedChanged(chkBox, SettingItem_Filp, OnFlipHorizontalChkBoxChecked)) return;
+                if (DealCheckBoxItemCheckedChanged(chkBox, SettingItem_MouseClickAnimation, OnMouseClickEnabledChkBoxChecked)) return;
+                DealCheckBoxItemCheckedChanged(chkBox, SettingItem_ShowKeyboardClick, OnShowKeyboardClickEnabledChkBoxChecked);
+            }
+            else if (sender is LatencyItem && e.PropertyName == "SelectIndex")
+            {
+                DealLatencyItemSelectChanged(sender as LatencyItem, SettingItem_VideoLatency, OnVideoLatencySelectChanged);
+            }
+            else if (sender is ComboSettingItem && e.PropertyName == "SelectIndex")
+            {
+                ComboSettingItem combo = sender as ComboSettingItem;
+                if (DealComboSettingItemSelectChanged(combo, SettingItem_AudioSource, OnAudioSourceChanged)) return;
+                if (DealComboSettingItemSelectChanged(combo, SettingItem_Resolution, OnResolutionChanged)) return;
+                if (DealComboSettingItemSelectChanged(combo, SettingItem_FrameRate, OnFrameRateSelectChanged)) return;
+                if (DealComboSettingItemSelectChanged(combo, SettingItem_CodecType, OnCodecTypeSelectChanged)) return;
+                if (DealComboSettingItemSelectChanged(combo, SettingItem_AntiFlicker, OnAntiFlickerSelectChanged)) return;
+                if (DealComboSettingItemSelectChanged(combo, SettingItem_CaptureWindow, OnCaptureWindowChanged)) return;
+                DealComboMonitorSelectChanged(combo, SettingItem_Moniter, OnMoniterChanged);
+            }
         }
         /// <summary>
         /// Each Deal* helper returns true when the item's name matches, whether or not the action
@@ -497,13 +621,30 @@ namespace MCLiveCapture
         }
         private bool IsSelectedVirtualCamera() //模拟摄像头
         {
-            return true;
+            return Camera.SelectedCamera.ID.Equals(MainWindow.VIRTUAL_CAMERA);
         }
+        /// <summary>
+        /// index follows FillCodecType's items (AVC, MJPEG: codec types 1, 2). A manual choice is
+        /// kept, with the source's resolution: Initialize reads the kept codec only together with
+        /// the kept resolution.
+        /// </summary>
         void OnCodecTypeSelectChanged(int index, bool bManul)
         {
+            Camera camera = Camera.SelectedCamera;
+            int codecType = index + 1;
+            if (bManul)
+            {
+                ConfigureUtils.SetCodecType(camera.ID, codecType);
+                ConfigureUtils.SetSourceResolution(camera.ID, camera.SetupInfo.Width, camera.SetupInfo.Height);
+            }
+            ReloadSelectedCamera(setupInfo => setupInfo.CodecType = codecType);
         }
         void OnFrameRateSelectChanged(int itemIndex)
         {
+            int frameRate = Convert.ToInt32(FrameRates[itemIndex]);
+            // Kept first: the screen source's Initialize reads it back when it reloads.
+            ConfigureUtils.SetScreenCaptureFrameRate(frameRate);
+            ReloadSelectedCamera(setupInfo => setupInfo.FrameRate = frameRate);
         }
         void OnMouseClickEnabledChkBoxChecked(bool isChecked)
         {
@@ -520,6 +661,7 @@ namespace MCLiveCapture
         }
         void OnFlipHorizontalChkBoxChecked(bool isChecked)
         {
+            CaptureManager.SetMirrored(Camera.SelectedCamera.ID, Camera.SelectedCamera.Hwnd, isChecked);
         }
 
         private void SetShowKeyboardClickWindow(bool isShow)
@@ -574,6 +716,8 @@ namespace MCLiveCapture
         }
         void OnAntiFlickerSelectChanged(int itemIndex)
         {
+            // See AntiFlickerSelectIndex for the property.
+            CaptureManager.SetProperty(Camera.SelectedCamera.ID, GetPropertyId(SettingItem_AntiFlicker), itemIndex, false);
         }
         /// <summary>
         /// Reloads the selected source with a copy of its setup changed by change.
@@ -628,14 +772,52 @@ namespace MCLiveCapture
                 _screenShotSettingItem.CustomSelectMode();
             }
         }
+        /// <summary>
+        /// Shows the volume kept for the selected source with this microphone (the control's
+        /// default when none is kept).
+        /// </summary>
         void RefreshAudioVolumeSlider(String audioId)
         {
+            TitleSliderSettingItem item = FindSettingItemByName(_colorSettingsList, "Volume") as TitleSliderSettingItem;
+            if (item == null)
+            {
+                return;
+            }
+            int volume = item.DefaultValue;
+            ConfigureUtils.GetSourceVolume(Camera.SelectedCamera.ID, audioId, ref volume);
+            item.CurValue = volume;
         }
+        /// <summary>
+        /// Links the selected source to the chosen microphone ("Disabled" unlinks it); choosing the
+        /// one it has does nothing.
+        /// </summary>
         void OnAudioSourceChanged(String AudioSourceName)
         {
+            Camera camera = Camera.SelectedCamera;
+            if (AudioSourceName.Equals(camera.AudioInfo.Name))
+            {
+                return;
+            }
+            DeviceInfo audio = MainWindow.Instance.EnumDevice(DeviceType.Audio).Find(d => d.Name == AudioSourceName);
+            ReloadSelectedCamera(setupInfo => setupInfo.AudioInfo.Copy(audio));
+            RefreshAudioVolumeSlider(camera.AudioID);
         }
+        /// <summary>
+        /// resolution is the selected "WxH" item. It is kept with the source's codec: Initialize
+        /// reads the kept resolution only together with the kept codec.
+        /// </summary>
         void OnResolutionChanged(String resolution)
         {
+            Camera camera = Camera.SelectedCamera;
+            int width = 0, height = 0;
+            GetCurrResolution(ref width, ref height);
+            ConfigureUtils.SetSourceResolution(camera.ID, width, height);
+            ConfigureUtils.SetCodecType(camera.ID, camera.SetupInfo.CodecType);
+            ReloadSelectedCamera(setupInfo =>
+            {
+                setupInfo.Width = width;
+                setupInfo.Height = height;
+            });
         }
 
         private void OnDetectButtonClicked()
@@ -854,6 +1036,7 @@ namespace MCLiveCapture
                 return;
             List<String> items = FillAudioSource();
             audioSetting.Items = items;
+            audioSetting.SelectIndex = items.IndexOf(Camera.SelectedCamera.AudioInfo.Name);
         }
 
         public ARStickersCategories ARStickers
