@@ -84,12 +84,15 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Shows the lists of the newly selected camera; a cleared selection (null) is skipped.
+        /// Shows the lists and the sticker of the newly selected camera; a cleared selection (null)
+        /// is skipped.
         /// </summary>
         private void OnSelectedCameraChanged(Camera newSelectedCamera)
         {
             if (newSelectedCamera != null)
             {
+                _selectedFilter = newSelectedCamera.SelectedFilter as FilterSettingItem;
+                OnPropertyChanged("SelectedFilter");
                 RefreshSettingList();
             }
         }
