@@ -114,13 +114,10 @@ namespace MCLiveCapture
                     // The selected source takes the choice; its Reload hands the sticker to the
                     // engine. Only an explicit clear takes it off: a selection the list drops by
                     // itself (a category view without the sticker) leaves it on.
-                    Camera camera = Camera.SelectedCamera;
-                    if (camera != null && (_selectedFilter != null || _userUnselectedFilter))
+                    if (Camera.SelectedCamera != null && (_selectedFilter != null || _userUnselectedFilter))
                     {
-                        camera.SelectedFilter = _selectedFilter;
-                        CameraSetupInfo info = new CameraSetupInfo();
-                        info.Copy(camera.SetupInfo);
-                        camera.Reload(info);
+                        Camera.SelectedCamera.SelectedFilter = _selectedFilter;
+                        ReloadSelectedCamera(setupInfo => { });
                     }
                 }
             }
