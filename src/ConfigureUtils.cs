@@ -252,8 +252,8 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Puts the screen capture's kept monitor, captured window (full screen, custom region or a
-        /// window's handle) and region into the setup; leaves it alone when nothing is kept.
+        /// Puts the screen capture's kept monitor, captured window (full screen or custom region) and
+        /// region into the setup; leaves it alone when nothing is kept.
         /// </summary>
         public static void GetScreenCaptureArea(CameraSetupInfo setupInfo)
         {
@@ -265,7 +265,13 @@ namespace MCLiveCapture
             }
             int[] edges = Array.ConvertAll(GetValue("ScreenCapture\\CapRect").Split(','), edge => int.Parse(edge, CultureInfo.InvariantCulture));
             setupInfo.MonitorIdentifer = GetValue("ScreenCapture\\Monitor");
-            setupInfo.Handle = new IntPtr(long.Parse(window, CultureInfo.InvariantCulture));
+            IntPtr handle = new IntPtr(long.Parse(window, CultureInfo.InvariantCulture));
+            // A window's handle is only good in the session that chose it: the setup keeps its own.
+            if (handle != ScreenShotSettingItem.FULLSCREEN_HANDLE && handle != ScreenShotSettingItem.CUSTOM_HANDLE)
+            {
+                return;
+            }
+            setupInfo.Handle = handle;
             setupInfo.CapRect = new CaptureRect(edges[0], edges[1], edges[2], edges[3]);
         }
 

@@ -48,11 +48,19 @@ namespace MCLiveCapture
             {
                 if (info.mMonitorName == monitorName)
                 {
-                    Rect pixelRect = new Rect(info.mRect.left, info.mRect.top, info.mRect.right - info.mRect.left, info.mRect.bottom - info.mRect.top);
-                    return PixelToLogicRect(pixelRect, Settings.Instance.ScaleX * Settings.Instance.DpiX / 96.0, Settings.Instance.ScaleY * Settings.Instance.DpiY / 96.0);
+                    return CaptureRectToLogicRect(info.mRect, Settings.Instance.ScaleX * Settings.Instance.DpiX / 96.0, Settings.Instance.ScaleY * Settings.Instance.DpiY / 96.0);
                 }
             }
             return new Rect();
+        }
+
+        /// <summary>
+        /// A capture rect in pixels to logical units, the inverse of the scaling that makes a custom
+        /// region's capture rect.
+        /// </summary>
+        public static Rect CaptureRectToLogicRect(CaptureRect rect, double scaleX, double scaleY)
+        {
+            return PixelToLogicRect(new Rect(rect.left, rect.top, rect.right - rect.left, rect.bottom - rect.top), scaleX, scaleY);
         }
 
         /// <summary>

@@ -157,7 +157,8 @@ namespace MCLiveCapture
             }
             _traceWnd = wndHandle;
 
-            // Full screen has a fixed rectangle that the user cannot drag.
+            // Full screen has a fixed rectangle, the monitor's, that the user cannot drag.
+            Rect = MonitorManager.GetMonitorLogicRec(MonitorName);
             CanMove = false;
         }
 

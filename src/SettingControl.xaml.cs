@@ -428,6 +428,7 @@ namespace MCLiveCapture
             {
                 items = new List<String>();
                 index = MainWindow.FillMonitorSettings(ref items);
+                SetScreenShotMonitor(index);
                 combo = new ComboSettingItem(SettingItem_Moniter, SettingItem_Moniter, items, index, width);
                 combo.CustomizedControlType = "MonitorComboSettingControl";
                 AddSettingItem(ref _settingsList, combo);
@@ -442,6 +443,14 @@ namespace MCLiveCapture
                 AddSettingItem(ref _settingsList, new ComboSettingItem(SettingItem_FrameRate, SettingItem_FrameRate, items, index, width));
                 AddSettingItem(ref _settingsList, new NormalCheckBoxItem(SettingItem_MouseClickAnimation, camera.SetupInfo.EnableMouseClickAnimation));
                 AddSettingItem(ref _settingsList, new NormalCheckBoxItem(SettingItem_ShowKeyboardClick, camera.SetupInfo.EnableShowKeyboardClick));
+                // A kept custom region comes back from its capture rect.
+                if (camera.SetupInfo.Handle == MainWindow.COSTUM_HANDLE)
+                {
+                    _screenShotSettingItem.Rect = MonitorManager.CaptureRectToLogicRect(camera.SetupInfo.CapRect, Settings.Instance.ScaleX * Settings.Instance.DpiX / 96.0, Settings.Instance.ScaleY * Settings.Instance.DpiY / 96.0);
+                }
+                _screenShotSettingItem.CaptureInfoChanged(camera);
+                SetShowKeyboardClickWindow(camera.SetupInfo.EnableShowKeyboardClick);
+                SetShowKeyBoardWindowLocation();
             }
             else
             {
@@ -753,12 +762,20 @@ namespace MCLiveCapture
         }
         void OnMoniterChanged(string monitor)
         {
-            // monitor is "<index>_<name>", the index being the monitor's place in the engine's
-            // list. The symbol name is set first: the overlay moves when the name changes.
-            MonitorInfo info = CaptureManager.EnumerateMoniter().ElementAt(Convert.ToInt32(monitor.Substring(0, monitor.IndexOf('_'))));
+            // monitor is "<index>_<name>", the index being the monitor's place in the engine's list.
+            MonitorInfo info = SetScreenShotMonitor(Convert.ToInt32(monitor.Substring(0, monitor.IndexOf('_'))));
+            ReloadScreenCaptureArea(setupInfo => setupInfo.MonitorIdentifer = info.mIdentifer);
+        }
+        /// <summary>
+        /// The screen-shot item takes the monitor at that place in the engine's list; the symbol
+        /// name is set first, as the overlay moves when the name changes.
+        /// </summary>
+        private MonitorInfo SetScreenShotMonitor(int index)
+        {
+            MonitorInfo info = CaptureManager.EnumerateMoniter().ElementAt(index);
             _screenShotSettingItem.MonitorSymbolName = info.mIdentifer;
             _screenShotSettingItem.MonitorName = info.mMonitorName;
-            ReloadScreenCaptureArea(setupInfo => setupInfo.MonitorIdentifer = info.mIdentifer);
+            return info;
         }
         void OnCaptureWindowChanged(int itemIndex)
         {

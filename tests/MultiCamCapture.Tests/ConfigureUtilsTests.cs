@@ -1,4 +1,5 @@
 using System;
+using Capture;
 using Xunit;
 
 namespace MCLiveCapture.Tests
@@ -43,6 +44,23 @@ namespace MCLiveCapture.Tests
             Assert.Equal(720, height);
             Assert.True(ConfigureUtils.GetLastCheckTime(ref lastCheck));
             Assert.Equal(now, lastCheck);
+        }
+
+        [Fact]
+        public void AKeptCustomRegionComesBackButAKeptWindowLeavesTheSetupsOwnHandle()
+        {
+            StoreFixture.NewStore();
+            CameraSetupInfo kept = new CameraSetupInfo { MonitorIdentifer = "DISPLAY2", Handle = new IntPtr(1), CapRect = new CaptureRect(80, 320, 150, 450) };
+            ConfigureUtils.SetScreenCaptureArea(kept);
+            CameraSetupInfo restored = new CameraSetupInfo();
+            ConfigureUtils.GetScreenCaptureArea(restored);
+            Assert.Equal(kept, restored);
+
+            kept.Handle = new IntPtr(0x40A2C);
+            ConfigureUtils.SetScreenCaptureArea(kept);
+            restored = new CameraSetupInfo();
+            ConfigureUtils.GetScreenCaptureArea(restored);
+            Assert.Equal(IntPtr.Zero, restored.Handle);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Windows;
+using Capture;
 using Xunit;
 
 namespace MCLiveCapture.Tests
@@ -14,6 +15,13 @@ namespace MCLiveCapture.Tests
 
             Assert.Equal(new Rect(1280, 0, 1920, 1080), monitor);
             Assert.Equal(new Rect(100, 60, 640, 360), manager.LogicRectToRelativeRect(new Rect(1380, 60, 640, 360)));
+        }
+
+        [Fact]
+        public void AKeptCustomCaptureRectComesBackAsTheRegionItWasMadeFrom()
+        {
+            // The region (100, 40, 200 x 120) scaled by 1.5 across and 2 down: top 80, bottom 320, left 150, right 450.
+            Assert.Equal(new Rect(100, 40, 200, 120), MonitorManager.CaptureRectToLogicRect(new CaptureRect(80, 320, 150, 450), 1.5, 2));
         }
     }
 }
