@@ -669,6 +669,10 @@ namespace MCLiveCapture
                 if (_flagFlick != value)
                 {
                     _flagFlick = value;
+                    if (!_flagFlick)
+                    {
+                        RecordFlag.Fill = RecordFlagNormalBrush;
+                    }
                     this.OnPropertyChanged("FlagFlick");
                 }
             }

@@ -196,7 +196,7 @@ namespace MCLiveCapture
         {
             // Loaded can fire again when the control re-enters the visual tree. Each time, these
             // handlers are attached once more and the sticker list is rebuilt.
-            MainModel.Instance.PropertyChanged += new PropertyChangedEventHandler(OnPropertyChanged);
+            SmallWindow.Instance.PropertyChanged += new PropertyChangedEventHandler(OnPropertyChanged);
             Capture.CaptureManager.ErrorOccuredEvent += OnErrorOccured;
             Instance_StateChanged(null, null);
             // The screen-shot item is static, so it is shared by every instance and replaced on
@@ -493,14 +493,18 @@ namespace MCLiveCapture
         /// <summary>
         /// Every setting item reports here: the change goes by item name through the Deal* helpers
         /// to its On*Changed handler, a slider's value or Auto state to OnSettingsItemValueChanged,
-        /// the latency item's Detect button to OnDetectButtonClicked. Other changes (items,
-        /// titles, the main model) apply nothing.
+        /// the latency item's Detect button to OnDetectButtonClicked, and the record window's
+        /// IsRecord to the Name item. Other changes (items, titles) apply nothing.
         /// </summary>
         void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "DetectButtonClicked")
             {
                 OnDetectButtonClicked();
+            }
+            else if (sender is SmallWindow && e.PropertyName == "IsRecord")
+            {
+                (FindSettingItemByName(_settingsList, SettingItem_Name) as TextSettingItem).IsReadOnly = Camera.SelectedCamera.IsNameReadOnly;
             }
             else if (sender is TitleSliderSettingItem && (e.PropertyName == "CurValue" || e.PropertyName == "AutoButtonState"))
             {

@@ -46,7 +46,7 @@ namespace MCLiveCapture
         private static readonly Settings _instance = new Settings();
 
         private List<HotKeyItem> _hotKeyList;
-        private bool _isEnableShortcutKeys = true;
+        private bool _isEnableShortcutKeys = false;
         private bool _isStayOnTop = false;
         private string _projectName = "Project";
         private string _videoStorePath;

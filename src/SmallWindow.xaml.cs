@@ -179,6 +179,7 @@ namespace MCLiveCapture
             }
 
             _recordFolder = folder;
+            Settings.Instance.LastRecordFolder = folder;
             CaptureManager.SetRecordFolder(folder);
             _recordCameras = new List<Camera>();
             foreach (Camera camera in Camera.Enum())
@@ -246,7 +247,6 @@ namespace MCLiveCapture
             IsPause = false;
             IsRecord = false;
 
-            Settings.Instance.LastRecordFolder = _recordFolder;
             if (Settings.Instance.ProjectSaveType != ProjectSaveType.Video)
             {
                 PinnacleProjectHelper.CreatePinncaleProject(_recordFiles, _recordFolder + Settings.Instance.ProjectName + ".xml", _selectedInfoList);
@@ -257,6 +257,12 @@ namespace MCLiveCapture
                 MainWindow.Instance.WindowState = WindowState.Normal;
                 Owner = MainWindow.Instance;
             }
+        }
+
+        private void Window_Closed(object sender, System.EventArgs e)
+        {
+            // Nothing shows the record window again, so closing it ends the program as the main window does.
+            Application.Current.Shutdown();
         }
     }
 }

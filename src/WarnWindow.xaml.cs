@@ -149,8 +149,6 @@ namespace MCLiveCapture
             }
             #endregion
             content.Text = _contentString;
-            this.UpdateLayout();
-            this.Height = MainPanel.ActualHeight;
             Activate();
         }
         public string ContentString
