@@ -44,8 +44,7 @@ namespace Capture
     }
 
     /// <summary>
-    /// A property of a source. The camera controls run from Brightness to Focus; a value past Focus
-    /// names no property.
+    /// A property of a source; the camera controls run from Brightness to Focus.
     /// </summary>
     public enum PropertyID
     {
@@ -69,12 +68,10 @@ namespace Capture
     }
 
     /// <summary>
-    /// A capture device: ID, display name, serial string (pairs a camera with its microphone),
-    /// status and source type. Equal when all of these are equal.
+    /// A capture device; the serial string pairs a camera with its microphone.
     /// </summary>
     public class DeviceInfo
     {
-        /// <summary>Creates a device description.</summary>
         public DeviceInfo(string id, string name, string serial, DeviceStatus status, SourceType sourceType)
         {
             ID = id;
@@ -84,20 +81,12 @@ namespace Capture
             Sourcetype = sourceType;
         }
 
-        /// <summary>Device ID.</summary>
         public string ID { get; private set; }
-        /// <summary>Display name.</summary>
         public string Name { get; private set; }
-        /// <summary>Serial string shared by the parts of one physical device.</summary>
         public string SerailString { get; private set; }
-        /// <summary>Device status.</summary>
         public DeviceStatus Status { get; private set; }
-        /// <summary>Source type.</summary>
         public SourceType Sourcetype { get; private set; }
 
-        /// <summary>
-        /// Takes over every value of another device description.
-        /// </summary>
         public void Copy(DeviceInfo other)
         {
             ID = other.ID;
@@ -107,9 +96,6 @@ namespace Capture
             Sourcetype = other.Sourcetype;
         }
 
-        /// <summary>
-        /// True for a device description with the same values.
-        /// </summary>
         public override bool Equals(object obj)
         {
             DeviceInfo other = obj as DeviceInfo;
@@ -117,7 +103,6 @@ namespace Capture
                 && Status == other.Status && Sourcetype == other.Sourcetype;
         }
 
-        /// <summary>Hash of the ID.</summary>
         public override int GetHashCode()
         {
             return ID == null ? 0 : ID.GetHashCode();
@@ -125,38 +110,23 @@ namespace Capture
     }
 
     /// <summary>
-    /// How a source is set up: linked audio, size, codec, frame rate and, for the screen source,
-    /// the monitor, captured window and region. A new one has the "Disabled" audio and no size
-    /// (0 x 0). Equal when all values are equal; Copy is deep.
+    /// How a source is set up: audio, size, codec, frame rate and the screen source's area.
     /// </summary>
     public class CameraSetupInfo
     {
         private const string Disabled = "Disabled";
 
-        /// <summary>The linked audio device; "Disabled" when none.</summary>
         public DeviceInfo AudioInfo { get; set; } = new DeviceInfo(Disabled, Disabled, Disabled, DeviceStatus.Invalid, SourceType.Video);
-        /// <summary>Captured screen region in pixels.</summary>
         public CaptureRect CapRect { get; set; }
-        /// <summary>Stream codec: 0 uncompressed, 1 AVC, 2 MJPEG.</summary>
         public int CodecType { get; set; }
-        /// <summary>Whether mouse clicks are animated in the screen capture.</summary>
         public bool EnableMouseClickAnimation { get; set; }
-        /// <summary>Whether typed keys are shown in the screen capture.</summary>
         public bool EnableShowKeyboardClick { get; set; }
-        /// <summary>Screen capture frame rate.</summary>
         public int FrameRate { get; set; }
-        /// <summary>Captured window: full screen, custom region or an application window.</summary>
         public IntPtr Handle { get; set; }
-        /// <summary>Frame width; 0 when unset.</summary>
         public int Width { get; set; }
-        /// <summary>Frame height; 0 when unset.</summary>
         public int Height { get; set; }
-        /// <summary>Identifier of the captured monitor.</summary>
         public string MonitorIdentifer { get; set; }
 
-        /// <summary>
-        /// Takes over every value of another setup; the audio device is copied, not shared.
-        /// </summary>
         public void Copy(CameraSetupInfo other)
         {
             AudioInfo.Copy(other.AudioInfo);
@@ -171,9 +141,6 @@ namespace Capture
             MonitorIdentifer = other.MonitorIdentifer;
         }
 
-        /// <summary>
-        /// True for a setup with the same values.
-        /// </summary>
         public override bool Equals(object obj)
         {
             CameraSetupInfo other = obj as CameraSetupInfo;
@@ -184,7 +151,6 @@ namespace Capture
                 && MonitorIdentifer == other.MonitorIdentifer;
         }
 
-        /// <summary>Hash of the audio device and the size.</summary>
         public override int GetHashCode()
         {
             return (AudioInfo.GetHashCode() * 31 + Width) * 31 + Height;
@@ -196,7 +162,6 @@ namespace Capture
     /// </summary>
     public struct CaptureRect
     {
-        /// <summary>Creates a rectangle from its edges.</summary>
         public CaptureRect(int top, int bottom, int left, int right)
         {
             this.top = top;
@@ -205,18 +170,12 @@ namespace Capture
             this.right = right;
         }
 
-        /// <summary>Top edge.</summary>
         public int top;
-        /// <summary>Bottom edge.</summary>
         public int bottom;
-        /// <summary>Left edge.</summary>
         public int left;
-        /// <summary>Right edge.</summary>
         public int right;
 
-        /// <summary>Width in pixels.</summary>
         public int Width { get { return right - left; } }
-        /// <summary>Height in pixels.</summary>
         public int Height { get { return bottom - top; } }
     }
 
@@ -225,11 +184,8 @@ namespace Capture
     /// </summary>
     public class MonitorInfo
     {
-        /// <summary>Monitor identifier.</summary>
         public string mIdentifer;
-        /// <summary>Name shown to the user.</summary>
         public string mMonitorName;
-        /// <summary>Monitor bounds in pixels.</summary>
         public CaptureRect mRect;
     }
 
@@ -238,9 +194,7 @@ namespace Capture
     /// </summary>
     public class AppWndInfo
     {
-        /// <summary>Window title.</summary>
         public string Title;
-        /// <summary>Window handle.</summary>
         public IntPtr hWindow;
     }
 
@@ -249,11 +203,8 @@ namespace Capture
     /// </summary>
     public struct AudioLevel
     {
-        /// <summary>Left channel level in dB.</summary>
         public int left;
-        /// <summary>Right channel level in dB.</summary>
         public int right;
-        /// <summary>Engine time of the sample in ms.</summary>
         public ulong time;
     }
 
@@ -262,7 +213,6 @@ namespace Capture
     /// </summary>
     public class ControlInfo
     {
-        /// <summary>Creates a control range.</summary>
         public ControlInfo(int min, int max, int step, int defaultValue, bool autoSupported)
         {
             Min = min;
@@ -272,29 +222,20 @@ namespace Capture
             AutoSupported = autoSupported;
         }
 
-        /// <summary>Lowest value.</summary>
         public int Min { get; private set; }
-        /// <summary>Highest value.</summary>
         public int Max { get; private set; }
-        /// <summary>Step between values.</summary>
         public int Step { get; private set; }
-        /// <summary>Device default.</summary>
         public int Default { get; private set; }
-        /// <summary>Whether the device can set the control itself.</summary>
         public bool AutoSupported { get; private set; }
     }
 
     /// <summary>
-    /// The camera controls a source offers. The stand-in's virtual camera offers every control
-    /// from Brightness to Focus as 0..255, step 1, default 128; white balance, exposure and focus
-    /// can run on auto.
+    /// The camera controls a source offers: every control from Brightness to Focus, 0..255.
     /// </summary>
     public class ControlItems
     {
-        /// <summary>Control ranges by property.</summary>
         public readonly Dictionary<PropertyID, ControlInfo> _ControlInfos = new Dictionary<PropertyID, ControlInfo>();
 
-        /// <summary>Fills the virtual camera's controls.</summary>
         public ControlItems()
         {
             for (PropertyID id = PropertyID.Brightness; id <= PropertyID.Focus; id++)

@@ -22,24 +22,15 @@ namespace Capture
             _pixels = pixels;
         }
 
-        /// <summary>Frame width in pixels.</summary>
         public readonly int width;
-        /// <summary>Frame height in pixels.</summary>
         public readonly int height;
-        /// <summary>Engine time of the frame in ms.</summary>
         public readonly ulong timestamp;
 
-        /// <summary>
-        /// Copies the pixels into a buffer of the given size and stride.
-        /// </summary>
         public void ReadBuffer(IntPtr buffer, int width, int height, int stride)
         {
             Marshal.Copy(_pixels, 0, buffer, Math.Min(_pixels.Length, stride * height));
         }
 
-        /// <summary>
-        /// Lets the frame go; it can no longer be read.
-        /// </summary>
         public void Release()
         {
             _pixels = null;
@@ -47,8 +38,7 @@ namespace Capture
     }
 
     /// <summary>
-    /// A 32-bit WPF bitmap whose pixels lie in shared memory at RawData, so they can be written
-    /// directly and shown after IoBitmap.Invalidate().
+    /// A 32-bit WPF bitmap whose pixels lie in shared memory at RawData.
     /// </summary>
     public class IopBitmap
     {
@@ -57,7 +47,6 @@ namespace Capture
 
         private readonly IntPtr _section;
 
-        /// <summary>Creates a black bitmap of the given size.</summary>
         public IopBitmap(int width, int height)
         {
             Width = width;
@@ -69,20 +58,12 @@ namespace Capture
             IoBitmap = (InteropBitmap)Imaging.CreateBitmapSourceFromMemorySection(_section, width, height, PixelFormats.Bgr32, Stride, 0);
         }
 
-        /// <summary>The bitmap to show.</summary>
         public InteropBitmap IoBitmap { get; private set; }
-        /// <summary>Address of the pixels.</summary>
         public IntPtr RawData { get; private set; }
-        /// <summary>Width in pixels.</summary>
         public int Width { get; private set; }
-        /// <summary>Height in pixels.</summary>
         public int Height { get; private set; }
-        /// <summary>Bytes a row.</summary>
         public int Stride { get; private set; }
 
-        /// <summary>
-        /// Frees the shared memory.
-        /// </summary>
         public void Dispose()
         {
             UnmapViewOfFile(RawData);

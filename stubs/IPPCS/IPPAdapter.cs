@@ -42,9 +42,7 @@ namespace IPPCS
     /// </summary>
     public class IPP_Metadata
     {
-        /// <summary>Key.</summary>
         public string key;
-        /// <summary>Value.</summary>
         public string value;
     }
 
@@ -53,11 +51,8 @@ namespace IPPCS
     /// </summary>
     public class IPP_Item
     {
-        /// <summary>Store ID.</summary>
         public string id;
-        /// <summary>Name the program looks the item up by.</summary>
         public string internal_name;
-        /// <summary>Item metadata.</summary>
         public List<IPP_Metadata> metadata_list = new List<IPP_Metadata>();
     }
 
@@ -66,13 +61,9 @@ namespace IPPCS
     /// </summary>
     public class IPP_CategoryNode
     {
-        /// <summary>Category ID.</summary>
         public string id;
-        /// <summary>Subcategories.</summary>
         public List<IPP_CategoryNode> children = new List<IPP_CategoryNode>();
-        /// <summary>Items of this category.</summary>
         public List<IPP_Item> item_list = new List<IPP_Item>();
-        /// <summary>Category metadata.</summary>
         public List<IPP_Metadata> metadata_list = new List<IPP_Metadata>();
     }
 
@@ -83,54 +74,42 @@ namespace IPPCS
     {
         private static readonly IPP_CategoryNode _root = new IPP_CategoryNode();
 
-        /// <summary>Starts the store.</summary>
         public static IPP_Result Initialize(string serialNumber, string language, string workingFolder, bool silent, string startupInfo)
         {
             return IPP_Result.IPP_R_OK;
         }
 
-        /// <summary>Stops the store.</summary>
         public static IPP_Result Uninitialize()
         {
             return IPP_Result.IPP_R_OK;
         }
 
-        /// <summary>
-        /// The catalogue: a root category holding the offered items (none unless a test offered one).
-        /// </summary>
         public static IPP_Result GetItems(out IPP_CategoryNode root)
         {
             root = _root;
             return IPP_Result.IPP_R_OK;
         }
 
-        /// <summary>
-        /// Puts an item into the catalogue's root category. For tests only.
-        /// </summary>
         public static void OfferItem(IPP_Item item)
         {
             _root.item_list.Add(item);
         }
 
-        /// <summary>Buys an item: never paid.</summary>
         public static IPP_Result Buy(IntPtr parent, string itemId, object callback)
         {
             return IPP_Result.IPP_R_NOT_PURCHASED;
         }
 
-        /// <summary>Buys and installs an item: never paid.</summary>
         public static IPP_Result BuyAndInstallItem(IntPtr parent, string itemId, object callback, string installKey, string installFolderPath)
         {
             return IPP_Result.IPP_R_NOT_PURCHASED;
         }
 
-        /// <summary>Installs a bought item: nothing is bought.</summary>
         public static IPP_Result Install(string itemId, string downloadKey, string downloadPath, object callback, bool async, object userData)
         {
             return IPP_Result.IPP_R_NOT_PURCHASED;
         }
 
-        /// <summary>Takes a report of a user action.</summary>
         public static IPP_Result TrackUserAction(string trackingItemName, IPP_UserActionType actionType, string extraInfo)
         {
             return IPP_Result.IPP_R_OK;
