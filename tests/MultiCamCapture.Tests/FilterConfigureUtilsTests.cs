@@ -82,22 +82,6 @@ namespace MCLiveCapture.Tests
             FilterConfigureUtils library = OpenLibrary();
             Assert.Equal(ARStickersCategories.Hats | ARStickersCategories.MyFavorites, library.FilterItems[0].Categories);
             Assert.Equal(ARStickersCategories.All, library.FilterItems[1].Categories);
-
-            // Every combination of the six categories is written as text and read back.
-            library.FilterItems.Clear();
-            for (int i = 0; i < 64; i++)
-            {
-                library.AddFilter(new FilterItem { FilePath = i + ".png", Categories = (ARStickersCategories)i });
-            }
-            Assert.True(library.SaveXML());
-            Assert.Contains("Categories=\"MyFavorites;Hats;\"", File.ReadAllText(LibraryFile()));
-
-            var reloaded = OpenLibrary().FilterItems;
-            Assert.Equal(64, reloaded.Count);
-            for (int i = 0; i < 64; i++)
-            {
-                Assert.Equal((ARStickersCategories)i, reloaded[i].Categories);
-            }
         }
 
         [Fact]

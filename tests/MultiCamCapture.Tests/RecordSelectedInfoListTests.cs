@@ -21,19 +21,6 @@ namespace MCLiveCapture.Tests
         }
 
         [Fact]
-        public void TwoSwitchesSplitIntoThreeClipsAndTheTotalTime()
-        {
-            RecordSelectedInfoList list = TwoSwitches();
-
-            List<SelectedInfo> clips = list.SplitClips();
-
-            Assert.Equal(1500UL, list.GetTotalTime());
-            Assert.Equal(new[] { @"C:\rec\A.mp4", @"C:\rec\B.mp4", @"C:\rec\A.mp4" }, clips.Select(c => c.FilePath));
-            Assert.Equal(new[] { 0UL, 400UL, 900UL }, clips.Select(c => c.BeginTime));
-            Assert.Equal(new[] { 400UL, 500UL, 600UL }, clips.Select(c => c.Duration));
-        }
-
-        [Fact]
         public void RepeatedAndEmptyStretchesAreMergedOrLeftOut()
         {
             RecordSelectedInfoList list = new RecordSelectedInfoList();
@@ -64,7 +51,12 @@ namespace MCLiveCapture.Tests
             XmlNodeList sources = project.SelectNodes("//SourceStreams/Track");
             XmlNodeList clips = project.SelectNodes("//TimelineStreams/Track/*");
             Assert.Equal(2, sources.Count);
-            Assert.Equal(3, clips.Count);
+            Assert.Equal("1500", ((XmlElement)sources[0].FirstChild).GetAttribute("Duration"));
+            // Two switches give three clips, in order.
+            IEnumerable<XmlElement> clipElements = clips.Cast<XmlElement>();
+            Assert.Equal(new[] { @"C:\rec\A.mp4", @"C:\rec\B.mp4", @"C:\rec\A.mp4" }, clipElements.Select(c => c.GetAttribute("SourcePath")));
+            Assert.Equal(new[] { "0", "400", "900" }, clipElements.Select(c => c.GetAttribute("BeginTime")));
+            Assert.Equal(new[] { "400", "500", "600" }, clipElements.Select(c => c.GetAttribute("Duration")));
             Assert.Equal("Video_Track_2", ((XmlElement)clips[1]).GetAttribute("SourceTrack"));
         }
     }

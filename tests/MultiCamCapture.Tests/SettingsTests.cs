@@ -8,19 +8,6 @@ namespace MCLiveCapture.Tests
     public class SettingsTests
     {
         [Fact]
-        public void InitializeKeepsTheStartFromTheCommandLine()
-        {
-            StoreFixture.NewStore();
-            Settings.Instance.StartType = StartType.Videostudio;
-            Settings.Instance.OutPutFormat = OutPutFormat.Unicode;
-
-            Settings.Instance.Initialize();
-
-            Assert.Equal(StartType.Videostudio, Settings.Instance.StartType);
-            Assert.Equal(OutPutFormat.Unicode, Settings.Instance.OutPutFormat);
-        }
-
-        [Fact]
         public void InitializeKeepsTheHotKeysAndTheShortcutSwitch()
         {
             string store = StoreFixture.NewStore();
@@ -33,9 +20,14 @@ namespace MCLiveCapture.Tests
             Settings.Instance.HotKeyList[0].HotKey = Key.D1;
             Settings.Instance.HotKeyList[1].HotKey = Key.D2;
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", store);
+            // The start from the command line comes before Initialize, which leaves it alone.
+            Settings.Instance.StartType = StartType.Videostudio;
+            Settings.Instance.OutPutFormat = OutPutFormat.Unicode;
 
             Settings.Instance.Initialize();
 
+            Assert.Equal(StartType.Videostudio, Settings.Instance.StartType);
+            Assert.Equal(OutPutFormat.Unicode, Settings.Instance.OutPutFormat);
             Assert.False(Settings.Instance.IsEnableShortcutKeys);
             Assert.Equal(Key.F5, Settings.Instance.HotKeyList[0].HotKey);
             Assert.Equal(Key.A, Settings.Instance.HotKeyList[1].HotKey);
