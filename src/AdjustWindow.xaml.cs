@@ -6,9 +6,8 @@ using Capture;
 namespace MCLiveCapture
 {
     /// <summary>
-    /// Measures the video latency of the selected source: for about a second it compares the time
-    /// of the source's latest frame with the time of its latest audio sample, as the engine reports
-    /// them, and shows the mean.
+    /// Measures the selected source's video latency: for about a second it compares its latest frame's
+    /// time with its latest audio sample's time and shows the mean.
     /// </summary>
     public partial class AdjustWindow : Window
     {
@@ -29,9 +28,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// How far the video lags behind the audio, in ms (0 when it does not lag); negative when
-        /// nothing could be measured (no source, no frame or no audio, or the window was closed
-        /// before the measurement ended).
+        /// Video lag behind the audio in ms (0 when none); negative when nothing was measured.
         /// </summary>
         public int OcrLatency { get; private set; }
 

@@ -60,8 +60,7 @@ namespace MCLiveCapture
             GetMainWindow().IsVisibleChanged += OnWindowIsVisibleChanged;
             GetMainWindow().DataContext = MainModel.Instance;
 
-            // The first-run profile comes after the main window exists, so that the main window,
-            // not the dialog, is the application's main window.
+            // Profile() runs after the main window exists, so its dialog does not become the app's main window.
             Profile();
 
             /// == Load Stickers ==

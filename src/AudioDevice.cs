@@ -17,9 +17,6 @@ namespace MCLiveCapture
             _info = info;
         }
 
-        /// <summary>
-        /// The device's description from the engine.
-        /// </summary>
         public DeviceInfo Info
         {
             get { return _info; }
@@ -48,9 +45,6 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>
-        /// The listed devices.
-        /// </summary>
         public static IEnumerable<AudioDevice> Enum()
         {
             return _devices;

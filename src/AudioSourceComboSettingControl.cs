@@ -11,8 +11,7 @@ namespace MCLiveCapture
         /// <summary>枚举音频捕捉设备</summary>
         private void EnumerateAudioSource(ref List<string> list , ref int selectIndex)
         {
-            // The same list as the settings panel builds; the selected source's microphone is
-            // selected.
+            // The same list as the settings panel builds; the selected source's microphone is selected.
             list = SettingControl.FillAudioSource();
             selectIndex = list.IndexOf(Camera.SelectedCamera.AudioInfo.Name);
         }  

@@ -9,9 +9,8 @@ using Capture;
 namespace MCLiveCapture
 {
     /// <summary>
-    /// The program's kept choices, per device ID and global, in Configure.xml under
-    /// SettingsFolderPath (key/value entries such as "&lt;id&gt;\SourceName"). Every set writes the
-    /// file through; a GetX(ref ...) answers false and leaves its arguments alone when nothing is kept.
+    /// The program's kept choices, per device ID and global, in Configure.xml under SettingsFolderPath; every set
+    /// writes the file through. A GetX(ref ...) answers false and leaves its arguments alone when nothing is kept.
     /// </summary>
     public static class ConfigureUtils
     {
@@ -22,8 +21,7 @@ namespace MCLiveCapture
         private static string _loadedFile;
 
         /// <summary>
-        /// The program's folder in the user's application data, created when missing. Read from the
-        /// environment on every call.
+        /// The program's folder in the user's application data; created when missing.
         /// </summary>
         public static string SettingsFolderPath
         {
@@ -35,19 +33,16 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>The encoder profile's resolution; false until profiled.</summary>
         public static bool GetProfile(ref int width, ref int height)
         {
             return GetSize("Profile", ref width, ref height);
         }
 
-        /// <summary>Keeps the encoder profile's resolution.</summary>
         public static void SetProfile(int width, int height)
         {
             SetSize("Profile", width, height);
         }
 
-        /// <summary>The time of the last update check; false before the first.</summary>
         public static bool GetLastCheckTime(ref DateTime time)
         {
             string value = GetValue("LastCheckTime");
@@ -59,13 +54,11 @@ namespace MCLiveCapture
             return true;
         }
 
-        /// <summary>Keeps the time of the last update check.</summary>
         public static void SetLastCheckTime(DateTime time)
         {
             SetValue("LastCheckTime", time.ToString("o", CultureInfo.InvariantCulture));
         }
 
-        /// <summary>Which hardware encoders the machine has, as the profile found them.</summary>
         public static void GetHardWareStatus(ref bool intel, ref bool cuda, ref bool amf)
         {
             GetBool("HardWare\\Intel", ref intel);
@@ -73,7 +66,6 @@ namespace MCLiveCapture
             GetBool("HardWare\\AMF", ref amf);
         }
 
-        /// <summary>Keeps which hardware encoders the machine has.</summary>
         public static void SetHardWareStatus(bool intel, bool cuda, bool amf)
         {
             SetValue("HardWare\\Intel", intel.ToString());
@@ -81,7 +73,7 @@ namespace MCLiveCapture
             SetValue("HardWare\\AMF", amf.ToString());
         }
 
-        /// <summary>The profiled Capture.PerformanceLevel as int; Low (0) until profiled.</summary>
+        /// <summary>A Capture.PerformanceLevel as int; Low (0) until profiled.</summary>
         public static int GetPerformanceLevel()
         {
             int level = 0;
@@ -89,20 +81,18 @@ namespace MCLiveCapture
             return level;
         }
 
-        /// <summary>Keeps the performance level.</summary>
         public static void SetPerformanceLevel(int level)
         {
             SetInt("PerformanceLevel", level);
         }
 
-        /// <summary>Whether face detection (OpenVINO) is usable; left alone when nothing is kept.</summary>
         public static void GetOpenVINOUseable(ref bool useable)
         {
             GetBool("OpenVINOUseable", ref useable);
         }
 
         /// <summary>
-        /// The name the user gave the source; the engine's name for the device when none was given.
+        /// The name the user gave the source, else the engine's name for the device.
         /// </summary>
         public static string GetSourceName(string id)
         {
@@ -115,7 +105,6 @@ namespace MCLiveCapture
             return device != null ? device.Name : string.Empty;
         }
 
-        /// <summary>Keeps the name the user gave the source.</summary>
         public static void SetSourceName(string id, string name)
         {
             SetValue(id + "\\SourceName", name);
@@ -129,55 +118,46 @@ namespace MCLiveCapture
             return enable;
         }
 
-        /// <summary>Keeps whether the source records.</summary>
         public static void SetCameraEnable(string id, bool enable)
         {
             SetValue(id + "\\CameraEnable", enable.ToString());
         }
 
-        /// <summary>The source's video latency.</summary>
         public static bool GetSourceLatency(string id, ref int latency)
         {
             return GetInt(id + "\\Latency", ref latency);
         }
 
-        /// <summary>Keeps the source's video latency.</summary>
         public static void SetSourceLatency(string id, int latency)
         {
             SetInt(id + "\\Latency", latency);
         }
 
-        /// <summary>The source's codec type.</summary>
         public static bool GetCodecType(string id, ref int codecType)
         {
             return GetInt(id + "\\CodecType", ref codecType);
         }
 
-        /// <summary>Keeps the source's codec type.</summary>
         public static void SetCodecType(string id, int codecType)
         {
             SetInt(id + "\\CodecType", codecType);
         }
 
-        /// <summary>The source's resolution.</summary>
         public static bool GetSourceResolution(string id, ref int width, ref int height)
         {
             return GetSize(id + "\\Resolution", ref width, ref height);
         }
 
-        /// <summary>Keeps the source's resolution.</summary>
         public static void SetSourceResolution(string id, int width, int height)
         {
             SetSize(id + "\\Resolution", width, height);
         }
 
-        /// <summary>The volume of the microphone audioId paired with the source id.</summary>
         public static bool GetSourceVolume(string id, string audioId, ref int volume)
         {
             return GetInt(id + "\\" + audioId + "\\Volume", ref volume);
         }
 
-        /// <summary>Keeps the volume of the microphone audioId paired with the source id.</summary>
         public static void SetSourceVolume(string id, string audioId, int volume)
         {
             SetInt(id + "\\" + audioId + "\\Volume", volume);
@@ -189,7 +169,6 @@ namespace MCLiveCapture
             return GetValue("SelectedCamera") ?? string.Empty;
         }
 
-        /// <summary>Keeps the ID of the selected source.</summary>
         public static void SetSelectedCamera(string id)
         {
             SetValue("SelectedCamera", id);
@@ -203,7 +182,6 @@ namespace MCLiveCapture
             return frameRate;
         }
 
-        /// <summary>Keeps the screen capture's frame rate.</summary>
         public static void SetScreenCaptureFrameRate(int frameRate)
         {
             SetInt("ScreenCapture\\FrameRate", frameRate);
@@ -217,7 +195,6 @@ namespace MCLiveCapture
             return enable;
         }
 
-        /// <summary>Keeps whether the screen capture animates mouse clicks.</summary>
         public static void SetMouseClickAnimation(bool enable)
         {
             SetValue("ScreenCapture\\MouseClickAnimation", enable.ToString());
@@ -231,7 +208,6 @@ namespace MCLiveCapture
             return enable;
         }
 
-        /// <summary>Keeps whether the screen capture shows keystrokes.</summary>
         public static void SetShowKeyboardClick(bool enable)
         {
             SetValue("ScreenCapture\\ShowKeyboardClick", enable.ToString());
@@ -245,15 +221,13 @@ namespace MCLiveCapture
             return state;
         }
 
-        /// <summary>Keeps the custom region's aspect lock.</summary>
         public static void SetSelectAreaAysn(int state)
         {
             SetInt("ScreenCapture\\SelectAreaAysn", state);
         }
 
         /// <summary>
-        /// Puts the screen capture's kept monitor, captured window (full screen or custom region) and
-        /// region into the setup; leaves it alone when nothing is kept.
+        /// Puts the kept monitor, window and region into the setup; leaves it alone when nothing is kept.
         /// </summary>
         public static void GetScreenCaptureArea(CameraSetupInfo setupInfo)
         {
@@ -275,7 +249,6 @@ namespace MCLiveCapture
             setupInfo.CapRect = new CaptureRect(edges[0], edges[1], edges[2], edges[3]);
         }
 
-        /// <summary>Keeps the screen capture's monitor, captured window and region.</summary>
         public static void SetScreenCaptureArea(CameraSetupInfo setupInfo)
         {
             CaptureRect rect = setupInfo.CapRect;
@@ -340,8 +313,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Stores the value and writes the whole file. Locked: the profile dialog sets from a worker
-        /// thread.
+        /// Writes the whole file. Locked: the profile dialog sets from a worker thread.
         /// </summary>
         private static void SetValue(string key, string value)
         {
@@ -365,8 +337,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// The kept values, read from the file again only when its path changed (another user
-        /// profile folder).
+        /// Read from the file again only when its path changed (another user profile folder).
         /// </summary>
         private static Dictionary<string, string> Load()
         {

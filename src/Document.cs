@@ -21,8 +21,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Builds the project from the MultiCamEditing XML (doc's root), the recorded files and the
-        /// selection list's total time.
+        /// doc's root is the MultiCamEditing XML; only the list's total time is used.
         /// </summary>
         public void Init(XmlDocument doc, List<string> fileList, RecordSelectedInfoList list)
         {
@@ -43,7 +42,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Writes the project built by Init to the path; false when the file cannot be written.
+        /// Call after Init; false when the file cannot be written.
         /// </summary>
         public bool Save()
         {

@@ -24,9 +24,6 @@ namespace MCLiveCapture
     /// </summary>
     class FilterSettingItem : INotifyPropertyChanged
     {
-        /// <summary>
-        /// Raised when a property changes.
-        /// </summary>
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected void OnPropertyChanged(string propName)
@@ -48,9 +45,6 @@ namespace MCLiveCapture
         ARStickersCategories _categories = ARStickersCategories.All;
         bool _isSampleFilter = false;
 
-        /// <summary>
-        /// A sticker from the PNG at filePath, shown as name until DisplayName is set.
-        /// </summary>
         public FilterSettingItem(string filePath, string name)
         {
             _filePath = filePath;
@@ -65,9 +59,6 @@ namespace MCLiveCapture
             get { return _filePath; }
         }
 
-        /// <summary>
-        /// The text shown on the sticker's tile.
-        /// </summary>
         public string DisplayName
         {
             get { return _displayName; }
@@ -129,9 +120,6 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>
-        /// Width of the sticker on the face.
-        /// </summary>
         public double RecordWidth
         {
             get { return _recordWidth; }
@@ -145,9 +133,6 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>
-        /// Height of the sticker on the face.
-        /// </summary>
         public double RecordHeight
         {
             get { return _recordHeight; }
@@ -161,9 +146,6 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>
-        /// The categories the sticker is listed under.
-        /// </summary>
         public ARStickersCategories Categories
         {
             get { return _categories; }
@@ -193,9 +175,6 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>
-        /// True for the "import a sticker" tile.
-        /// </summary>
         public bool IsImportButton
         {
             get { return _isImportButton; }
@@ -215,9 +194,6 @@ namespace MCLiveCapture
             _isImportButton = true;
         }
 
-        /// <summary>
-        /// True while the mouse is over the tile.
-        /// </summary>
         public bool IsButtonHover
         {
             get { return _isButtonHover; }
@@ -231,17 +207,11 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>
-        /// Shows the tile in its hover look.
-        /// </summary>
         public void SetButtonHover()
         {
             IsButtonHover = true;
         }
 
-        /// <summary>
-        /// Shows the tile in its normal look.
-        /// </summary>
         public void SetButtonDefault()
         {
             IsButtonHover = false;

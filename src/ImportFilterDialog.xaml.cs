@@ -365,8 +365,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// A handle over DragImage moves it or sizes it from its corner, keeping it inside the
-        /// canvas and no smaller than the minimum size.
+        /// Keeps DragImage inside the canvas and no smaller than the minimum size.
         /// </summary>
         private void DragThumb_DragDelta(object sender, DragDeltaEventArgs e)
         {

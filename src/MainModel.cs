@@ -42,7 +42,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Runs once after the main window is shown: shows the record window owned by it.
+        /// Call once after the main window is shown; shows the record window owned by it.
         /// </summary>
         public void Init()
         {
@@ -51,8 +51,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Whether the custom screen-region overlay is shown; a followed window's rect is traced
-        /// only while it is.
+        /// Whether the screen-region overlay is shown; a followed window's rect is traced only while it is.
         /// </summary>
         public bool IsShowScreenShootRect
         {
@@ -71,7 +70,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Keeps the settings page open while a dialog started from it is up.
+        /// Set while a dialog started from the settings page is up, so the page stays open.
         /// </summary>
         public bool IsSettingsPageStayOpen
         {

@@ -314,8 +314,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Runs the hot key of this key type, from a key release in the window or a system-wide
-        /// WM_HOTKEY: "Preview source N" selects camera N.
+        /// From a key release in the window or a system-wide WM_HOTKEY; "Preview source N" selects camera N.
         /// </summary>
         private void OnHotKey(KeyType keyType)
         {

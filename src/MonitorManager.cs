@@ -7,9 +7,8 @@ using Capture;
 namespace MCLiveCapture
 {
     /// <summary>
-    /// Screen geometry for the capture-region overlay of one monitor. Logical units are pixels
-    /// divided by the scale the capture rect is converted back with (Settings ScaleX/Y times
-    /// DpiX/Y / 96), so a custom region in logical units maps to the engine's pixels.
+    /// Screen geometry for one monitor's capture-region overlay. Logical units are pixels divided by
+    /// Settings ScaleX/Y times DpiX/Y / 96, so a custom region in logical units maps to the engine's pixels.
     /// </summary>
     public class MonitorManager
     {
@@ -20,16 +19,13 @@ namespace MCLiveCapture
         private double _dpiScaleX;
         private double _dpiScaleY;
 
-        /// <summary>
-        /// The monitor of that name (as the engine lists it), at the program's DPI.
-        /// </summary>
         public MonitorManager(string monitorName)
             : this(GetMonitorLogicRec(monitorName), Settings.Instance.DpiX / 96.0, Settings.Instance.DpiY / 96.0)
         {
         }
 
         /// <summary>
-        /// A monitor with the given logical rect, shown at the given DPI scale (pixels per WPF unit).
+        /// The DPI scale is in pixels per WPF unit.
         /// </summary>
         public MonitorManager(Rect monitorLogicRect, double dpiScaleX, double dpiScaleY)
         {
@@ -39,8 +35,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// The monitor's rect in logical units, in desktop coordinates; empty (0,0,0,0) when no
-        /// monitor has that name.
+        /// In logical units and desktop coordinates; empty (0,0,0,0) when no monitor has that name.
         /// </summary>
         public static Rect GetMonitorLogicRec(string monitorName)
         {
@@ -54,17 +49,13 @@ namespace MCLiveCapture
             return new Rect();
         }
 
-        /// <summary>
-        /// A capture rect in pixels to logical units, the inverse of the scaling that makes a custom
-        /// region's capture rect.
-        /// </summary>
         public static Rect CaptureRectToLogicRect(CaptureRect rect, double scaleX, double scaleY)
         {
             return PixelToLogicRect(new Rect(rect.left, rect.top, rect.right - rect.left, rect.bottom - rect.top), scaleX, scaleY);
         }
 
         /// <summary>
-        /// A rect in pixels to logical units: every edge divided by the scale (pixels per unit).
+        /// The scale is in pixels per logical unit.
         /// </summary>
         public static Rect PixelToLogicRect(Rect pixelRect, double scaleX, double scaleY)
         {
@@ -103,9 +94,6 @@ namespace MCLiveCapture
             return new Point(point.X, point.Y);
         }
 
-        /// <summary>
-        /// A logical desktop rect made relative to this monitor's top-left corner.
-        /// </summary>
         public Rect LogicRectToRelativeRect(Rect rect)
         {
             rect.Offset(-_monitorRect.Left, -_monitorRect.Top);
@@ -113,8 +101,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// A point in WPF units inside the overlay (which covers the monitor) to pixels from the
-        /// monitor's top-left corner.
+        /// WPF units inside the overlay (which covers the monitor) to pixels from the monitor's top-left corner.
         /// </summary>
         public Point VisualToLogicalPoint(Point point)
         {

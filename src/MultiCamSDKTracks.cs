@@ -11,9 +11,6 @@ namespace MCLiveCapture
     {
         public string Type { get; set; }
 
-        /// <summary>
-        /// Where the clip starts on the timeline.
-        /// </summary>
         public ulong BeginTime { get; set; }
 
         /// <summary>
@@ -31,8 +28,7 @@ namespace MCLiveCapture
         public string SourcePath { get; set; }
 
         /// <summary>
-        /// Appends a Clip element to parent; a clip without a source track or path is not stored
-        /// and gives false.
+        /// A clip without a source track or path is not stored and gives false.
         /// </summary>
         public bool Store(XmlDocument doc, ref XmlElement parent)
         {
@@ -72,8 +68,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Appends a Track element with one File element per file; a track without files is not
-        /// stored and gives false.
+        /// One File element per file; a track without files is not stored and gives false.
         /// </summary>
         public bool Store(XmlDocument doc, ref XmlElement parent)
         {
@@ -104,8 +99,7 @@ namespace MCLiveCapture
         private static readonly int[] _layoutCounts = { 2, 4, 6 };
 
         /// <summary>
-        /// Appends a Layout element for count views; count must be a supported layout (2, 4 or 6),
-        /// otherwise nothing is stored and it gives false.
+        /// count must be 2, 4 or 6; otherwise nothing is stored and it gives false.
         /// </summary>
         public bool Store(XmlDocument doc, ref XmlElement parent, int count)
         {

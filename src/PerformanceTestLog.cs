@@ -11,7 +11,6 @@ namespace MCLiveCapture
         private readonly Stopwatch _total = Stopwatch.StartNew();
         private readonly Stopwatch _watch = Stopwatch.StartNew();
 
-        /// <summary>Starts the total time.</summary>
         public PerformanceTestLog(string name)
         {
             _name = name;
@@ -29,13 +28,11 @@ namespace MCLiveCapture
             get { return _total.ElapsedMilliseconds; }
         }
 
-        /// <summary>Starts timing a new step.</summary>
         public void StartWatch()
         {
             _watch.Restart();
         }
 
-        /// <summary>Writes the formatted message.</summary>
         public void OutputLog(string format, params object[] args)
         {
             Debug.WriteLine(_name + ": " + string.Format(format, args));

@@ -9,8 +9,7 @@ namespace MCLiveCapture
     public class PurchaseMCC : PurchaseItem
     {
         /// <summary>
-        /// Looks the item up in the store by its internal name and buys it; true when bought.
-        /// owner is the Window that owns the store's dialog.
+        /// True when bought; owner is the Window that owns the store's dialog.
         /// </summary>
         public static bool TryToPurchase(Window owner, string internalName)
         {

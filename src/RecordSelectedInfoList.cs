@@ -38,25 +38,16 @@ namespace MCLiveCapture
         private Dictionary<string, string> _filePaths = new Dictionary<string, string>();
         private ulong _totalTime = 0;
 
-        /// <summary>
-        /// The source with this ID is selected from time on.
-        /// </summary>
         public void Select(string id, ulong time)
         {
             _selections.Add(new KeyValuePair<string, ulong>(id, time));
         }
 
-        /// <summary>
-        /// Gives the recorded file of the source with this ID; its stretches carry that path.
-        /// </summary>
         public void SetFilePath(string id, string filePath)
         {
             _filePaths[id] = filePath;
         }
 
-        /// <summary>
-        /// The recording ended at time, which becomes the total time.
-        /// </summary>
         public void End(ulong time)
         {
             _totalTime = time;
@@ -68,9 +59,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// One entry per stretch of one selected source: repeated selections of the same source are
-        /// merged and stretches of no length (several switches at one time, or while paused) are
-        /// left out.
+        /// Repeated selections of a source are merged; stretches of no length (e.g. while paused) are left out.
         /// </summary>
         public List<SelectedInfo> SplitClips()
         {

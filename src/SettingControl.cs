@@ -358,9 +358,7 @@ namespace MCLiveCapture
     }
 
     /// <summary>
-    /// Image control (brightness, zoom, ...) shown as a slider with an Auto button. AutoButtonState
-    /// is 1 for manual and 2 for auto; the slider can be dragged only in manual mode and when the
-    /// control can be set by hand (CanDrag).
+    /// Image control (brightness, zoom, ...) shown as a slider with an Auto button.
     /// </summary>
     class TitleSliderSettingItem : SettingItemBase
     {
@@ -381,17 +379,11 @@ namespace MCLiveCapture
             _dragEnable = canDrag && !isAuto;
         }
 
-        /// <summary>
-        /// The value Reset returns to, as an int (the base keeps it as an object).
-        /// </summary>
         public new int DefaultValue
         {
             get { return (int)base.DefaultValue; }
         }
 
-        /// <summary>
-        /// The control's current value.
-        /// </summary>
         public int CurValue
         {
             get { return _curValue; }
@@ -421,9 +413,6 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>
-        /// Whether the device can set this control automatically.
-        /// </summary>
         public bool CanAuto
         {
             get { return _canAuto; }
@@ -437,9 +426,6 @@ namespace MCLiveCapture
             get { return _canDrag; }
         }
 
-        /// <summary>
-        /// Whether the slider can be dragged now.
-        /// </summary>
         public bool DragEnable
         {
             get { return _dragEnable; }
@@ -453,34 +439,16 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>
-        /// The title shown before the slider (a label).
-        /// </summary>
         public object Title { get; set; }
 
-        /// <summary>
-        /// Width of the title.
-        /// </summary>
         public double HeaderWidth { get; set; }
 
-        /// <summary>
-        /// Lowest value the device takes.
-        /// </summary>
         public int Min { get; set; }
 
-        /// <summary>
-        /// Highest value the device takes.
-        /// </summary>
         public int Max { get; set; }
 
-        /// <summary>
-        /// Step between the values the device takes.
-        /// </summary>
         public int Step { get; set; }
 
-        /// <summary>
-        /// Whether the Auto button is shown.
-        /// </summary>
         public Visibility AutoVis { get; set; }
     }
 
@@ -508,9 +476,6 @@ namespace MCLiveCapture
             _isChecked = isChecked;
         }
 
-        /// <summary>
-        /// Whether the setting is on.
-        /// </summary>
         public bool IsChecked
         {
             get { return _isChecked; }

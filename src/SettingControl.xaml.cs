@@ -50,9 +50,6 @@ namespace MCLiveCapture
         /// </summary>
         public static readonly int FRAME_LENGTH = 30;
         private static readonly double[] FrameRates = { 15, 25, 30 };
-        /// <summary>
-        /// The resolutions the profile test rates (ProfileDialog).
-        /// </summary>
         private static readonly String[] Resolutions = { "1920x1080", "1280x720", "800x448" };
 
         public static readonly String AVC = "AVC";
@@ -84,8 +81,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Shows the lists and the sticker of the newly selected camera; a cleared selection (null)
-        /// is skipped.
+        /// Shows the new camera's lists and sticker; a cleared selection (null) is skipped.
         /// </summary>
         private void OnSelectedCameraChanged(Camera newSelectedCamera)
         {
@@ -111,9 +107,7 @@ namespace MCLiveCapture
                 {
                     _selectedFilter = value as FilterSettingItem;
                     OnPropertyChanged("SelectedFilter");
-                    // The selected source takes the choice; its Reload hands the sticker to the
-                    // engine. Only an explicit clear takes it off: a selection the list drops by
-                    // itself (a category view without the sticker) leaves it on.
+                    // Only an explicit clear takes the sticker off; a selection the list drops leaves it on.
                     if (Camera.SelectedCamera != null && (_selectedFilter != null || _userUnselectedFilter))
                     {
                         Camera.SelectedCamera.SelectedFilter = _selectedFilter;
@@ -173,8 +167,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Applies an image control's value (and its Auto state) to the selected source. Volume
-        /// goes to the source's microphone and is kept per source and microphone.
+        /// sender is the slider; Volume goes to the source's microphone, kept per source and microphone.
         /// </summary>
         private void OnSettingsItemValueChanged(double value, object sender)
         {
@@ -202,8 +195,7 @@ namespace MCLiveCapture
             // The screen-shot item is static, so it is shared by every instance and replaced on
             // each load.
             _screenShotSettingItem = new ScreenShotSettingItem(SettingItem_ScreenShot);
-            // A region drawn or typed (custom), full screen after Esc, or the last rect of a closed
-            // window reaches the selected source here.
+            // Custom region, full screen after Esc, or a closed window's last rect reaches the source here.
             _screenShotSettingItem.SettingRectChagned = (handle, rect) => ReloadScreenCaptureArea(setupInfo => setupInfo.Handle = handle);
             // All XAML bindings read from this control, so DataContext has to point here.
             this.DataContext = this;
@@ -248,8 +240,7 @@ namespace MCLiveCapture
             list.Add(item);
         }
         /// <summary>
-        /// Renames the selected source: Camera.DisplayName validates (warning on a bad name), keeps
-        /// and applies it; the name it then holds is the one the text keeps.
+        /// Returns the name the source holds after DisplayName validates the new one; the text keeps it.
         /// </summary>
         private string OnConfirmTextValueChange(object sender, string oldValue, string newValue)
         {
@@ -270,9 +261,7 @@ namespace MCLiveCapture
             InitCameraSettingInfo(name, string.Empty, lbl, id, ref list, LeftTextSettingTitleWidth, autoVis);
         }
         /// <summary>
-        /// Adds a slider item for a control the engine reports for the selected source, with the
-        /// control's range, step and default (the value it starts at); a control the source does
-        /// not offer gets no item.
+        /// Adds a slider with the control's range, step and default; a control the source lacks gets none.
         /// </summary>
         private void InitCameraSettingInfo(String name, String describe, UIElement title, PropertyID id, ref List<SettingItemBase> list, double headWidth = 20, Visibility autoVis = Visibility.Visible)
         {
@@ -291,8 +280,7 @@ namespace MCLiveCapture
             AddSettingItem(ref list, item);
         }
         /// <summary>
-        /// The microphones the selected source can take: its own first (EnumDevice leaves out the
-        /// ones bound to a source), then the free ones, "Disabled" last.
+        /// Own microphone first (EnumDevice omits bound ones), then the free ones, "Disabled" last.
         /// </summary>
         internal static List<String> FillAudioSource()
         {
@@ -309,9 +297,8 @@ namespace MCLiveCapture
             return items;
         }
         /// <summary>
-        /// The engine has no named property for anti-flicker (power-line frequency): it is the one
-        /// past Focus, which GetPropertyId gives for this name. enabled tells whether the source
-        /// reports it; the index (0 off, 1 50 Hz, 2 60 Hz) is its default.
+        /// Anti-flicker has no named property: GetPropertyId gives the one past Focus. enabled: whether the
+        /// source reports it; the index (0 off, 1 50 Hz, 2 60 Hz) is its default.
         /// </summary>
         int AntiFlickerSelectIndex(ref bool enabled)
         {
@@ -320,10 +307,6 @@ namespace MCLiveCapture
             int result = enabled ? info.Default : 0;
             return result;
         }
-        /// <summary>
-        /// A source that streams compressed video can stream AVC or MJPEG; an uncompressed one
-        /// offers no choice.
-        /// </summary>
         private bool SupportMultiEncodeOption()
         {
             bool result = Camera.SelectedCamera.IsUseCompressedStream;
@@ -357,8 +340,7 @@ namespace MCLiveCapture
                 {
                     ComboSettingItem settingItem = item as ComboSettingItem;
                     List<string> list = settingItem.Items as List<string>;
-                    // No selection (-1) or an index past the end yields null rather than an
-                    // exception, as does a missing resolution item.
+                    // No selection (-1), an index past the end or no resolution item yields null.
                     if (settingItem.SelectIndex < 0 || settingItem.SelectIndex >= list.Count)
                         return null;
                     return list[settingItem.SelectIndex];
@@ -402,8 +384,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Builds the selected source's settings, image controls and advanced controls as new lists
-        /// (the bound views take them up on the notifications at the end).
+        /// Builds the three lists anew; the bound views take them up on the notifications at the end.
         /// </summary>
         void RefreshSettingList()
         {
@@ -490,12 +471,6 @@ namespace MCLiveCapture
             OnPropertyChanged("ColorSettingsList");
             OnPropertyChanged("ControlSettingList");
         }
-        /// <summary>
-        /// Every setting item reports here: the change goes by item name through the Deal* helpers
-        /// to its On*Changed handler, a slider's value or Auto state to OnSettingsItemValueChanged,
-        /// the latency item's Detect button to OnDetectButtonClicked, and the record window's
-        /// IsRecord to the Name item. Other changes (items, titles) apply nothing.
-        /// </summary>
         void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "DetectButtonClicked")
@@ -637,9 +612,8 @@ namespace MCLiveCapture
             return Camera.SelectedCamera.ID.Equals(MainWindow.VIRTUAL_CAMERA);
         }
         /// <summary>
-        /// index follows FillCodecType's items (AVC, MJPEG: codec types 1, 2). A manual choice is
-        /// kept, with the source's resolution: Initialize reads the kept codec only together with
-        /// the kept resolution.
+        /// index 0 AVC, 1 MJPEG (codec types 1, 2). A manual choice is kept with the resolution, as
+        /// Initialize reads the kept codec only together with the kept resolution.
         /// </summary>
         void OnCodecTypeSelectChanged(int index, bool bManul)
         {
@@ -743,10 +717,8 @@ namespace MCLiveCapture
             Camera.SelectedCamera.Reload(setupInfo);
         }
         /// <summary>
-        /// Reloads the screen source with its monitor or captured window changed by change: the
-        /// monitor or custom region becomes its capture rect and is kept (before the reload, which
-        /// reads it back); then the screen-shot item follows the captured window and the keystroke
-        /// window the region.
+        /// The new area becomes the capture rect and is kept before the reload (which reads it back);
+        /// then the screen-shot item and the keystroke window follow.
         /// </summary>
         private void ReloadScreenCaptureArea(Action<CameraSetupInfo> change)
         {
@@ -761,7 +733,6 @@ namespace MCLiveCapture
         }
         void OnCaptureWindowDestroyed()
         {
-            // The captured window is gone: back to full screen.
             ReloadScreenCaptureArea(setupInfo => setupInfo.Handle = MainWindow.FULLSCREEN_HANDLE);
         }
         void OnMoniterChanged(string monitor)
@@ -771,8 +742,7 @@ namespace MCLiveCapture
             ReloadScreenCaptureArea(setupInfo => setupInfo.MonitorIdentifer = info.mIdentifer);
         }
         /// <summary>
-        /// The screen-shot item takes the monitor at that place in the engine's list; the symbol
-        /// name is set first, as the overlay moves when the name changes.
+        /// index: place in the engine's list. The symbol name is set first, as the overlay moves on it.
         /// </summary>
         private MonitorInfo SetScreenShotMonitor(int index)
         {
@@ -787,15 +757,13 @@ namespace MCLiveCapture
             ReloadScreenCaptureArea(setupInfo => setupInfo.Handle = handle);
             if (handle == MainWindow.COSTUM_HANDLE)
             {
-                // Show returns once the overlay is loaded and listens to the item, so the overlay
-                // takes the custom selection that follows.
+                // Show returns with the overlay loaded and listening, so it takes the custom selection.
                 ScreenShotWindow.ShowWindow(_screenShotSettingItem);
                 _screenShotSettingItem.CustomSelectMode();
             }
         }
         /// <summary>
-        /// Shows the volume kept for the selected source with this microphone (the control's
-        /// default when none is kept).
+        /// Shows the volume kept for the source with this microphone (the control's default when none is).
         /// </summary>
         void RefreshAudioVolumeSlider(String audioId)
         {
@@ -809,8 +777,7 @@ namespace MCLiveCapture
             item.CurValue = volume;
         }
         /// <summary>
-        /// Links the selected source to the chosen microphone ("Disabled" unlinks it); choosing the
-        /// one it has does nothing.
+        /// "Disabled" unlinks the microphone; choosing the one the source has does nothing.
         /// </summary>
         void OnAudioSourceChanged(String AudioSourceName)
         {
@@ -824,8 +791,7 @@ namespace MCLiveCapture
             RefreshAudioVolumeSlider(camera.AudioID);
         }
         /// <summary>
-        /// resolution is the selected "WxH" item. It is kept with the source's codec: Initialize
-        /// reads the kept resolution only together with the kept codec.
+        /// resolution is "WxH"; kept with the codec, as Initialize reads them only together.
         /// </summary>
         void OnResolutionChanged(String resolution)
         {
@@ -1357,9 +1323,7 @@ namespace MCLiveCapture
                         }
                         else
                         {
-                            // The config record is replaced by a copy carrying the reduced
-                            // categories. The saved time and display name are kept from the old
-                            // record.
+                            // Replaced by a copy with fewer categories; saved time and display name are kept.
                             int itemIndex = FilterConfigureUtils.Instance.FilterItems.FindIndex(o => o.FilePath == this._selectedFilter.FilePath);
                             if (itemIndex != -1)
                             {
@@ -1432,13 +1396,10 @@ namespace MCLiveCapture
         /// </summary>
         private void ExecuteSDeleteAllStickerCommandAction(object obj)
         {
-            // Same order as in resetButton_Click: set the flag and clear the selection (which
-            // takes the sticker off the source) before the shown list is rebuilt.
+            // As in resetButton_Click: flag, then clear the selection (sticker off the source), then rebuild.
             _userUnselectedFilter = true;
             SelectedFilter = null;
-            // In the All view every user sticker leaves the config, which is then saved.
-            // LoadStickers rebuilds the list from scratch, keeping the import button and all sample
-            // stickers.
+            // All view: user stickers leave the saved config; LoadStickers keeps the import button and samples.
             if (ARStickers == ARStickersCategories.All)
             {
                 FilterConfigureUtils.Instance.FilterItems.RemoveAll(x=>!x.IsSampleFilter);

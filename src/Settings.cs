@@ -13,9 +13,8 @@ using System.Xml;
 namespace MCLiveCapture
 {
     /// <summary>
-    /// The program's settings: the command-line start, the recording folder and name, the hot keys
-    /// and the screen metrics. What the user sets is kept in Settings.xml under
-    /// ConfigureUtils.SettingsFolderPath.
+    /// The program's settings: command-line start, recording folder and name, hot keys and screen metrics.
+    /// What the user sets is kept in Settings.xml under ConfigureUtils.SettingsFolderPath.
     /// </summary>
     public class Settings : INotifyPropertyChanged
     {
@@ -34,8 +33,7 @@ namespace MCLiveCapture
         private const int DESKTOPHORZRES = 118;
 
         /// <summary>
-        /// Preview hot keys are registered with the id (int)HotKeyItem.GetNumByKey(key), 1..116; the
-        /// exit key takes an id above them.
+        /// Preview hot keys use the id (int)HotKeyItem.GetNumByKey(key), 1..116; the exit key's is above them.
         /// </summary>
         private const uint ExitHotKeyId = 0xBFFF;
 
@@ -56,7 +54,6 @@ namespace MCLiveCapture
         private float _scaleX;
         private float _scaleY;
 
-        /// <summary>Raised when a bound setting changes.</summary>
         public event PropertyChangedEventHandler PropertyChanged;
 
         private Settings()
@@ -69,22 +66,18 @@ namespace MCLiveCapture
             AttachHotKeys(hotKeys);
         }
 
-        /// <summary>The one instance.</summary>
         public static Settings Instance
         {
             get { return _instance; }
         }
 
-        /// <summary>How the program was started (command line).</summary>
         public StartType StartType { get; set; }
 
-        /// <summary>Encoding of the exit answer (command line).</summary>
         public OutPutFormat OutPutFormat { get; set; }
 
-        /// <summary>The folder of the last recording of this run; App.OnExit prints it.</summary>
         public string LastRecordFolder { get; set; }
 
-        /// <summary>The hot keys: "Preview source 1".."Preview source 9" on the digit keys by default.</summary>
+        /// <summary>"Preview source 1".."Preview source 9" on the digit keys by default.</summary>
         public List<HotKeyItem> HotKeyList
         {
             get
@@ -117,7 +110,6 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>Whether the program's windows stay above others.</summary>
         public bool IsStayOnTop
         {
             get
@@ -154,8 +146,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// The folder recordings go under, ending with '\'; FileUtil.GetDefaultStorePath
-        /// (Videos\MultiCam Capture\) until set.
+        /// Ends with '\'; FileUtil.GetDefaultStorePath (Videos\MultiCam Capture\) until set.
         /// </summary>
         public string VideoStorePath
         {
@@ -178,7 +169,6 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>Whether a recording also leaves a project.</summary>
         public ProjectSaveType ProjectSaveType
         {
             get
@@ -232,7 +222,6 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>The desktop's horizontal DPI.</summary>
         public float DpiX
         {
             get
@@ -242,7 +231,6 @@ namespace MCLiveCapture
             }
         }
 
-        /// <summary>The desktop's vertical DPI.</summary>
         public float DpiY
         {
             get
@@ -253,8 +241,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Loads the kept settings. StartType and OutPutFormat (set from the command line before)
-        /// are left as they are.
+        /// Leaves StartType and OutPutFormat (set from the command line before) as they are.
         /// </summary>
         public void Initialize()
         {
@@ -287,7 +274,6 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Registers each hot key system-wide on the main window, id (int)HotKeyItem.GetNumByKey(key).
         /// Every item's previous key (OldKey) is unregistered before any key is registered.
         /// </summary>
         public void RegisterHotKey()

@@ -22,8 +22,7 @@ namespace MCLiveCapture
         private List<string> _recordFiles = new List<string>();
         private RecordSelectedInfoList _selectedInfoList = new RecordSelectedInfoList();
 
-        // Ticks of MainWindow.GetTimerTickCount: the start, the current pause's start and the
-        // paused time so far.
+        // Ticks of MainWindow.GetTimerTickCount: the start, the current pause's start, the paused time so far.
         private ulong _startTime = 0;
         private ulong _pauseTime = 0;
         private ulong _pausedDuration = 0;
@@ -89,7 +88,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// When set, the main window is minimized while recording and restored at stop.
+        /// The main window is minimized while recording and restored at stop.
         /// </summary>
         public bool IsMinimizeWhileRecording
         {
@@ -108,8 +107,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Stops the recording of one source (its tile is going away); its file still belongs to
-        /// the recording. Does nothing for a source that is not recording.
+        /// Its file still belongs to the recording; does nothing for a source that is not recording.
         /// </summary>
         public void StopCameraRecord(string id)
         {
@@ -131,8 +129,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Recording time at tick: ticks since the start without the pauses; it stands still while
-        /// paused.
+        /// Ticks since the start without the pauses; stands still while paused.
         /// </summary>
         private ulong GetRecordTime(ulong tick)
         {

@@ -9,7 +9,7 @@ namespace MCLiveCapture
     static class StringTranslator
     {
         /// <summary>
-        /// Answers the string resource of the key, or the key itself when there is none.
+        /// The key itself when there is no such string resource.
         /// </summary>
         public static string GetString(string key)
         {

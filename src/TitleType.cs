@@ -5,9 +5,7 @@ namespace MCLiveCapture
     /// </summary>
     public enum TitleType
     {
-        /// <summary>No button.</summary>
         None,
-        /// <summary>A close button.</summary>
         CloseButton
     }
 }

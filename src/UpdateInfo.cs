@@ -5,24 +5,18 @@ namespace MCLiveCapture
     /// </summary>
     public class UpdateInfo
     {
-        /// <summary>
-        /// Product name the entry is for.
-        /// </summary>
         public string Product { get; set; }
 
         /// <summary>
-        /// Platform the entry is for ("x86" or "x64").
+        /// "x86" or "x64".
         /// </summary>
         public string ActiveTarget { get; set; }
 
         /// <summary>
-        /// Version of the release, dotted; null when no entry matched.
+        /// Dotted; null when no entry matched.
         /// </summary>
         public string Version { get; set; }
 
-        /// <summary>
-        /// Where the installer of the release is downloaded from.
-        /// </summary>
         public string DownloadURL { get; set; }
     }
 }

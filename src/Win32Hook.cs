@@ -45,8 +45,7 @@ namespace MCLiveCapture
         private Dictionary<int, Func<int, IntPtr, IntPtr, bool>> _handlers = new Dictionary<int, Func<int, IntPtr, IntPtr, bool>>();
 
         /// <summary>
-        /// Hooks the window's messages and registers it for the device-interface broadcasts of
-        /// every interface class. The window must have its handle (after SourceInitialized).
+        /// The window must have its handle (call after SourceInitialized).
         /// </summary>
         public void InitializeHwndSource(Window window)
         {
@@ -59,8 +58,7 @@ namespace MCLiveCapture
         }
 
         /// <summary>
-        /// Calls handler(msg, wParam, lParam) for each message msg; true from it marks the message
-        /// handled.
+        /// True from the handler marks the message handled.
         /// </summary>
         public void AddHandler(int msg, Func<int, IntPtr, IntPtr, bool> handler)
         {

@@ -6,8 +6,7 @@ namespace MCLiveCapture.Controls
     public static class EffectWindow
     {
         /// <summary>
-        /// Loads the sticker library and merges into it the sample stickers shipped beside the
-        /// program, before the main window shows.
+        /// Loads the sticker library and the sample stickers beside the program, before the main window shows.
         /// </summary>
         public static void InitStichers()
         {

@@ -6,29 +6,21 @@ using System.Windows.Input;
 namespace MCLiveCapture.Controls
 {
     /// <summary>
-    /// Tab control that is also its dialog's caption: beside the tabs its template (style in
-    /// ResourceDictionary/Resources.xaml) has a drag area, a help button and a close button, each
-    /// reported to the dialog by an event.
+    /// Tab control that is also its dialog's caption: its template (ResourceDictionary/Resources.xaml)
+    /// adds a drag area, a help button and a close button, each reported by an event.
     /// </summary>
     [TemplatePart(Name = "PART_DragArea", Type = typeof(UIElement))]
     [TemplatePart(Name = "PART_HelpButton", Type = typeof(ButtonBase))]
     [TemplatePart(Name = "PART_CloseButton", Type = typeof(ButtonBase))]
     public class ExtendedTabControl : TabControl
     {
-        /// <summary>
-        /// Raised when the close button is clicked.
-        /// </summary>
         public event RoutedEventHandler CloseClick;
 
         /// <summary>
-        /// Raised when the left button goes down on the free part of the tab strip, so the dialog
-        /// can be dragged from there.
+        /// Left button down on the free part of the tab strip, so the dialog can be dragged from there.
         /// </summary>
         public event RoutedEventHandler DialogDragMove;
 
-        /// <summary>
-        /// Raised when the help button is clicked.
-        /// </summary>
         public event RoutedEventHandler HelpClick;
 
         public override void OnApplyTemplate()

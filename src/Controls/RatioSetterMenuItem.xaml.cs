@@ -12,9 +12,6 @@ namespace MCLiveCapture.Controls
             InitializeComponent();
         }
 
-        /// <summary>
-        /// Shows the size as "width x height".
-        /// </summary>
         public void SetWidthHeight(int width, int height)
         {
             SizeText.Text = string.Format("{0} x {1}", width, height);

@@ -11,8 +11,7 @@ namespace MCLiveCapture.Controls
     public static class VisualTree
     {
         /// <summary>
-        /// Answers the first element, starting with d itself and going up through its parents,
-        /// that meets the criteria; null when none does.
+        /// Tries d itself first, then its parents; null when none meets the criteria.
         /// </summary>
         public static DependencyObject FindParentElementByCriteria(DependencyObject d, Func<DependencyObject, bool> criteria)
         {

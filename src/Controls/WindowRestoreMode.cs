@@ -5,9 +5,6 @@ namespace MCLiveCapture.Controls
     /// </summary>
     public enum WindowRestoreMode
     {
-        /// <summary>
-        /// Nothing: the window opens where its own settings put it.
-        /// </summary>
         None
     }
 }
