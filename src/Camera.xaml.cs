@@ -334,9 +334,10 @@ namespace MCLiveCapture
             {
                 // Expects cameraName to end with the display name followed by exactly 4 more
                 // characters. Example: a 20-character name and a 6-character display name compare
-                // characters 10 to 15. cameraName must be at least that long for every camera
-                // checked before a match, or Substring throws.
+                // characters 10 to 15. A camera whose display name does not fit is skipped.
                 int startIndex = cameraName.Length - camera.DisplayName.Length - 4;
+                if (startIndex < 0)
+                    continue;
                 string realCameraName = cameraName.Substring(startIndex, camera.DisplayName.Length);
                 if (camera.DisplayName.Equals(realCameraName))
                 {
@@ -786,19 +787,22 @@ namespace MCLiveCapture
 
         private void Camera_Loaded(object sender, RoutedEventArgs e)
         {
-            // Level polling starts here and runs every frame from then on.
+            // Level polling runs every frame from here until Unloaded.
             CompositionTarget.Rendering += levelTimer_Tick;
             Load();
         }
 
         private void Camera_Unloaded(object sender, RoutedEventArgs e)
         {
+            CompositionTarget.Rendering -= levelTimer_Tick;
             if (Info == null)
                 return;
 
             // Order matters: recording stops before the audio and video sources are deleted. The
             // camera leaves the list before a replacement is selected, so it cannot pick itself.
             SmallWindow.Instance.StopCameraRecord(ID);
+            SmallWindow.Instance.PropertyChanged -= OnSmallWindowPropertyChanged;
+            MainWindow.Instance.StateChanged -= OnWindowPropertyChanged;
             Audio_Unloaded();
             CaptureManager.Delete(ID, 0, Hwnd);
             CameraList.Remove(this);
@@ -861,9 +865,9 @@ namespace MCLiveCapture
                 this.OnPropertyChanged("IsNameReadOnly");
             }
             // Only enabled cameras blink, and only while recording and not paused.
-            if ((e.PropertyName == "IsRecord" || e.PropertyName == "IsPause") && RecordEnable)
+            if (e.PropertyName == "IsRecord" || e.PropertyName == "IsPause")
             {
-                this.FlagFlick = SmallWindow.Instance.IsRecord && !SmallWindow.Instance.IsPause;
+                this.FlagFlick = RecordEnable && SmallWindow.Instance.IsRecord && !SmallWindow.Instance.IsPause;
             }
         }
 

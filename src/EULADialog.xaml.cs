@@ -36,9 +36,9 @@ namespace MCLiveCapture
         {
             InitializeComponent();
 
-            // The dialog follows IsStayOnTop changes for as long as it is subscribed to the shared
-            // Settings instance.
+            // The dialog follows IsStayOnTop changes on the shared Settings instance until it closes.
             Settings.Instance.PropertyChanged += OnSettingsPropertyChanged;
+            Closed += (s, e) => Settings.Instance.PropertyChanged -= OnSettingsPropertyChanged;
         }
 
         private void OnSettingsPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -262,7 +262,8 @@ namespace MCLiveCapture
             double heightRange = RightBottomCornerPoint.Y - LeftUpCornerPoint.Y;
             FaceInfoPoint facePoint;
             double minLength = double.MaxValue;
-            facePoint = FaceInfoPoints[0];
+            // Without landmarks the placement is measured from a default point at the origin.
+            facePoint = FaceInfoPoints.Count > 0 ? FaceInfoPoints[0] : new FaceInfoPoint();
             for (int i = 0; i < FaceInfoPoints.Count; ++i)
             {
                 var length = (Point.Subtract(FaceInfoPoints[i].FacePoint, imageCenterPoint)).Length;

@@ -60,9 +60,10 @@ namespace MCLiveCapture
             if (string.IsNullOrEmpty(ID))
                 return;
             var sample_ = CaptureManager.GetFrameData(ID, Hwnd);
-            if (sample_ == null)
+            if (sample_ == null || sample_.width == 0 || sample_.height == 0)
             {
                 // Although not real error in our case, but it is not a proper call if called no sample is available...
+                sample_?.Release();
                 return;
             }
             UpdateIopBitmap(sample_);
@@ -87,6 +88,7 @@ namespace MCLiveCapture
             // Zero-sized samples are dropped before they can resize the bitmap.
             if (sample_ == null || sample_.width == 0 || sample_.height == 0)
             {
+                sample_?.Release();
                 return; // No new samples
             }
             var timestamp_ = sample_.timestamp;

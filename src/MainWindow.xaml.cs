@@ -53,7 +53,7 @@ namespace MCLiveCapture
         [DllImport(@"CaptureUtils.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern ulong GetCurrMillis();
 
-        [DllImport("User32.dll", CallingConvention = CallingConvention.Cdecl, PreserveSig = true, SetLastError = false)]
+        [DllImport("User32.dll", PreserveSig = true, SetLastError = false)]
         public static extern bool GetWindowRect(IntPtr hwnd, ref RECT rect);
 
         [DllImport("EDSDK.dll")]
@@ -462,10 +462,10 @@ namespace MCLiveCapture
             // Cameras whose microphone ID has vanished are reloaded with a copy of their setup,
             // with audio reset to Disabled, so camera.SetupInfo itself is not edited before
             // Reload. deviceID also holds non-Normal devices, so a device that is present but not
-            // Normal does not reset its camera.
+            // Normal does not reset its camera. A camera without audio, or already Disabled, is left as it is.
             foreach (var camera in Camera.CameraList)
             {
-                if (!deviceID.Contains(camera.AudioInfo.ID))
+                if (camera.AudioInfo != null && !camera.AudioInfo.ID.Equals(DISABLED) && !deviceID.Contains(camera.AudioInfo.ID))
                 {
                     CameraSetupInfo info = new CameraSetupInfo();
                     info.Copy(camera.SetupInfo);

@@ -183,10 +183,12 @@ namespace MCLiveCapture
         private int Profile(string path, int width, int height, int hardware, int duplicate)
         {
             int maxFps = 0;
+            List<long> profilerIds = new List<long>();
+            int i = 0;
             try
             {
-                List<long> profilerIds = CreateProfilers(path, width, height, duplicate);
-                for (int i = 0; i < profilerIds.Count; i++)
+                profilerIds = CreateProfilers(path, width, height, duplicate);
+                for (; i < profilerIds.Count; i++)
                 {
                     ProfileWrapper.RunProfiler(profilerIds[i], 1);
                     int progress = 0;
@@ -213,6 +215,9 @@ namespace MCLiveCapture
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                // The failing profiler and those after it were not destroyed in the loop.
+                for (; i < profilerIds.Count; i++)
+                    ProfileWrapper.DestroyProfiler(profilerIds[i]);
             }
             return maxFps;
         }

@@ -77,6 +77,7 @@ namespace MCLiveCapture
         {
             InitializeComponent();
             this.Loaded += OnLoaded;
+            this.Unloaded += OnUnloaded;
             Camera.SelectedCameraChanged += OnSelectedCameraChanged;
         }
 
@@ -187,8 +188,8 @@ namespace MCLiveCapture
         }
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            // Loaded can fire again when the control re-enters the visual tree. Each time, these
-            // handlers are attached once more and the sticker list is rebuilt.
+            // Loaded can fire again when the control re-enters the visual tree. These handlers are
+            // detached on Unloaded, and the sticker list is rebuilt each time.
             SmallWindow.Instance.PropertyChanged += new PropertyChangedEventHandler(OnPropertyChanged);
             Capture.CaptureManager.ErrorOccuredEvent += OnErrorOccured;
             Instance_StateChanged(null, null);
@@ -200,6 +201,12 @@ namespace MCLiveCapture
             // All XAML bindings read from this control, so DataContext has to point here.
             this.DataContext = this;
             LoadStickers();
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            SmallWindow.Instance.PropertyChanged -= OnPropertyChanged;
+            Capture.CaptureManager.ErrorOccuredEvent -= OnErrorOccured;
         }
 
         private void OnErrorOccured(int msg)

@@ -138,6 +138,7 @@ namespace MCLiveCapture
                 if (!FileUtil.HasWriteRight(path))
                 {
                     FileUtil.ShowWarningMessage(path);
+                    mainModel.IsSettingsPageStayOpen = false;
                     return;
                 }
 

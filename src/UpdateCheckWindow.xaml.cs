@@ -37,6 +37,7 @@ namespace MCLiveCapture
             InitializeComponent();
             Loaded += new RoutedEventHandler(UpdateCheckWindow_Loaded);
             Unloaded += new RoutedEventHandler(UpdateCheckWindow_Unloaded);
+            Closed += (s, e) => UpdateCheckWindow_Unloaded(s, null);
         }
 
         public bool CheckUpdate()

@@ -28,11 +28,13 @@ namespace MCLiveCapture
         private ButtonType _buttonType = ButtonType.None;
         private bool _progressBarVis = false;
         private bool _titleVis = true;
+        private bool _isDialog = false;
         public WarnWindow()
         {
             InitializeComponent();
 
             Settings.Instance.PropertyChanged += new PropertyChangedEventHandler(OnSettingsPropertyChanged);
+            Closed += (s, e) => Settings.Instance.PropertyChanged -= OnSettingsPropertyChanged;
             RefreshTopMost();
         }
 
@@ -61,6 +63,7 @@ namespace MCLiveCapture
                 dlg.warnLabel.Content = titleStr;
                 dlg.warnLabel.Foreground = Application.Current.FindResource("Skin02_WarnDialogLabelForeground_Brush") as Brush;
             }
+            dlg._isDialog = true;
             dlg.ShowDialog();
             return dlg.DialogResult.HasValue ? dlg.DialogResult.Value : false;
         }
@@ -92,7 +95,7 @@ namespace MCLiveCapture
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            if (ComponentDispatcher.IsThreadModal)
+            if (_isDialog)
             {
                 this.DialogResult = true;
             }
@@ -109,7 +112,7 @@ namespace MCLiveCapture
 
         private void Close_Click(object sender, RoutedEventArgs e)
         {
-            if (ComponentDispatcher.IsThreadModal)
+            if (_isDialog)
             {
                 this.DialogResult = false;
             }

@@ -45,6 +45,7 @@ namespace MCLiveCapture.Controls
             InitializeComponent();
 
             Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
             DataContextChanged += OnDataContextChanged;
         }
 
@@ -59,6 +60,11 @@ namespace MCLiveCapture.Controls
             CompositionTarget.Rendering += levelTimer_Tick;
 
             Refresh();
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            CompositionTarget.Rendering -= levelTimer_Tick;
         }
 
         private void levelTimer_Tick(object sender, EventArgs e)

@@ -12,8 +12,7 @@ namespace MCLiveCapture.Controls
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
             DataContextChanged += OnDataContextChanged;
-            // Subscribes to a shared singleton, so it keeps a reference to this control for its
-            // whole life.
+            // Subscribed to the shared singleton until Unloaded, and again on each Loaded.
             MainModel.Instance.PropertyChanged += Instance_PropertyChanged;
         }
 
@@ -28,6 +27,7 @@ namespace MCLiveCapture.Controls
 
         protected virtual void OnUnloaded(object sender, RoutedEventArgs e)
         {
+            MainModel.Instance.PropertyChanged -= Instance_PropertyChanged;
             ResetLastInfo(null);
         }
 
@@ -52,6 +52,10 @@ namespace MCLiveCapture.Controls
 
         protected virtual void OnLoaded(object sender, RoutedEventArgs e)
         {
+            MainModel.Instance.PropertyChanged -= Instance_PropertyChanged;
+            MainModel.Instance.PropertyChanged += Instance_PropertyChanged;
+            // A recording already under way locks the control from the start.
+            this.IsEnabled = !MainModel.Instance.IsRecord;
             if (DeviceInfo != null)
             {
                 DeviceInfo.PropertyChanged -= DeviceInfo_PropertyChanged;
