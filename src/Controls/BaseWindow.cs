@@ -187,7 +187,8 @@ namespace MCLiveCapture.Controls
             set
             {
                 Size innerSize = this.ContentSize;
-                if (innerSize != value)
+                // Without a measurable content there is no shortfall to add.
+                if (innerSize != value && !innerSize.IsEmpty)
                 {
                     // Grows the window by the content shortfall: content at 400x300 with 500x300
                     // requested adds 100 to Width and leaves Height as it is.
@@ -631,6 +632,7 @@ namespace MCLiveCapture.Controls
             // The region works in device pixels: at 150% scaling, a 400x300 window becomes
             // 600x450.
             Point actualSizeInPixels = m_HwndSource.CompositionTarget.TransformToDevice.Transform(actualSize);
+            double scale = m_HwndSource.CompositionTarget.TransformToDevice.M11;
 
             CornerRadius cornerRadius = this.CornerRadius;
             // There is no clipping when the window is maximized with NoClipOnMaximized, or when
@@ -645,14 +647,15 @@ namespace MCLiveCapture.Controls
             {
                 if (this.m_UniformCornerRadius)
                 {
-                    // The ellipse size is a diameter, twice the radius, so a radius of 6 gives 12
-                    // x 12. Once SetWindowRgn succeeds the system owns the region, so it is not
-                    // deleted here.
-                    SetWindowRgn(this.m_Handle, CreateRoundRectRgn(0, 0, (int)Math.Round(actualSizeInPixels.X), (int)Math.Round(actualSizeInPixels.Y), (2 * (int)cornerRadius.TopLeft), (2 * (int)cornerRadius.TopLeft)), true);
+                    // The ellipse size is a diameter, twice the radius in pixels, so a radius of 6
+                    // gives 12 x 12 at 100%. Once SetWindowRgn succeeds the system owns the
+                    // region, so it is not deleted here.
+                    SetWindowRgn(this.m_Handle, CreateRoundRectRgn(0, 0, (int)Math.Round(actualSizeInPixels.X), (int)Math.Round(actualSizeInPixels.Y), (2 * (int)(cornerRadius.TopLeft * scale)), (2 * (int)(cornerRadius.TopLeft * scale))), true);
                 }
                 else
                 {
-                    SetWindowRgn(this.m_Handle, CreateRoundedRectangleRegion((int)Math.Round(actualSizeInPixels.X), (int)Math.Round(actualSizeInPixels.Y), cornerRadius), true);
+                    CornerRadius radiusInPixels = new CornerRadius(cornerRadius.TopLeft * scale, cornerRadius.TopRight * scale, cornerRadius.BottomRight * scale, cornerRadius.BottomLeft * scale);
+                    SetWindowRgn(this.m_Handle, CreateRoundedRectangleRegion((int)Math.Round(actualSizeInPixels.X), (int)Math.Round(actualSizeInPixels.Y), radiusInPixels), true);
                 }
 
                 this.m_ResizeGeometry = CreateRoundedRectGeometry(actualSize.X, actualSize.Y, cornerRadius);

@@ -224,24 +224,26 @@ namespace MCLiveCapture.Controls
                         Point wpfSize = m_HwndSource.CompositionTarget.TransformFromDevice.Transform(new Point(rc.Right - rc.Left, rc.Bottom - rc.Top));
                         Point size = wpfSize;
 
-                        Point maxSize = m_HwndSource.CompositionTarget.TransformToDevice.Transform(new Point(this.MaxWidth, this.MaxHeight));
+                        Point maxSize = new Point(this.MaxWidth, this.MaxHeight);
                         // A MaxWidth of 0 or infinity, the WPF default, leaves size unchanged, so
                         // diffX is 0 and the rectangle is not touched.
                         if (this.MaxWidth > 0 && !Double.IsInfinity(this.MaxWidth))
                         {
-                            size.X = maxSize.X;
+                            size.X = Math.Min(size.X, maxSize.X);
                         }
                         if (this.MaxHeight > 0 && !Double.IsInfinity(this.MaxHeight))
                         {
-                            size.Y = maxSize.Y;
+                            size.Y = Math.Min(size.Y, maxSize.Y);
                         }
 
-                        int diffX = (int)wpfSize.X - (int)size.X;
-                        int diffY = (int)wpfSize.Y - (int)size.Y;
+                        // The excess is taken back to device pixels, the units of rc.
+                        Point diff = m_HwndSource.CompositionTarget.TransformToDevice.Transform(new Point(wpfSize.X - size.X, wpfSize.Y - size.Y));
+                        int diffX = (int)diff.X;
+                        int diffY = (int)diff.Y;
 
                         // wParam names the edge or corner being dragged, and only those edges
-                        // move, so the opposite side stays put. With wpfSize.X 900 and size.X 800,
-                        // diffX is 100 and a right-edge drag pulls Right in by 100.
+                        // move, so the opposite side stays put. At 96 DPI, with wpfSize.X 900 and
+                        // size.X 800, diffX is 100 and a right-edge drag pulls Right in by 100.
                         switch ((int)wParam)
                         {
                             case (int)WMSZ_LEFT:
@@ -329,18 +331,19 @@ namespace MCLiveCapture.Controls
                     System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(hwnd);
                     float dpiXRatio = g.DpiX;
                     float dpiYRatio = g.DpiY;
+                    g.Dispose();
 
                     // MinWidth is in DIPs; at 144 DPI a MinWidth of 400 becomes 600 pixels.
                     // Convert.ToInt16 rounds to nearest and throws OverflowException above 32767.
                     mmi.ptMinTrackSize.x = System.Convert.ToInt16(windows[hwnd].MinWidth * (dpiXRatio / 96));
                     mmi.ptMinTrackSize.y = System.Convert.ToInt16(windows[hwnd].MinHeight * (dpiYRatio / 96));
-                    mmi.ptMaxTrackSize.y = System.Convert.ToInt16(mmi.ptMaxSize.y * (dpiYRatio / 96));
+                    mmi.ptMaxTrackSize.y = mmi.ptMaxSize.y;
 
                     // The horizontal track limit is written only while maximized; otherwise the
                     // incoming value is kept.
                     if (WindowState == WindowState.Maximized)
                     {
-                        mmi.ptMaxTrackSize.x = System.Convert.ToInt16(mmi.ptMaxSize.x * (dpiXRatio / 96));
+                        mmi.ptMaxTrackSize.x = mmi.ptMaxSize.x;
                     }
 
                     // Runs last, so the one-pixel cut applies to the values computed above.

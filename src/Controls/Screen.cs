@@ -277,7 +277,7 @@ namespace MCLiveCapture.Controls
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return m_hMonitor.GetHashCode();
         }
 
         #endregion
@@ -299,10 +299,10 @@ namespace MCLiveCapture.Controls
             catch (InvalidOperationException)
             {
                 // PointToScreen throws InvalidOperationException when the visual is not connected
-                // to a PresentationSource; the main window's centre is returned instead.
+                // to a PresentationSource; the main window's centre is returned instead, in DIPs.
                 var window = System.Windows.Application.Current.MainWindow;
-                return window.PointToScreen(
-                    new Point(window.Width * 0.5, window.Height * 0.5));
+                return ConvertFromDevicePixels(window.PointToScreen(
+                    new Point(window.Width * 0.5, window.Height * 0.5)));
             }
         }
 
@@ -406,25 +406,26 @@ namespace MCLiveCapture.Controls
                     return retValue;
                 }
 
-                // With a 40-pixel taskbar at the bottom of a 3840x1080 virtual screen, the height
-                // becomes 1040. For a left taskbar, X moves to its width and Width drops by the
-                // same amount.
+                // With a 40-pixel taskbar at the bottom of a 3840x1080 virtual screen at 96 DPI,
+                // the height becomes 1040. For a left taskbar, X moves right by its width and
+                // Width drops by the same amount. The taskbar size is taken to DIPs first.
                 int uEdge = GetEdge(abd.rc);
+                Point barSize = ConvertFromDevicePixels(new Point(abd.rc.Right - abd.rc.Left, abd.rc.Bottom - abd.rc.Top));
                 switch (uEdge)
                 {
                     case (int)ABEdge.ABE_LEFT:
-                        retValue.X = abd.rc.Right - abd.rc.Left;
-                        retValue.Width = retValue.Width - retValue.X;
+                        retValue.X += barSize.X;
+                        retValue.Width -= barSize.X;
                         break;
                     case (int)ABEdge.ABE_RIGHT:
-                        retValue.Width -= abd.rc.Right - abd.rc.Left;
+                        retValue.Width -= barSize.X;
                         break;
                     case (int)ABEdge.ABE_TOP:
-                        retValue.Y = abd.rc.Bottom - abd.rc.Top;
-                        retValue.Height -= retValue.Y;
+                        retValue.Y += barSize.Y;
+                        retValue.Height -= barSize.Y;
                         break;
                     case (int)ABEdge.ABE_BOTTOM:
-                        retValue.Height -= abd.rc.Bottom - abd.rc.Top;
+                        retValue.Height -= barSize.Y;
                         break;
                 }
                 return retValue;
