@@ -36,6 +36,7 @@ namespace MCLiveCapture
         /// </summary>
         private void this_Loaded(object sender, RoutedEventArgs e)
         {
+            this.DataContextChanged -= OnDataContextChanged;
             this.DataContextChanged += OnDataContextChanged;
             // Restores the saved aspect-lock choice.
             this.AysnLockState = ConfigureUtils.GetSelectAreaAysn();

@@ -164,6 +164,9 @@ namespace MCLiveCapture
         {
             // Unhooking here lets the window be released after it closes.
             DataContextChanged -= new DependencyPropertyChangedEventHandler(OnDataContextChanged);
+            ScreenShotSettingItem item = DataContext as ScreenShotSettingItem;
+            if (item != null)
+                item.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(OnDataContextPropertyChanged);
 
             CompositionTarget.Rendering -= new EventHandler(CompositionTarget_Rendering);
 
@@ -229,11 +232,11 @@ namespace MCLiveCapture
             {
                 return;
             }
-            // The border is placed relative to the window, so the window origin is subtracted
-            // before the DPI factor is applied. With Left 0, DpiX 144 and rec.Left 300, the border
-            // sits at 200.
-            Canvas.SetLeft(mainBorder, (rec.Left - Left) / (Settings.Instance.DpiX / 96f));
-            Canvas.SetTop(mainBorder, (rec.Top - Top) / (Settings.Instance.DpiY / 96f));
+            // The border is placed relative to the window, so the capture area's origin is
+            // subtracted before the DPI factor is applied. With TotalRect.Left 0, DpiX 144 and
+            // rec.Left 300, the border sits at 200.
+            Canvas.SetLeft(mainBorder, (rec.Left - Settings.Instance.TotalRect.Left) / (Settings.Instance.DpiX / 96f));
+            Canvas.SetTop(mainBorder, (rec.Top - Settings.Instance.TotalRect.Top) / (Settings.Instance.DpiY / 96f));
             mainBorder.Width = rec.Width / (Settings.Instance.DpiX / 96f);
             mainBorder.Height = rec.Height / (Settings.Instance.DpiY / 96f);
         }
@@ -302,11 +305,11 @@ namespace MCLiveCapture
             double MinWidth = 160;
             double MinHeight = 120;
             //左上角可拖拽的最大值和最小值
-            double newRectLeftMin = Math.Min(item.Rect.Right - MinWidth, item.Rect.Left + dx);
-            double newRectTopMin = Math.Min(item.Rect.Bottom - MinHeight, item.Rect.Top + dy);
+            double newRectLeftMin = Math.Max(Settings.Instance.TotalRect.Left, Math.Min(item.Rect.Right - MinWidth, item.Rect.Left + dx));
+            double newRectTopMin = Math.Max(Settings.Instance.TotalRect.Top, Math.Min(item.Rect.Bottom - MinHeight, item.Rect.Top + dy));
             //右下角可拖拽的最大和最小值
-            double newRectRightMax = Math.Max(item.Rect.Left + MinWidth, item.Rect.Right + dx);
-            double newRectBottomMax = Math.Max(item.Rect.Top + MinHeight, item.Rect.Bottom + dy);
+            double newRectRightMax = Math.Min(Settings.Instance.TotalRect.Right, Math.Max(item.Rect.Left + MinWidth, item.Rect.Right + dx));
+            double newRectBottomMax = Math.Min(Settings.Instance.TotalRect.Bottom, Math.Max(item.Rect.Top + MinHeight, item.Rect.Bottom + dy));
             //等比更新
             bool isAysn = ConfigureUtils.GetSelectAreaAysn() == 1;
             //新矩形中心点

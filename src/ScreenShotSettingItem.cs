@@ -13,7 +13,7 @@ namespace MCLiveCapture
     /// </summary>
     class ScreenShotSettingItem : SettingItemBase
     {
-        [DllImport("User32.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("User32.dll")]
         public static extern bool GetWindowRect(IntPtr hwnd, ref CustomWindowBase.RECT rect);
 
         [DllImport("user32")]
@@ -42,7 +42,8 @@ namespace MCLiveCapture
         public ScreenShotSettingItem(String name)
             : base(name)
         {
-            MainModel.Instance.PropertyChanged += MainModel_PropertyChanged;
+            // A weak subscription, so the shared model does not keep a replaced item alive.
+            System.ComponentModel.PropertyChangedEventManager.AddHandler(MainModel.Instance, MainModel_PropertyChanged, "IsShowScreenShootRect");
         }
         ~ScreenShotSettingItem()
         {

@@ -46,6 +46,9 @@ namespace MCLiveCapture
         [DllImport("user32.dll", EntryPoint = "RegisterHotKey")]
         public static extern uint RegisterHotKey(IntPtr hWnd, uint id, uint fsModifiers, uint vk);
 
+        [DllImport("user32.dll")]
+        private static extern bool UnregisterHotKey(IntPtr hWnd, uint id);
+
         #endregion
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -509,6 +512,12 @@ namespace MCLiveCapture
         private void DoCustomSelect()
         {
             _isSelectMode = true;
+            // 0x4000 is the Win32 MOD_NOREPEAT flag, not a modifier key. Plain Escape therefore
+            // fires the hotkey, and holding it down sends a single WM_HOTKEY. The hotkey is
+            // system-wide while selecting, so Escape reaches WindowsMsgHandle even without focus.
+            uint modCTRL = 0x4000;
+            IntPtr handle = new WindowInteropHelper(this).Handle;
+            uint result = RegisterHotKey(handle, Settings.Instance.ExitCustomID, modCTRL, Convert.ToUInt32(KeyInterop.VirtualKeyFromKey(Key.Escape)));
             // The main window is minimised so it does not cover the screen being selected.
             MainWindow.Instance.WindowState = WindowState.Minimized;
             SelectGrid.Visibility = Visibility.Hidden;
@@ -526,6 +535,8 @@ namespace MCLiveCapture
         private void EndCustomSelect()
         {
             _isSelectMode = false;
+            // Escape goes back to other programs once selection ends.
+            UnregisterHotKey(new WindowInteropHelper(this).Handle, Settings.Instance.ExitCustomID);
             SelectGrid.Visibility = Visibility.Visible;
 
             MaskCanvas.Background = Brushes.Transparent;
@@ -605,12 +616,6 @@ namespace MCLiveCapture
             item.PropertyChanged += OnDataContextPropertyChanged;
             ResetPlace();
             ResetSizeByLogicRect(item.Rect);
-            // 0x4000 is the Win32 MOD_NOREPEAT flag, not a modifier key. Plain Escape therefore
-            // fires the hotkey, and holding it down sends a single WM_HOTKEY. The hotkey is
-            // system-wide, so Escape reaches WindowsMsgHandle even when this window has no focus.
-            uint modCTRL = 0x4000;
-            IntPtr handle = new WindowInteropHelper(this).Handle;
-            uint result = RegisterHotKey(handle, Settings.Instance.ExitCustomID, modCTRL, Convert.ToUInt32(KeyInterop.VirtualKeyFromKey(Key.Escape)));
         }
         
 
@@ -622,6 +627,9 @@ namespace MCLiveCapture
         private void this_Unloaded(object sender, RoutedEventArgs e)
         {
             DataContextChanged -= OnDataContextChanged;
+            ScreenShotSettingItem item = DataContext as ScreenShotSettingItem;
+            if (item != null)
+                item.PropertyChanged -= OnDataContextPropertyChanged;
             // Clearing the instance here lets ShowWindow open a new overlay after the window
             // closes by any path; a followed window is traced only while the overlay is shown.
             _instance = null;
@@ -947,7 +955,7 @@ namespace MCLiveCapture
             hs = PresentationSource.FromVisual(this) as HwndSource;
 
             // The hook needs the HwndSource, which exists only from OnSourceInitialized on. The
-            // hotkey registered in this_Loaded delivers its messages through this hook.
+            // hotkey registered in DoCustomSelect delivers its messages through this hook.
             hs.AddHook(new HwndSourceHook(WindowsMsgHandle));
 
 

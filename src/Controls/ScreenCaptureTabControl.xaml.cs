@@ -161,8 +161,9 @@ namespace MCLiveCapture.Controls
 
         private void UpdateProperty()
         {
-            CanAddPage = false;
-            CanAddPage = false;
+            // At least one page stays, as a new page copies the first one's monitor.
+            CanAddPage = true;
+            CanDeletePage = _items.Count > 1;
         }
     }
 }
