@@ -76,6 +76,7 @@ namespace MCLiveCapture
 
             Topmost = Settings.Instance.IsStayOnTop;
             Settings.Instance.PropertyChanged += Instance_PropertyChanged;
+            Closed += (s, e) => Settings.Instance.PropertyChanged -= Instance_PropertyChanged;
 
         }
 
