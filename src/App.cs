@@ -83,9 +83,9 @@ namespace MCLiveCapture
                 // Index -8 is GWL_HWNDPARENT, so this sets the owner of the main window to the
                 // handle passed after -subprocess. The owned window then stays above that window
                 // and is minimized with it. The handle only exists here because the window was
-                // already shown at line 75. If no valid number followed -subprocess, _parent stays
+                // already shown above. If no valid number followed -subprocess, _parent stays
                 // zero and the window ends up with no owner.
-                SetWindowLong(new HandleRef(GetMainWindow(), new WindowInteropHelper(GetMainWindow()).Handle), (int)(-8), (int)_parent);
+                SetWindowLong(new HandleRef(GetMainWindow(), new WindowInteropHelper(GetMainWindow()).Handle), -8, (int)_parent);
             }
 
             logger.OutputLog("All Window Shown, use total time:{0}ms", logger.TotalElapsedTime);

@@ -112,11 +112,11 @@ namespace MCLiveCapture
             // translated 32- or 64-bit string.
             MLCVersionInfo.Content = $"{App.ApplicationsName}\r\n{myFileVersionInfo.FileVersion}{bitLabel}";
 
-            string Current_Directory = AppDomain.CurrentDomain.BaseDirectory.ToString();
+            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
             string lang = GetLanguage();
 
             // For example, LanguageID 1031 resolves to "<base dir>de-DE\License.rtf".
-            string rtfName = Current_Directory + lang + @"\License.rtf";
+            string rtfName = baseDirectory + lang + @"\License.rtf";
             if (!File.Exists(rtfName))
             {
                 // Without a license file the License tab stays empty. The version label and the
@@ -148,7 +148,7 @@ namespace MCLiveCapture
             // GetValue returns null when the key is missing and the default " " when only the
             // value is missing. A non-string value such as a DWORD fails the string check. All of
             // these keep the English default.
-            object lang_object = Registry.GetValue(MCLiveCapture.EULADialog.LanguageRegKeyPath, "LanguageID", " ");
+            object lang_object = Registry.GetValue(LanguageRegKeyPath, "LanguageID", " ");
             if (lang_object != null && lang_object is string)
             {
                 int langid;
@@ -194,7 +194,7 @@ namespace MCLiveCapture
         private string GetLanguage2()
         {
             string lang = "enu";
-            object lang_object = Registry.GetValue(MCLiveCapture.EULADialog.LanguageRegKeyPath, "LanguageID", " ");
+            object lang_object = Registry.GetValue(LanguageRegKeyPath, "LanguageID", " ");
             if (lang_object != null && lang_object is string)
             {
                 int langid;
@@ -259,7 +259,7 @@ namespace MCLiveCapture
         private string GetLanguage()
         {
             string lang = "en-US";
-            object lang_object = Registry.GetValue(MCLiveCapture.EULADialog.LanguageRegKeyPath, "LanguageID", " ");
+            object lang_object = Registry.GetValue(LanguageRegKeyPath, "LanguageID", " ");
             if (lang_object != null && lang_object is string)
             {
                 int langid;

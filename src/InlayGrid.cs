@@ -201,7 +201,7 @@ namespace MCLiveCapture
                 {
                     string message = ex.Message;
                 }
-                int errorCode2 = SetWindowLongPtr(hWnd, GWL_USERDATA, new IntPtr(0x7b));
+                SetWindowLongPtr(hWnd, GWL_USERDATA, new IntPtr(0x7b));
             }
         }
 

@@ -329,7 +329,7 @@ namespace MCLiveCapture
                 // Example: Describe = Camera.PREVIEWSOURCE + "3" leaves "3", which selects
                 // CameraPanel.Children[2]. A non-numeric suffix or an index outside the panel
                 // throws and is swallowed, so the key does nothing.
-                string cameraIndexString = new string(hotKey.Describe.ToArray());
+                string cameraIndexString = hotKey.Describe;
                 cameraIndexString = cameraIndexString.Substring(Camera.PREVIEWSOURCE.Length, cameraIndexString.Length - Camera.PREVIEWSOURCE.Length);
                 int cameraIndex = Convert.ToInt32(cameraIndexString);
 
@@ -447,10 +447,9 @@ namespace MCLiveCapture
         {
             var manager = CaptureManager.Instance;
             _devicesAudio = CaptureManager.EnumerateDeviced(DeviceType.Audio);
-            var devces = _devicesAudio;
             List<string> deviceID = new List<string>();
 
-            foreach (var info in devces)
+            foreach (var info in _devicesAudio)
             {
                 if (info.Status == DeviceStatus.Normal)
                 {

@@ -15,14 +15,14 @@ namespace MCLiveCapture
         /// </summary>
         public static bool CreatePinncaleProject(List<string> fileList, string path, RecordSelectedInfoList recordSelectedInfoList)
         {
-            MCLiveCapture.MultiCamSDKDocument multiCamSDKDocument = new MCLiveCapture.MultiCamSDKDocument(fileList, recordSelectedInfoList);
+            MultiCamSDKDocument multiCamSDKDocument = new MultiCamSDKDocument(fileList, recordSelectedInfoList);
             XmlDocument xmlDocument = new XmlDocument();
             if (!multiCamSDKDocument.Save(ref xmlDocument))
             {
                 return false;
             }
 
-            MCLiveCapture.Document document = new MCLiveCapture.Document(path);
+            Document document = new Document(path);
             document.Init(xmlDocument, fileList, recordSelectedInfoList);
 
             return document.Save();

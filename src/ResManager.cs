@@ -284,7 +284,7 @@ namespace MCLiveCapture {
                     filter.SetAttribute("IsSampleFilter", item.IsSampleFilter.ToString());
                     if (item.DisplayName != null)
                     {
-                        filter.SetAttribute("DisplayName", item.DisplayName.ToString());
+                        filter.SetAttribute("DisplayName", item.DisplayName);
                     }
                     filter.SetAttribute("FilterVersion", CurrentARFilterVersion);
                     root.AppendChild(filter);

@@ -555,8 +555,7 @@ namespace MCLiveCapture
             // The corners are sorted so the Rect is valid whichever order the two points come in.
             Point leftTop = new Point(Math.Min(pt1.X, pt2.X), Math.Min(pt1.Y, pt2.Y));
             Point rightBottom = new Point(Math.Max(pt1.X, pt2.X), Math.Max(pt1.Y, pt2.Y));
-            Rect rec = new Rect(leftTop, rightBottom);
-            return rec;
+            return new Rect(leftTop, rightBottom);
         }
         #endregion
 

@@ -25,8 +25,8 @@ namespace MCLiveCapture
         /// Handles 0 and 1 are markers compared against a device's handle. Any other handle is
         /// treated as a real window to follow.
         /// </summary>
-        public static readonly IntPtr FULLSCREEN_HANDLE = new IntPtr(000000000);
-        public static readonly IntPtr CUSTOM_HANDLE = new IntPtr(000000001);
+        public static readonly IntPtr FULLSCREEN_HANDLE = new IntPtr(0);
+        public static readonly IntPtr CUSTOM_HANDLE = new IntPtr(1);
 
         private DispatcherTimer _traceTimer;
         private IntPtr _traceWnd = IntPtr.Zero;

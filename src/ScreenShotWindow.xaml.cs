@@ -78,8 +78,7 @@ namespace MCLiveCapture
             ScreenShotSettingItem item = DataContext as ScreenShotSettingItem;
             if (item == null)
                 return;
-            float dpiX = 0;
-            dpiX = Convert.ToSingle(VisualTreeHelper.GetDpi(this).DpiScaleX);
+            float dpiX = Convert.ToSingle(VisualTreeHelper.GetDpi(this).DpiScaleX);
             Rect logicRec = MonitorManager.GetMonitorLogicRec(item.MonitorName);
             _monitorManager =  new MonitorManager(item.MonitorName);
             List<Screen> screens = Screen.AllScreens.ToList();
@@ -157,10 +156,9 @@ namespace MCLiveCapture
             // monitor matches, dpiX and dpiY return 0 and the scales are left as passed in.
             float fdX = 0;
             float fdY = 0;
-            ScreenShotWindow wd = this;
             foreach (MonitorInfo monitor in CaptureManager.EnumerateMoniter())
             {
-                using (Graphics graphics = Graphics.FromHwnd(new WindowInteropHelper(wd).Handle))
+                using (Graphics graphics = Graphics.FromHwnd(new WindowInteropHelper(this).Handle))
                 {
                     if (monitorName == monitor.mIdentifer)
                     {
@@ -381,8 +379,6 @@ namespace MCLiveCapture
 
         private Rect GetCenterPointMoveRect()
         {
-            ScreenShotSettingItem item = DataContext as ScreenShotSettingItem;
-
             // The centre may range from half the region's size inside one monitor edge to half its
             // size inside the other. For a 1920x1080 monitor at origin 0,0 and a 400x300 region, x
             // runs 200..1720 and y runs 150..930. _dragRect holds the current size because a
@@ -415,7 +411,7 @@ namespace MCLiveCapture
             SetDragRectByLogicRect(rect);
         }
         //处理左边推拽
-        private void HandleLeftMove(System.Windows.Point start, System.Windows.Point end)
+        private void HandleLeftMove(Point start, Point end)
         {
             ScreenShotSettingItem item = DataContext as ScreenShotSettingItem;
 
@@ -436,7 +432,7 @@ namespace MCLiveCapture
             SetDragRectByLogicRect(rect);
         }
         //处理上边推拽
-        private void HandleTopMove(System.Windows.Point start, System.Windows.Point end)
+        private void HandleTopMove(Point start, Point end)
         {
             ScreenShotSettingItem item = DataContext as ScreenShotSettingItem;
 
@@ -457,7 +453,7 @@ namespace MCLiveCapture
             SetDragRectByLogicRect(rect);
         }
         //处理下边推拽
-        private void HandleBottomMove(System.Windows.Point start, System.Windows.Point end)
+        private void HandleBottomMove(Point start, Point end)
         {
             ScreenShotSettingItem item = DataContext as ScreenShotSettingItem;
 
@@ -517,7 +513,7 @@ namespace MCLiveCapture
             // system-wide while selecting, so Escape reaches WindowsMsgHandle even without focus.
             uint modCTRL = 0x4000;
             IntPtr handle = new WindowInteropHelper(this).Handle;
-            uint result = RegisterHotKey(handle, Settings.Instance.ExitCustomID, modCTRL, Convert.ToUInt32(KeyInterop.VirtualKeyFromKey(Key.Escape)));
+            RegisterHotKey(handle, Settings.Instance.ExitCustomID, modCTRL, Convert.ToUInt32(KeyInterop.VirtualKeyFromKey(Key.Escape)));
             // The main window is minimised so it does not cover the screen being selected.
             MainWindow.Instance.WindowState = WindowState.Minimized;
             SelectGrid.Visibility = Visibility.Hidden;

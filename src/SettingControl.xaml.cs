@@ -311,14 +311,11 @@ namespace MCLiveCapture
         {
             ControlInfo info;
             enabled = Camera.SelectedCamera.CameraControlInfo.TryGetValue(GetPropertyId(SettingItem_AntiFlicker), out info);
-            int result = enabled ? info.Default : 0;
-            return result;
+            return enabled ? info.Default : 0;
         }
         private bool SupportMultiEncodeOption()
         {
-            bool result = Camera.SelectedCamera.IsUseCompressedStream;
-
-            return result;
+            return Camera.SelectedCamera.IsUseCompressedStream;
         }
         List<String> FillCodecType(ref int selectIndex, ref bool supportMulti)
         {
@@ -902,7 +899,6 @@ namespace MCLiveCapture
             // The import button is always entry 0, which RefreshARStickers and
             // CanExecuteDeleteAllStickerCommand rely on.
             _allFiltersSettingList.Clear();
-            String exedir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             _allFiltersSettingList.Add(new AddFilterSettingItem());
 
             if (FilterConfigureUtils.Instance.FilterItems != null && FilterConfigureUtils.Instance.FilterItems.Count != 0)
@@ -1024,8 +1020,7 @@ namespace MCLiveCapture
 
         public void RefreshAudioList()
         {
-            SettingItemBase temp = FindSettingItemByName(_settingsList, SettingItem_AudioSource);
-            var audioSetting = temp as ComboSettingItem;
+            var audioSetting = FindSettingItemByName(_settingsList, SettingItem_AudioSource) as ComboSettingItem;
             if (audioSetting == null)
                 return;
             List<String> items = FillAudioSource();
@@ -1142,7 +1137,6 @@ namespace MCLiveCapture
                             sitem.RecordHeight = item.RecordHeight;
                             sitem.RecordWidth = item.RecordWidth;
                             sitem.RecordPositionX = item.RecordPositionX;
-                            sitem.RecordPositionY = item.RecordPositionY;
                             sitem.RecordPositionY = item.RecordPositionY;
                             sitem.Categories = item.Categories;
                             sitem.IsSampleFilter = item.IsSampleFilter;
@@ -1291,7 +1285,7 @@ namespace MCLiveCapture
                 {
                     _deleteStickerCommand = new ModelCommand(ExecuteSDeleteStickerCommandAction, CanExecuteDeleteStickerCommand);
                 }
-                return _deleteStickerCommand as ModelCommand;
+                return _deleteStickerCommand;
             }
         }
 
@@ -1373,7 +1367,7 @@ namespace MCLiveCapture
                 {
                     _deleteAllStickerCommand = new ModelCommand(ExecuteSDeleteAllStickerCommandAction, CanExecuteDeleteAllStickerCommand);
                 }
-                return _deleteAllStickerCommand as ModelCommand;
+                return _deleteAllStickerCommand;
             }
         }
         private Boolean CanExecuteDeleteAllStickerCommand(object arg)

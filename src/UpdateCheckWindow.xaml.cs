@@ -12,7 +12,7 @@ namespace MCLiveCapture
     /// </summary>
     public partial class UpdateCheckWindow : Controls.CustomWindowBase, INotifyPropertyChanged
     {
-        new public event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
         private void OnPropertyChanged(String propName)
         {
             if (PropertyChanged != null)

@@ -28,7 +28,7 @@ namespace MCLiveCapture
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
                             UpdateCheckWindow uw = new UpdateCheckWindow();
-                            uw.Owner = (Window)MainWindow.Instance;
+                            uw.Owner = MainWindow.Instance;
                             uw.titleLabel.Content = StringTranslator.GetString("MultiCamLiveCapture.Notifications");
                             if (uw.CheckUpdate())
                             {
@@ -56,7 +56,7 @@ namespace MCLiveCapture
             if (string.IsNullOrEmpty(_info.Version))
                 return false;
 
-            return IsLatestVersion ? false : !IsLatestVersion;
+            return !IsLatestVersion;
         }
 
         public void StartDownLoad()

@@ -14,7 +14,7 @@ namespace MCLiveCapture
     /// </summary>
     public partial class WarnWindow : Controls.CustomWindowBase, INotifyPropertyChanged
     {
-        new public event PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
         private void OnPropertyChanged(String propName)
         {
             if (PropertyChanged != null)

@@ -193,7 +193,7 @@ namespace MCLiveCapture.Controls
             // handle can register again.
             windows.Add(handle, this);
 
-            m_HwndSource = HwndSource.FromHwnd(HwndSource.FromHwnd(handle).Handle);
+            m_HwndSource = HwndSource.FromHwnd(handle);
             HwndSource.FromHwnd(handle).AddHook(WindowProc);
 
             // The window may already be maximized before StateChanged ever fires, so the flag is
@@ -246,31 +246,31 @@ namespace MCLiveCapture.Controls
                         // size.X 800, diffX is 100 and a right-edge drag pulls Right in by 100.
                         switch ((int)wParam)
                         {
-                            case (int)WMSZ_LEFT:
+                            case WMSZ_LEFT:
                                 rc.Left += diffX;
                                 break;
-                            case (int)WMSZ_RIGHT:
+                            case WMSZ_RIGHT:
                                 rc.Right -= diffX;
                                 break;
-                            case (int)WMSZ_TOP:
+                            case WMSZ_TOP:
                                 rc.Top += diffY;
                                 break;
-                            case (int)WMSZ_BOTTOM:
+                            case WMSZ_BOTTOM:
                                 rc.Bottom -= diffY;
                                 break;
-                            case (int)WMSZ_TOPLEFT:
+                            case WMSZ_TOPLEFT:
                                 rc.Top += diffY;
                                 rc.Left += diffX;
                                 break;
-                            case (int)WMSZ_TOPRIGHT:
+                            case WMSZ_TOPRIGHT:
                                 rc.Top += diffY;
                                 rc.Right -= diffX;
                                 break;
-                            case (int)WMSZ_BOTTOMLEFT:
+                            case WMSZ_BOTTOMLEFT:
                                 rc.Bottom -= diffY;
                                 rc.Left += diffX;
                                 break;
-                            case (int)WMSZ_BOTTOMRIGHT:
+                            case WMSZ_BOTTOMRIGHT:
                                 rc.Bottom -= diffY;
                                 rc.Right -= diffX;
                                 break;

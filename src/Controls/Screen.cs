@@ -126,7 +126,7 @@ namespace MCLiveCapture.Controls
             // The cast throws InvalidCastException if the source is not an HwndSource; a visual
             // not shown in any window has no source, and null is returned.
             var targetHandle = (HwndSource)PresentationSource.FromVisual(visual);
-            if ((targetHandle != null) && (targetHandle.Handle != null))
+            if (targetHandle != null)
             {
                 return FromHandleInternal(targetHandle.Handle);
             }
