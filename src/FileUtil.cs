@@ -61,7 +61,7 @@ namespace MCLiveCapture
         public static string GetDefaultStorePath()
         {
             string strDefaultStorePath = "";
-            StringBuilder pString = new StringBuilder(260);
+            StringBuilder pString = new StringBuilder(MAX_FILEPATH_LEN);
             // The return value is ignored; if the call fails the builder stays empty and the path
             // becomes relative "\MultiCam Capture\".
             SHGetSpecialFolderPath(IntPtr.Zero, pString, CSIDL_MYVIDEO, false);

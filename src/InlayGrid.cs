@@ -80,7 +80,7 @@ namespace MCLiveCapture
             // WPF can raise Rendering several times with the same RenderingTime, and the
             // comparison below skips the repeats. A null e gives time zero, which equals the
             // initial value, so such a call does nothing until a real tick has shown a frame.
-            TimeSpan lastRender = e != null ? ((RenderingEventArgs)e).RenderingTime : new TimeSpan(0);
+            TimeSpan lastRender = e != null ? ((RenderingEventArgs)e).RenderingTime : TimeSpan.Zero;
             if (mLastWPFRender == lastRender)
                 return;
 

@@ -302,7 +302,7 @@ namespace MCLiveCapture.Controls
 
             // The nearest monitor is used so a window partly or fully off-screen still gets a
             // target monitor.
-            var monitor = MonitorFromWindow(hwnd, /*MONITOR_DEFAULTTONEAREST*/ 0x00000002);
+            var monitor = MonitorFromWindow(hwnd, Screen.MONITOR_DEFAULTTONEAREST);
 
             if (monitor != System.IntPtr.Zero)
             {
@@ -367,7 +367,7 @@ namespace MCLiveCapture.Controls
                 return mmi;
             }
 
-            IntPtr hmon = MonitorFromWindow(windowHandle, /*MONITOR_DEFAULTTONEAREST*/ 0x00000002);
+            IntPtr hmon = MonitorFromWindow(windowHandle, Screen.MONITOR_DEFAULTTONEAREST);
             if (!monitor.Equals(hmon))
             {
                 return mmi;
