@@ -274,9 +274,9 @@ namespace MCLiveCapture
             return "6.4".Equals(currentVersion.ToString());
         }
 
-        private int GetProcessCount(string ProcessName)
+        private int GetProcessCount(string processName)
         {
-            Process[] processes = Process.GetProcessesByName(ProcessName);
+            Process[] processes = Process.GetProcessesByName(processName);
             // The running copy is brought forward, never this process (it has no window yet).
             int currentId = Process.GetCurrentProcess().Id;
             Process other = processes.FirstOrDefault(p => p.Id != currentId);
@@ -317,13 +317,13 @@ namespace MCLiveCapture
             DateTime dtNow = DateTime.Now;
 
             DateTime lastChecktimeValue = dtNow;
-            bool isFirst = false;
+            bool isCheckDue = false;
 
             //Get the latest check date       
             if (!ConfigureUtils.GetLastCheckTime(ref lastChecktimeValue))
             {
                 ConfigureUtils.SetLastCheckTime(dtNow);
-                isFirst = true;
+                isCheckDue = true;
             }
             else
             {
@@ -333,11 +333,11 @@ namespace MCLiveCapture
                 {
                     //Update the latest check time
                     ConfigureUtils.SetLastCheckTime(dtNow);
-                    isFirst = true;
+                    isCheckDue = true;
                 }
             }
 
-            if (isFirst)
+            if (isCheckDue)
             {
                 UpdateCheckWindow updateWindow = new UpdateCheckWindow();
                 updateWindow.Owner = GetMainWindow();

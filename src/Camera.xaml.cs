@@ -290,13 +290,13 @@ namespace MCLiveCapture
         private void RefreshAudioLevel(StackPanel panel, double level)
         {
             int n = panel.Children.Count;
-            int num = (int)(level / sensibility * n);
+            int visibleCount = (int)(level / sensibility * n);
 
             for (int i = 0; i < n; ++i)
             {
                 if (i >= panel.Children.Count)
                     return;
-                if (i < num)
+                if (i < visibleCount)
                 {
                     panel.Children[i].Visibility = Visibility.Visible;
                 }
@@ -354,16 +354,16 @@ namespace MCLiveCapture
         }
         public static bool CanRecord()
         {
-            int num = 0;
+            int enabledCount = 0;
             foreach (Camera camera in CameraList)
             {
                 if (camera.RecordEnable)
                 {
-                    num++;
+                    enabledCount++;
                 }
             }
 
-            return (num > 0);
+            return (enabledCount > 0);
         }
         public static void SelectFirstCanRecordCamera()
         {
@@ -450,10 +450,10 @@ namespace MCLiveCapture
                     // in both cases.
                     this.OnPropertyChanged("DisplayName");
                     ConfigureUtils.SetSourceName(ID, DisplayName);
-                    CameraSetupInfo n = new CameraSetupInfo();
-                    n.Copy(SetupInfo);
-                    n.AudioInfo.Copy(AudioInfo);
-                    Reload(n, true);
+                    CameraSetupInfo newSetupInfo = new CameraSetupInfo();
+                    newSetupInfo.Copy(SetupInfo);
+                    newSetupInfo.AudioInfo.Copy(AudioInfo);
+                    Reload(newSetupInfo, true);
                 }
             }
         }
@@ -705,7 +705,7 @@ namespace MCLiveCapture
                 CameraBorder.BorderThickness = new Thickness(0);
                 HostBorder.Visibility = System.Windows.Visibility.Hidden;
             }
-            MainWindow.Instance.StateChanged += OnWindowPropertyChanged;
+            MainWindow.Instance.StateChanged += OnWindowStateChanged;
         }
 
         private void OnSizeChanged(object sender, SizeChangedEventArgs e)
@@ -802,7 +802,7 @@ namespace MCLiveCapture
             // camera leaves the list before a replacement is selected, so it cannot pick itself.
             SmallWindow.Instance.StopCameraRecord(ID);
             SmallWindow.Instance.PropertyChanged -= OnSmallWindowPropertyChanged;
-            MainWindow.Instance.StateChanged -= OnWindowPropertyChanged;
+            MainWindow.Instance.StateChanged -= OnWindowStateChanged;
             Audio_Unloaded();
             CaptureManager.Delete(ID, 0, Hwnd);
             CameraList.Remove(this);
@@ -834,7 +834,7 @@ namespace MCLiveCapture
             inlayGrid.Height = height;
         }
 
-        void OnWindowPropertyChanged(object sender, EventArgs e)
+        void OnWindowStateChanged(object sender, EventArgs e)
         {
             // The main view sizes from its own width, so window state changes only affect the
             // fixed-size tiles.

@@ -76,7 +76,7 @@ namespace MCLiveCapture
             {
                 // The {0} in HelpLink takes the two-letter code. For example, LanguageID 1036 ends
                 // the URL with "&lang=fr".
-                string userHelpLinkStr = string.Format(HelpLink, GetLanguage3());
+                string userHelpLinkStr = string.Format(HelpLink, GetHelpLanguage());
                 // On .NET Framework, ProcessStartInfo uses shell execute by default, so the URL
                 // opens in the default browser.
                 Process.Start(new ProcessStartInfo(userHelpLinkStr));
@@ -142,7 +142,7 @@ namespace MCLiveCapture
         /// Maps LanguageID to the two-letter code used in the help URL. It covers fewer ids than
         /// GetLanguage, so 1029 gives "en" here but "cs-CZ" for the license folder.
         /// </summary>
-        private string GetLanguage3()
+        private string GetHelpLanguage()
         {
             string lang = "en";
             // GetValue returns null when the key is missing and the default " " when only the
@@ -191,7 +191,7 @@ namespace MCLiveCapture
         /// Same LanguageID lookup as the others, but it returns three-letter codes, with "enu" as
         /// the fallback.
         /// </summary>
-        private string GetLanguage2()
+        private string GetThreeLetterLanguage()
         {
             string lang = "enu";
             object lang_object = Registry.GetValue(LanguageRegKeyPath, "LanguageID", " ");

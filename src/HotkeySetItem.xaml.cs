@@ -62,16 +62,16 @@ namespace MCLiveCapture
             //如果是系统键要判断系统键
             Key key = e.Key == Key.System ? e.SystemKey : e.Key;
             // Keys that map to KeyType.None are never assigned.
-            var num = HotKeyItem.GetNumByKey(key);
+            var keyType = HotKeyItem.GetNumByKey(key);
             
             //如果是空或者已存在，或者是系统快捷键，就不设置了
-            if (item == null || num == KeyType.None)
+            if (item == null || keyType == KeyType.None)
             {
                 return;
             }
 			
 			//检查已有的热键里是否有相同类型的热键:比如P270上下翻页，如果已有B8和PgDn,那么再按PgDn就不能再赋值
-            if (Settings.Instance.HotKeyList.Find(i => HotKeyItem.GetNumByKey(i.HotKey) == num) == null)
+            if (Settings.Instance.HotKeyList.Find(i => HotKeyItem.GetNumByKey(i.HotKey) == keyType) == null)
             {
                 SetHotKey(item, key);
             }

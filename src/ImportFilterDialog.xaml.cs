@@ -405,7 +405,7 @@ namespace MCLiveCapture
             DragImage.Height = bottom - top;
         }
 
-        public delegate void ImageSourceChangedEventHandler(ImageSourceChangedEventArgs wpfDeletedEventArgs);
+        public delegate void ImageSourceChangedEventHandler(ImageSourceChangedEventArgs imageSourceChangedEventArgs);
         private event ImageSourceChangedEventHandler _onImageSourceChangedEventHandler;
         /// <summary>
         /// The explicit accessors keep the backing delegate private. Only ImageSourceChanged raises

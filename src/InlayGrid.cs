@@ -59,16 +59,16 @@ namespace MCLiveCapture
         {
             if (string.IsNullOrEmpty(ID))
                 return;
-            var sample_ = CaptureManager.GetFrameData(ID, Hwnd);
-            if (sample_ == null || sample_.width == 0 || sample_.height == 0)
+            var sample = CaptureManager.GetFrameData(ID, Hwnd);
+            if (sample == null || sample.width == 0 || sample.height == 0)
             {
                 // Although not real error in our case, but it is not a proper call if called no sample is available...
-                sample_?.Release();
+                sample?.Release();
                 return;
             }
-            UpdateIopBitmap(sample_);
+            UpdateIopBitmap(sample);
             // The sample is released only after its pixels have been copied into the bitmap.
-            sample_.Release();
+            sample.Release();
         }
         public static readonly RoutedEvent CameraImageRefreshEvent = EventManager.RegisterRoutedEvent("CameraImageRefreshEvent",
  RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(InlayGrid));
@@ -84,20 +84,20 @@ namespace MCLiveCapture
             if (mLastWPFRender == lastRender)
                 return;
 
-            var sample_ = CaptureManager.GetFrameData(ID, Hwnd);
+            var sample = CaptureManager.GetFrameData(ID, Hwnd);
             // Zero-sized samples are dropped before they can resize the bitmap.
-            if (sample_ == null || sample_.width == 0 || sample_.height == 0)
+            if (sample == null || sample.width == 0 || sample.height == 0)
             {
-                sample_?.Release();
+                sample?.Release();
                 return; // No new samples
             }
-            var timestamp_ = sample_.timestamp;
-            UpdateIopBitmap(sample_);
+            var timestamp = sample.timestamp;
+            UpdateIopBitmap(sample);
             // Raised after the bitmap holds the new frame, so handlers already see it through the
             // Image source.
             RaiseEvent(new RoutedEventArgs(CameraImageRefreshEvent));
-            sample_.Release();
-            mLastSampleDisplayTime = timestamp_;
+            sample.Release();
+            mLastSampleDisplayTime = timestamp;
             // Recorded only after a frame was shown, so a repeat of a tick that found no sample
             // can still try again.
             mLastWPFRender = lastRender;
@@ -145,7 +145,7 @@ namespace MCLiveCapture
         }
 
         [DllImport("user32.dll", EntryPoint = "CreateWindowEx", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern IntPtr CreateWindowEx2(
+        public static extern IntPtr CreateWindowEx(
            int dwExStyle,
            string lpszClassName,
            string lpszWindowName,
@@ -176,7 +176,7 @@ namespace MCLiveCapture
             // CaptureManager.
             if (hWnd == IntPtr.Zero)
             {
-                hWnd = InlayGrid.CreateWindowEx2(
+                hWnd = InlayGrid.CreateWindowEx(
                     0,                          // Extended style
                     "static",                   // Class Name, can be for example "static", "button", "listbox", "SysTreeView32", etc.
                     "",                         // Window title
@@ -224,12 +224,12 @@ namespace MCLiveCapture
             // Cleared first because zero is also a valid previous value, so a zero return counts
             // as an error only if GetLastWin32Error is non-zero.
             InlayGrid.SetLastError(0);
-            IntPtr num;
+            IntPtr previousValue;
             if (IntPtr.Size == 8)
-                num = InlayGrid.SetWindowLongPtr64(hWnd, nIndex, dwNewLong);
+                previousValue = InlayGrid.SetWindowLongPtr64(hWnd, nIndex, dwNewLong);
             else
-                num = new IntPtr(InlayGrid.SetWindowLong32(hWnd, nIndex, dwNewLong.ToInt32()));
-            if (num != IntPtr.Zero)
+                previousValue = new IntPtr(InlayGrid.SetWindowLong32(hWnd, nIndex, dwNewLong.ToInt32()));
+            if (previousValue != IntPtr.Zero)
                 return 0;
             return Marshal.GetLastWin32Error();
         }

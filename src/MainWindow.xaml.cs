@@ -93,7 +93,7 @@ namespace MCLiveCapture
         {
             InitializeComponent();
             this.SizeChanged += OnSizeChanged;
-            this.StateChanged += new EventHandler(OnWindowPropertyChanged);
+            this.StateChanged += new EventHandler(OnWindowStateChanged);
             this.MCCTitle.Content = "MultiCam Capture Lite";
 
             // A return of 0 means the SDK initialized. The flag makes Window_Closing terminate it
@@ -140,7 +140,7 @@ namespace MCLiveCapture
             WindowState = WindowState.Minimized;
         }
 
-        private void OnWindowPropertyChanged(object sender, EventArgs e)
+        private void OnWindowStateChanged(object sender, EventArgs e)
         {
             OnPropertyChanged("CameraListWidth");
         }
@@ -167,7 +167,7 @@ namespace MCLiveCapture
 
 
             AddHandler(InlayGrid.CameraImageRefreshEvent, new RoutedEventHandler(OnCameraImageRefresh));
-            AddHandler(Keyboard.KeyUpEvent, new RoutedEventHandler(OnKeyDown));
+            AddHandler(Keyboard.KeyUpEvent, new RoutedEventHandler(OnWindowKeyUp));
             Camera.MainCamera = _mainCamera;
 
             performanceTest.StartWatch();
@@ -304,7 +304,7 @@ namespace MCLiveCapture
         /// This is registered on KeyUpEvent, so it fires on key release. Keys typed into a TextBox
         /// are ignored.
         /// </summary>
-        private void OnKeyDown(object sender, RoutedEventArgs e)
+        private void OnWindowKeyUp(object sender, RoutedEventArgs e)
         {
             if (!(e is System.Windows.Input.KeyEventArgs keyEventArgs) || e.OriginalSource is TextBox)
             {

@@ -35,8 +35,8 @@ namespace MCLiveCapture
         /// <summary>
         /// These defaults match the 800x448 fallback used when profiling gives no result.
         /// </summary>
-        private int width_ = 800;
-        private int height_ = 448;
+        private int _width = 800;
+        private int _height = 448;
         public ProfileDialog()
         {
             InitializeComponent();
@@ -83,22 +83,22 @@ namespace MCLiveCapture
                 if (fps > 180)
                 {
                     type = ResolutionType.__1920x1080;
-                    width_ = 1920;
-                    height_ = 1080;
+                    _width = 1920;
+                    _height = 1080;
                     level = Capture.PerformanceLevel.High;
                 }
                 else if (fps * 1.8 > 180)
                 {
                     type = ResolutionType.__1280x720;
-                    width_ = 1280;
-                    height_ = 720;
+                    _width = 1280;
+                    _height = 720;
                     level = Capture.PerformanceLevel.Medium;
                 }
                 else
                 {
                     type = ResolutionType.__800x448;
-                    width_ = 800;
-                    height_ = 448;
+                    _width = 800;
+                    _height = 448;
                     level = Capture.PerformanceLevel.Low;
                 }
             }
@@ -227,8 +227,8 @@ namespace MCLiveCapture
         /// </summary>
         public void GetResolution(ref int width, ref int height)
         {
-            width = width_;
-            height = height_;
+            width = _width;
+            height = _height;
         }
 
         private void Resolution_Click(object sender, RoutedEventArgs e)
@@ -237,8 +237,8 @@ namespace MCLiveCapture
             int index = button.TabIndex;
             if (index < Resolution.Length / 2)
             {
-                width_ = Resolution[index, 0];
-                height_ = Resolution[index, 1];
+                _width = Resolution[index, 0];
+                _height = Resolution[index, 1];
                 // Maps row 0 to 2, row 1 to 1 and row 2 to 0, matching the integer level that
                 // Profile stores for each resolution.
                 ConfigureUtils.SetPerformanceLevel(Resolution.Length / 2 - index - 1);

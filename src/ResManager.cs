@@ -50,7 +50,7 @@ namespace MCLiveCapture {
             _bSuperMode = bSuperMode;
             LoadXML();
 
-            if (IsISOFilterXML())
+            if (IsOldFilterXML())
             {
                 UpdateXML();
             }
@@ -191,7 +191,7 @@ namespace MCLiveCapture {
         /// True if any entry whose file still exists was saved under an older filter version;
         /// missing files are ignored.
         /// </summary>
-        private bool IsISOFilterXML()
+        private bool IsOldFilterXML()
         {
             foreach (var item in _filterItems)
             {

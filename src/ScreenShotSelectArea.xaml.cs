@@ -186,10 +186,10 @@ namespace MCLiveCapture
                 item.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(OnDataContextPropertyChanged);
             }
 
-            ScreenShotSettingItem itemN = e.NewValue as ScreenShotSettingItem;
-            if (itemN != null)
+            ScreenShotSettingItem newItem = e.NewValue as ScreenShotSettingItem;
+            if (newItem != null)
             {
-                itemN.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(OnDataContextPropertyChanged);
+                newItem.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(OnDataContextPropertyChanged);
             }
 
         }
@@ -250,15 +250,15 @@ namespace MCLiveCapture
         /// <param name="e"></param>
         private void this_MouseDown(object sender, RoutedEventArgs e)
         {
-            Button mouseDown = sender as Button;
-            if (mouseDown == null)
+            Button button = sender as Button;
+            if (button == null)
             {
                 return;
             }
 
             // The pressed button decides which edge moves. The start point is the origin for every
             // delta in the drag.
-            _dragButton = mouseDown;
+            _dragButton = button;
             _startPoint = MonitorManager.GetCursorPoint();
             _isDrag = true;
         }
@@ -302,14 +302,14 @@ namespace MCLiveCapture
             double dx = cursorPoint.X - _startPoint.X;
             double dy = cursorPoint.Y - _startPoint.Y;
             //最小宽度和高度
-            double MinWidth = 160;
-            double MinHeight = 120;
+            double minWidth = 160;
+            double minHeight = 120;
             //左上角可拖拽的最大值和最小值
-            double newRectLeftMin = Math.Max(Settings.Instance.TotalRect.Left, Math.Min(item.Rect.Right - MinWidth, item.Rect.Left + dx));
-            double newRectTopMin = Math.Max(Settings.Instance.TotalRect.Top, Math.Min(item.Rect.Bottom - MinHeight, item.Rect.Top + dy));
+            double newRectLeftMin = Math.Max(Settings.Instance.TotalRect.Left, Math.Min(item.Rect.Right - minWidth, item.Rect.Left + dx));
+            double newRectTopMin = Math.Max(Settings.Instance.TotalRect.Top, Math.Min(item.Rect.Bottom - minHeight, item.Rect.Top + dy));
             //右下角可拖拽的最大和最小值
-            double newRectRightMax = Math.Min(Settings.Instance.TotalRect.Right, Math.Max(item.Rect.Left + MinWidth, item.Rect.Right + dx));
-            double newRectBottomMax = Math.Min(Settings.Instance.TotalRect.Bottom, Math.Max(item.Rect.Top + MinHeight, item.Rect.Bottom + dy));
+            double newRectRightMax = Math.Min(Settings.Instance.TotalRect.Right, Math.Max(item.Rect.Left + minWidth, item.Rect.Right + dx));
+            double newRectBottomMax = Math.Min(Settings.Instance.TotalRect.Bottom, Math.Max(item.Rect.Top + minHeight, item.Rect.Bottom + dy));
             //等比更新
             bool isAysn = ConfigureUtils.GetSelectAreaAysn() == 1;
             //新矩形中心点
@@ -340,7 +340,7 @@ namespace MCLiveCapture
                     if (isAysn)
                     {
                         //在当前鼠标点计算
-                        double ratio = Math.Max(MinWidth / item.Rect.Width, (item.Rect.Bottom - newRectTopMin) / item.Rect.Height);
+                        double ratio = Math.Max(minWidth / item.Rect.Width, (item.Rect.Bottom - newRectTopMin) / item.Rect.Height);
                         //左小于中轴线，右大于中轴线小于最大
                         double minRatio = (item.Rect.Bottom - Settings.Instance.TotalRect.Top) / item.Rect.Height;
                         // Because width grows equally on both sides of midX, each side is limited
@@ -387,7 +387,7 @@ namespace MCLiveCapture
                     if (isAysn)
                     {
                         //在当前鼠标点计算
-                        double ratio = Math.Max((item.Rect.Right - newRectLeftMin) / item.Rect.Width, MinHeight / item.Rect.Height);
+                        double ratio = Math.Max((item.Rect.Right - newRectLeftMin) / item.Rect.Width, minHeight / item.Rect.Height);
                         double minRatio = (item.Rect.Right - Settings.Instance.TotalRect.Left) / item.Rect.Width;
                         // Height grows on both sides of midY, so both the top and bottom screen
                         // edges cap the factor.
@@ -415,7 +415,7 @@ namespace MCLiveCapture
                     if (isAysn)
                     {
                         //在当前鼠标点计算
-                        double ratio = Math.Max((newRectRightMax - item.Rect.Left) / item.Rect.Width, MinHeight / item.Rect.Height);
+                        double ratio = Math.Max((newRectRightMax - item.Rect.Left) / item.Rect.Width, minHeight / item.Rect.Height);
                         double minRatio = (Settings.Instance.TotalRect.Right - item.Rect.Left) / item.Rect.Width;
                         minRatio = Math.Min(minRatio, (Settings.Instance.TotalRect.Bottom - midY) / item.Rect.Height * 2);
                         minRatio = Math.Min(minRatio, (midY - Settings.Instance.TotalRect.Top) / item.Rect.Height * 2);
@@ -457,7 +457,7 @@ namespace MCLiveCapture
                     if (isAysn)
                     {
                         //在当前鼠标点计算
-                        double ratio = Math.Max(MinWidth / item.Rect.Width, (newRectBottomMax - item.Rect.Top) / item.Rect.Height);
+                        double ratio = Math.Max(minWidth / item.Rect.Width, (newRectBottomMax - item.Rect.Top) / item.Rect.Height);
                         double minRatio = (Settings.Instance.TotalRect.Bottom - item.Rect.Top) / item.Rect.Height;
                         minRatio = Math.Min(minRatio, (Settings.Instance.TotalRect.Right - midX) / item.Rect.Width * 2);
                         minRatio = Math.Min(minRatio, (midX - Settings.Instance.TotalRect.Left) / item.Rect.Width * 2);

@@ -139,10 +139,10 @@ namespace MCLiveCapture
                         // px wide shown as 1920 logical gives rio 1.5, and a window 300 px from
                         // the monitor's left edge maps to monitorRec.Left + 200.
                         double rio = screens[index].Bounds.Width / monitorRec.Width;
-                        double v1 = (rc.left - screens[index].Bounds.X) / rio + monitorRec.Left;
-                        double v2 = (rc.top - screens[index].Bounds.Y) / rio + monitorRec.Top;
+                        double logicLeft = (rc.left - screens[index].Bounds.X) / rio + monitorRec.Left;
+                        double logicTop = (rc.top - screens[index].Bounds.Y) / rio + monitorRec.Top;
 
-                        Rect = new System.Windows.Rect(v1, v2, rc.Width / rio, rc.Height / rio);
+                        Rect = new System.Windows.Rect(logicLeft, logicTop, rc.Width / rio, rc.Height / rio);
                     }
                 }));
             }

@@ -109,15 +109,15 @@ namespace MCLiveCapture
             ScreenShotSettingItem item = DataContext as ScreenShotSettingItem;
             if (item == null)
                 return;
-            Rect monitorRecord = MonitorManager.GetMonitorLogicRec(item.MonitorName);
+            Rect monitorRect = MonitorManager.GetMonitorLogicRec(item.MonitorName);
             DpiScale dpi = VisualTreeHelper.GetDpi(this);
             double ratio = GetMonitorSizeX();
             double dpiX = dpi.DpiScaleX;
             // Logical rect to canvas DIPs: subtract the monitor origin, scale by the ratio, then
             // divide by the DPI scale. With monitor left 1920, rec.Left 2020, ratio 1.5 and DPI
             // 1.5, the result is (100 * 1.5) / 1.5 = 100 DIP.
-            MainBorder.SetValue(Canvas.LeftProperty, ((rec.Left- monitorRecord.Left) * ratio)/dpiX);
-            MainBorder.SetValue(Canvas.TopProperty, ((rec.Top- monitorRecord.Top) * ratio)/dpiX);
+            MainBorder.SetValue(Canvas.LeftProperty, ((rec.Left- monitorRect.Left) * ratio)/dpiX);
+            MainBorder.SetValue(Canvas.TopProperty, ((rec.Top- monitorRect.Top) * ratio)/dpiX);
             MainBorder.Width = ((rec.Width) *  ratio)/dpiX;
             MainBorder.Height = ((rec.Height) * ratio) / dpiX;
 
@@ -511,9 +511,9 @@ namespace MCLiveCapture
             // 0x4000 is the Win32 MOD_NOREPEAT flag, not a modifier key. Plain Escape therefore
             // fires the hotkey, and holding it down sends a single WM_HOTKEY. The hotkey is
             // system-wide while selecting, so Escape reaches WindowsMsgHandle even without focus.
-            uint modCTRL = 0x4000;
+            uint modNoRepeat = 0x4000;
             IntPtr handle = new WindowInteropHelper(this).Handle;
-            RegisterHotKey(handle, Settings.Instance.ExitCustomID, modCTRL, Convert.ToUInt32(KeyInterop.VirtualKeyFromKey(Key.Escape)));
+            RegisterHotKey(handle, Settings.Instance.ExitCustomID, modNoRepeat, Convert.ToUInt32(KeyInterop.VirtualKeyFromKey(Key.Escape)));
             // The main window is minimised so it does not cover the screen being selected.
             MainWindow.Instance.WindowState = WindowState.Minimized;
             SelectGrid.Visibility = Visibility.Hidden;

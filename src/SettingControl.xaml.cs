@@ -931,8 +931,8 @@ namespace MCLiveCapture
             String allFiltersDir = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Cyrofen AR Stickers");
             if (System.IO.Directory.Exists(allFiltersDir))
             {
-                DirectoryInfo di2 = new DirectoryInfo(allFiltersDir);
-                foreach (DirectoryInfo di in di2.GetDirectories())
+                DirectoryInfo filtersDir = new DirectoryInfo(allFiltersDir);
+                foreach (DirectoryInfo di in filtersDir.GetDirectories())
                 {
                     // Each pack is described per UI culture, with en-US as the fallback when the
                     // culture has no file. A pack with neither file is skipped.
@@ -943,11 +943,11 @@ namespace MCLiveCapture
                     }
                     if (System.IO.File.Exists(configPath))
                     {
-                        List<FilterItem> filterItems2 = FilterConfigureUtils.LoadFilters(configPath, di.FullName);
-                        if (filterItems2 == null) continue;
-                        for (int i = 0; i < filterItems2.Count; i++)
+                        List<FilterItem> filterItems = FilterConfigureUtils.LoadFilters(configPath, di.FullName);
+                        if (filterItems == null) continue;
+                        for (int i = 0; i < filterItems.Count; i++)
                         {
-                            FilterItem filter = filterItems2[i];
+                            FilterItem filter = filterItems[i];
                             // A sticker whose path is already loaded is skipped, so each pack
                             // sticker enters the config only once.
                             int findindex = _allFiltersSettingList.FindIndex(o => o.FilePath == filter.FilePath);
@@ -995,10 +995,10 @@ namespace MCLiveCapture
                 {
                     configPath = System.IO.Path.Combine(exedir, "en-US", "ARStickers.xml");
                 }
-                List<FilterItem> filterItems2 = FilterConfigureUtils.LoadFilters(configPath, resourcePath);
-                if (filterItems2 != null)
+                List<FilterItem> filterItems = FilterConfigureUtils.LoadFilters(configPath, resourcePath);
+                if (filterItems != null)
                 {
-                    foreach (FilterItem item in filterItems2)
+                    foreach (FilterItem item in filterItems)
                     {
                         FilterSettingItem sitem = new FilterSettingItem(item.FilePath, System.IO.Path.GetFileName(item.FilePath));
                         sitem.FacePosition = item.Position;

@@ -119,7 +119,7 @@ namespace MCLiveCapture.Controls
             int count = panel.Children.Count;
             // Lit bar count scales the 0..sensibility range onto the bars, e.g. level -22 gives 33
             // / 55 * 34 = 20 lit bars.
-            int i = (int)(level / sensibility * count);
+            int litCount = (int)(level / sensibility * count);
             for (int j = 0; j < count; j++)
             {
                 if (j >= panel.Children.Count)
@@ -133,7 +133,7 @@ namespace MCLiveCapture.Controls
                     return;
                 }
 
-                if (j < i)
+                if (j < litCount)
                 {
                     rect.Fill = LightColor;
                 }

@@ -329,14 +329,14 @@ namespace MCLiveCapture.Controls
                 if (windows.ContainsKey(hwnd))
                 {
                     System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(hwnd);
-                    float dpiXRatio = g.DpiX;
-                    float dpiYRatio = g.DpiY;
+                    float dpiX = g.DpiX;
+                    float dpiY = g.DpiY;
                     g.Dispose();
 
                     // MinWidth is in DIPs; at 144 DPI a MinWidth of 400 becomes 600 pixels.
                     // Convert.ToInt16 rounds to nearest and throws OverflowException above 32767.
-                    mmi.ptMinTrackSize.x = System.Convert.ToInt16(windows[hwnd].MinWidth * (dpiXRatio / 96));
-                    mmi.ptMinTrackSize.y = System.Convert.ToInt16(windows[hwnd].MinHeight * (dpiYRatio / 96));
+                    mmi.ptMinTrackSize.x = System.Convert.ToInt16(windows[hwnd].MinWidth * (dpiX / 96));
+                    mmi.ptMinTrackSize.y = System.Convert.ToInt16(windows[hwnd].MinHeight * (dpiY / 96));
                     mmi.ptMaxTrackSize.y = mmi.ptMaxSize.y;
 
                     // The horizontal track limit is written only while maximized; otherwise the

@@ -125,10 +125,10 @@ namespace MCLiveCapture.Controls
         {
             // The cast throws InvalidCastException if the source is not an HwndSource; a visual
             // not shown in any window has no source, and null is returned.
-            var targetHandle = (HwndSource)PresentationSource.FromVisual(visual);
-            if (targetHandle != null)
+            var hwndSource = (HwndSource)PresentationSource.FromVisual(visual);
+            if (hwndSource != null)
             {
-                return FromHandleInternal(targetHandle.Handle);
+                return FromHandleInternal(hwndSource.Handle);
             }
             return null;
         }
